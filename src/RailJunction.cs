@@ -1150,7 +1150,7 @@ public class RailJunction : MonoBehaviour
                 case railScript_Tycoon.diagonalType.smallCurve:
                     attachedSwitch = Instantiate(GameManager.instance.junctionSwitchesSmallCurveB, transform.position, transform.rotation).GetComponent<railSwitch>();
                     break;
-                case railScript_Tycoon.diagonalType.normalDiag:
+                case railScript_Tycoon.diagonalType.straightDiagonal:
                 default:
                     attachedSwitch = Instantiate(GameManager.instance.junctionSwitchesDiagonal, transform.position, transform.rotation).GetComponent<railSwitch>();
                     break;

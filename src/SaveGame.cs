@@ -400,7 +400,7 @@ public class SaveGame
             busStations = new List<BusStation>();
             depots = new List<TruckDepot>();
             airdocks = new List<AirshipDockyard>();
-            tunnels = new List<TunnelScript>();
+            SaveGame.tunnels = new List<TunnelScript>();
 
             for (int i = 0; i < GameManager.instance.numberOfrevealedCities; i++) {
                 CityScript city = GameManager.instance.citiesRevealed[i];
@@ -2833,7 +2833,7 @@ public class SaveGame
             if (waitToUnlogTimer > 0) {
                 aBus.onThisRoad.station.linesOccupied[parkLine] = aBus;
                 aBus.waitToUnlogTimer = Time.time + waitToUnlogTimer;
-                aBus.pendingEvents.Add(new BusScript.timedEvents(aBus.waitToUnlogTimer, BusScript.TimedTask.removeParkingBusLine));
+                aBus.pendingEvents.Add(new BusScript.timedEvents(waitToUnlogTimer, 1));
             }
 
             if (waitTime > 0) {

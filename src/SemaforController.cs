@@ -1,4 +1,3 @@
-using U.Realistic_Train_Lite;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -36,7 +35,7 @@ public class SemaforController : MonoBehaviour
     /// Only hidden is skipped by hardLock and pruned from the shared list; hiddenButActive passes
     /// through both.
     /// </summary>
-    public enum semaforStatus{hidden, locked, red, green, hiddenButActive}
+    public enum semaforStatus{hidden, locked, red, green, hiddenButActive, stopOnly}
 
     //SWITCH SET TO CHAIN SIGNAL
     public void setChain()

@@ -113,7 +113,7 @@ public class WareHouse : MonoBehaviour
 		// easy difficulty, a fee of 3.
 		switch(consumedResources){
 		case 0:
-			if(GameManager.difficulty != GameManager.difficultyLevel.easy){
+			if(GameManager.difficulty != GameManager.Difficulty.easy){
 				GUI_Tycoon.instance.pay(3);
 				DataStorage.instance.addPayment(DataStorage.kindOfPayment.fee,3,DataStorage.kindOfSource.other);
 			}

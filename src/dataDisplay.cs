@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Controllers.Train;
 
 /// <summary>
 /// Statistics window. It shows one tab at a time and refreshes it on a timer. It keeps pooled rows
@@ -317,7 +316,7 @@ public class dataDisplay : MonoBehaviour
 
         // On Easy, fee fields are filled with "-" once here. The money refresh leaves them
         // unchanged on that difficulty.
-        if (GameManager.difficulty == GameManager.difficulties.Easy)
+        if (GameManager.difficulty == GameManager.Difficulty.easy)
         {
             feesCurrent.text = "-";
             feesPrev.text = "-";
@@ -485,7 +484,7 @@ public class dataDisplay : MonoBehaviour
                 DataStorage.outputData outputData = new DataStorage.outputData();
                 // On Easy difficulty the fee row keeps the "-" placeholders set in Start and is
                 // never overwritten.
-                if (GameManager.difficulty != GameManager.difficulties.Easy)
+                if (GameManager.difficulty != GameManager.Difficulty.easy)
                 {
                     feesCurrent.text = outputData.feesCurrent + "";
                     feesPrev.text = outputData.feesprev + "";

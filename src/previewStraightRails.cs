@@ -342,7 +342,7 @@ public class previewStraightRails : MonoBehaviour
                     // A connector is needed when the neighbour's other end is empty, or when that
                     // end's rotation differs from ours and it is not a junction. A junction still
                     // counts when the neighbour's usedType is diagonal.
-                    if (firstCheck.SecondEnd == null || (rot - firstCheck.SecondEnd.rotation != 0 && (!firstCheck.SecondEnd.isJunction || firstCheck.usedType == railScript_Tycoon.diagonalType.diagonal)))
+                    if (firstCheck.SecondEnd == null || (rot - firstCheck.SecondEnd.rotation != 0 && (!firstCheck.SecondEnd.isJunction || firstCheck.usedType == railScript_Tycoon.diagonalType.straightDiagonal)))
                     {
                         if (firstCheck.type == railScript_Tycoon.animationType.SmallCurve)
                         {
@@ -393,7 +393,7 @@ public class previewStraightRails : MonoBehaviour
                 if (firstCheck.isDiagonal && !firstCheck.dual)
                 {
 
-                    if (firstCheck.FirstEnd == null || (rot - firstCheck.FirstEnd.rotation != 0 && (!firstCheck.FirstEnd.isJunction || firstCheck.usedType == railScript_Tycoon.diagonalType.diagonal)))
+                    if (firstCheck.FirstEnd == null || (rot - firstCheck.FirstEnd.rotation != 0 && (!firstCheck.FirstEnd.isJunction || firstCheck.usedType == railScript_Tycoon.diagonalType.straightDiagonal)))
                     {
                         if (firstCheck.type == railScript_Tycoon.animationType.SmallCurve)
                         {

@@ -14,7 +14,7 @@ public class railScript_Tycoon : MonoBehaviour
     /// </summary>
     public static int lastCreationSeed = int.MinValue;
 
-    public enum animationType { Curve, SmallCurve, Sikanka, Diagonal, narrowCurve, station, tunnel, bridgeStone, bridgeSteel, ramp };
+    public enum animationType { Curve, SmallCurve, Sikanka, Diagonal, narrowCurve, station, tunnel, bridgeStone, bridgeSteel, ramp, animated };
     public enum diagonalType { straightDiagonal, smallCurve, smallCurveRot, smallCurveI, smallCurveIRot, Sikana, SikanaRot, Curve, CurveRot, extraSmallCurve, extraSmallCurve_I, 
                                        extraSmallCurve_Rot, extraSmallCurve_I_Rot, straight, station, tunnel, ramp, stoneBridge, SteelBridge };
 

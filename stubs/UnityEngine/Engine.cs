@@ -1,0 +1,345 @@
+// Stand-in for the Unity engine's player loop: it calls the scripts' messages in Unity's order, runs
+// coroutines and Invoke, advances Time 1/60 s a frame, destroys at the end of the frame and swaps
+// scenes, which the host builds. The host and the tests drive it through this class.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public static class Engine
+    {
+        public const float FrameTime = 1f / 60f;
+        static readonly List<GameObject> all = new List<GameObject>();
+        static readonly List<Object> toDestroy = new List<Object>();
+        static readonly List<Routine> routines = new List<Routine>();
+        static readonly List<(MonoBehaviour mb, string method, float at)> invokes = new List<(MonoBehaviour, string, float)>();
+        static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
+        static bool loading;
+        static int? pendingScene;
+        static AsyncOperation pendingOperation;
+        static float fixedTime;
+
+        // The host builds scene n: it makes the scene's objects, which wake up once it returns.
+        public static Action<int> SceneBuilder;
+        // The host fills the fields of a script that a placeholder made, as the missing prefab would have.
+        public static Action<Component> Filler;
+        public static int ActiveScene { get; private set; } = -1;
+        public static bool QuitRequested { get; internal set; }
+        public static readonly List<Exception> Exceptions = new List<Exception>();
+
+        public static void Reset()
+        {
+            foreach (GameObject go in all.ToList()) if (go.transform.parent == null) DestroyNow(go);
+            all.Clear();
+            toDestroy.Clear();
+            routines.Clear();
+            invokes.Clear();
+            Exceptions.Clear();
+            pendingScene = null;
+            ActiveScene = -1;
+            QuitRequested = false;
+            Time.Reset();
+            Input.Clear();
+        }
+
+        public static IEnumerable<GameObject> SceneObjects() => all.Where(g => Object.Alive(g) && !IsAsset(g)).ToList();
+
+        public static GameObject NewPlaceholder(string name, bool asset)
+        {
+            var go = new GameObject(name) { placeholder = true, asset = asset };
+            return go;
+        }
+
+        public static bool IsAsset(GameObject go) => go.transform.root.gameObject.asset;
+
+        public static void PressKey(KeyCode key)
+        {
+            Input.keys.Add(key);
+            Input.down.Add(key);
+        }
+
+        internal static void Register(GameObject go) => all.Add(go);
+
+        public static void LoadScene(int index)
+        {
+            foreach (GameObject go in all.ToList())
+                if (Object.Alive(go) && go.transform.parent == null && !go.keep && !go.asset) DestroyNow(go);
+            all.RemoveAll(g => !Object.Alive(g));
+            int first = all.Count;
+            ActiveScene = index;
+            loading = true;
+            try { SceneBuilder?.Invoke(index); }
+            finally { loading = false; }
+            foreach (GameObject go in all.Skip(first).ToList())
+                if (go.transform.parent == null) Activate(go);
+        }
+
+        internal static AsyncOperation RequestScene(int index)
+        {
+            pendingScene = index;
+            return pendingOperation = new AsyncOperation();
+        }
+
+        public static void Frame()
+        {
+            Time.Advance();
+            for (fixedTime += Time.deltaTime; fixedTime >= Time.fixedDeltaTime && Time.deltaTime > 0f; fixedTime -= Time.fixedDeltaTime)
+                foreach (MonoBehaviour mb in Running()) Send(mb, "FixedUpdate");
+            foreach (MonoBehaviour mb in Behaviours())
+                if (!mb.started && mb.isActiveAndEnabled && mb.awoken)
+                {
+                    mb.started = true;
+                    Send(mb, "Start");
+                }
+            foreach (MonoBehaviour mb in Running()) Send(mb, "Update");
+            foreach (var inv in invokes.Where(i => i.at <= Time.time).ToList())
+            {
+                invokes.Remove(inv);
+                if (inv.mb) Call(inv.mb, Find(inv.mb.GetType(), inv.method));
+            }
+            StepRoutines(false);
+            foreach (MonoBehaviour mb in Running()) Send(mb, "LateUpdate");
+            StepRoutines(true);
+            foreach (Object o in toDestroy.ToList()) DestroyNow(o);
+            toDestroy.Clear();
+            Input.Clear();
+            if (pendingScene is int next)
+            {
+                pendingScene = null;
+                LoadScene(next);
+                pendingOperation.isDone = true;
+            }
+        }
+
+        static List<MonoBehaviour> Behaviours() =>
+            all.Where(g => Object.Alive(g) && !IsAsset(g) && g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
+
+        static IEnumerable<MonoBehaviour> Running() => Behaviours().Where(mb => mb.started && Object.Alive(mb) && mb.isActiveAndEnabled);
+
+        internal static void Added(Component c)
+        {
+            if (c is MonoBehaviour && c.gameObject.placeholder) Filler?.Invoke(c);
+            if (c is MonoBehaviour mb && !loading && !IsAsset(c.gameObject) && c.gameObject.activeInHierarchy) Wake(mb);
+        }
+
+        static void Wake(MonoBehaviour mb)
+        {
+            if (!mb.awoken)
+            {
+                mb.awoken = true;
+                Send(mb, "Awake");
+            }
+            if (Object.Alive(mb) && mb.enabled && !mb.onEnabled && mb.gameObject.activeInHierarchy)
+            {
+                mb.onEnabled = true;
+                Send(mb, "OnEnable");
+            }
+        }
+
+        internal static void Activate(GameObject go)
+        {
+            if (loading || IsAsset(go) || !go.activeInHierarchy) return;
+            foreach (MonoBehaviour mb in go.components.OfType<MonoBehaviour>().ToList()) if (Object.Alive(mb)) Wake(mb);
+            foreach (Transform child in go.transform.children.ToList()) Activate(child.gameObject);
+        }
+
+        internal static void Deactivate(GameObject go)
+        {
+            if (IsAsset(go) || !go.activeInHierarchy) return;
+            foreach (MonoBehaviour mb in go.components.OfType<MonoBehaviour>().ToList())
+            {
+                routines.RemoveAll(r => r.owner == mb);
+                if (mb.onEnabled)
+                {
+                    mb.onEnabled = false;
+                    Send(mb, "OnDisable");
+                }
+            }
+            foreach (Transform child in go.transform.children.ToList()) Deactivate(child.gameObject);
+        }
+
+        internal static void Destroy(Object obj, bool immediate)
+        {
+            if (!Object.Alive(obj)) return;
+            if (immediate) DestroyNow(obj);
+            else if (!toDestroy.Contains(obj)) toDestroy.Add(obj);
+        }
+
+        static void DestroyNow(Object obj)
+        {
+            if (!Object.Alive(obj)) return;
+            if (obj is GameObject go)
+            {
+                Deactivate(go);
+                foreach (Transform child in go.transform.children.ToList()) DestroyNow(child.gameObject);
+                foreach (Component c in go.components.ToList()) DestroyNow(c);
+                go.transform.parent?.children.Remove(go.transform);
+                go.destroyed = true;
+                all.Remove(go);
+            }
+            else if (obj is Component c && !(c is Transform && !c.gameObject.destroyed))
+            {
+                if (c is MonoBehaviour mb)
+                {
+                    routines.RemoveAll(r => r.owner == mb);
+                    if (mb.onEnabled)
+                    {
+                        mb.onEnabled = false;
+                        Send(mb, "OnDisable");
+                    }
+                    if (mb.awoken) Send(mb, "OnDestroy");
+                }
+                c.destroyed = true;
+                if (!(c is Transform)) c.gameObject.components.Remove(c);
+            }
+            else if (!(obj is Component)) obj.destroyed = true;
+        }
+
+        static MethodInfo Find(Type type, string name)
+        {
+            if (messages.TryGetValue((type, name), out MethodInfo m)) return m;
+            for (Type t = type; m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+            return messages[(type, name)] = m;
+        }
+
+        internal static void Send(MonoBehaviour mb, string message) => Call(mb, Find(mb.GetType(), message));
+
+        static void Call(MonoBehaviour mb, MethodInfo m)
+        {
+            if (m == null) return;
+            try
+            {
+                object result = m.Invoke(mb, null);
+                if (result is IEnumerator e) StartCoroutine(mb, e);
+            }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+        }
+
+        class Routine
+        {
+            public MonoBehaviour owner;
+            public readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+            public object wait;
+            public float until;
+            public int frame;
+            public Coroutine handle;
+        }
+
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
+        {
+            var r = new Routine { owner = owner, handle = new Coroutine() };
+            r.stack.Push(routine);
+            routines.Add(r);
+            Step(r);
+            return r.handle;
+        }
+
+        internal static void StopCoroutines(MonoBehaviour owner) => routines.RemoveAll(r => r.owner == owner);
+
+        internal static void Invoke(MonoBehaviour mb, string method, float delay) => invokes.Add((mb, method, Time.time + delay));
+
+        static void StepRoutines(bool endOfFrame)
+        {
+            foreach (Routine r in routines.ToList())
+            {
+                if (!routines.Contains(r) || r.frame == Time.frameCount || (r.wait is WaitForEndOfFrame) != endOfFrame) continue;
+                if (!Object.Alive(r.owner) || !r.owner.gameObject.activeInHierarchy)
+                {
+                    routines.Remove(r);
+                    continue;
+                }
+                bool ready = r.wait switch
+                {
+                    WaitForSeconds _ => Time.time >= r.until,
+                    Coroutine c => c.done,
+                    AsyncOperation op => op.isDone,
+                    _ => true
+                };
+                if (ready) Step(r);
+            }
+        }
+
+        static void Step(Routine r)
+        {
+            r.frame = Time.frameCount;
+            try
+            {
+                while (r.stack.Count > 0)
+                {
+                    IEnumerator top = r.stack.Peek();
+                    if (!top.MoveNext())
+                    {
+                        r.stack.Pop();
+                        continue;
+                    }
+                    r.wait = top.Current;
+                    if (r.wait is IEnumerator nested)
+                    {
+                        r.stack.Push(nested);
+                        continue;
+                    }
+                    if (r.wait is Coroutine c && c.done) continue;
+                    if (r.wait is WaitForSeconds w) r.until = Time.time + w.seconds;
+                    return;
+                }
+            }
+            catch (Exception e) { Debug.LogException(e); }
+            r.handle.done = true;
+            routines.Remove(r);
+        }
+    }
+
+    public class YieldInstruction { }
+
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal bool done;
+    }
+
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal readonly float seconds;
+        public WaitForSeconds(float seconds) => this.seconds = seconds;
+    }
+
+    public sealed class WaitForEndOfFrame : YieldInstruction { }
+
+    public class AsyncOperation : YieldInstruction
+    {
+        public bool isDone { get; internal set; }
+        public float progress => isDone ? 1f : 0.9f;
+    }
+
+    public static class Time
+    {
+        public static float time { get; private set; }
+        public static float deltaTime { get; private set; }
+        public static float unscaledTime { get; private set; }
+        public static float unscaledDeltaTime { get; private set; }
+        public static float realtimeSinceStartup => unscaledTime;
+        public static int frameCount { get; private set; }
+        public static float timeScale { get; set; } = 1f;
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+
+        internal static void Advance()
+        {
+            frameCount++;
+            unscaledDeltaTime = Engine.FrameTime;
+            unscaledTime += unscaledDeltaTime;
+            deltaTime = Engine.FrameTime * timeScale;
+            time += deltaTime;
+        }
+
+        internal static void Reset()
+        {
+            time = deltaTime = unscaledTime = unscaledDeltaTime = 0f;
+            frameCount = 0;
+            timeScale = 1f;
+            fixedDeltaTime = 0.02f;
+        }
+    }
+}
