@@ -1,0 +1,125 @@
+// The start: a short console program that plays the engine's part. It builds the scene that
+// SceneManager asks for, runs frames through the engine stand-in, and passes a person's input in
+// from its command line: the data folder, then actions run in order (see the README).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public static partial class Host
+{
+    public static int Main(string[] args)
+    {
+        if (args.Length == 0)
+        {
+            Console.WriteLine("usage: host DATA_FOLDER [frames:N] [click:Script.field] [type:Script.field=TEXT] [slide:Script.field=V] [toggle:Script.field=true|false] [key:KeyCode] [dump] ...");
+            return 2;
+        }
+        Start(args[0]);
+        foreach (string action in args.Skip(1))
+        {
+            if (Engine.QuitRequested) break;
+            string shown = Do(action);
+            if (shown.Length > 0) Console.Write(shown);
+        }
+        return 0;
+    }
+
+    public static void Start(string dataPath)
+    {
+        Engine.Reset();
+        Application.dataPath = System.IO.Path.GetFullPath(dataPath);
+        Engine.SceneBuilder = Build;
+        Engine.Filler = c =>
+        {
+            if (!Engine.IsAsset(c.gameObject) && c.GetType().Assembly == typeof(GameManager).Assembly) madeScripts.TryAdd(c.GetType(), c);
+            Fill(c, c.GetType().Name);
+        };
+        Engine.LoadScene(0);
+    }
+
+    public static string Do(string action)
+    {
+        int colon = action.IndexOf(':');
+        string verb = colon < 0 ? action : action.Substring(0, colon), arg = colon < 0 ? "" : action.Substring(colon + 1);
+        string target = arg.Split('=')[0], value = arg.Contains('=') ? arg.Substring(arg.IndexOf('=') + 1) : "";
+        switch (verb)
+        {
+            case "frames":
+                Frames(int.Parse(arg));
+                break;
+            case "key":
+                Engine.PressKey(Enum.Parse<KeyCode>(arg));
+                Frames(1);
+                break;
+            case "click":
+                ((IPointerClickHandler)Find(target)).OnPointerClick(new PointerEventData());
+                Frames(1);
+                break;
+            case "type":
+                var field = (InputField)Find(target);
+                field.text = value;
+                field.onEndEdit.Invoke(value);
+                Frames(1);
+                break;
+            case "slide":
+                ((Slider)Find(target)).value = float.Parse(value, CultureInfo.InvariantCulture);
+                Frames(1);
+                break;
+            case "toggle":
+                ((Toggle)Find(target)).isOn = bool.Parse(value);
+                Frames(1);
+                break;
+            case "enter":
+                ((IPointerEnterHandler)Find(target)).OnPointerEnter(new PointerEventData());
+                break;
+            case "exit":
+                ((IPointerExitHandler)Find(target)).OnPointerExit(new PointerEventData());
+                break;
+            case "dump":
+                return Dump();
+            default:
+                throw new ArgumentException("unknown action: " + action);
+        }
+        return "";
+    }
+
+    public static void Frames(int n)
+    {
+        for (int i = 0; i < n && !Engine.QuitRequested; i++) Engine.Frame();
+    }
+
+    // "Script.field" or "Script.field[i]": a field of the scene's script, as the host filled it.
+    public static object Find(string path)
+    {
+        string[] parts = path.Split('.');
+        object value = Script(parts[0]);
+        foreach (string part in parts.Skip(1))
+        {
+            string name = part.Split('[')[0];
+            value = value.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(value);
+            if (part.Contains('[')) value = ((System.Collections.IList)value)[int.Parse(part.Split('[', ']')[1])];
+        }
+        return value;
+    }
+
+    public static Component Script(string typeName) =>
+        Engine.SceneObjects().SelectMany(g => g.GetComponents<MonoBehaviour>()).First(c => c.GetType().Name == typeName);
+
+    public static string Dump()
+    {
+        var sb = new StringBuilder();
+        sb.AppendLine("scene: " + Engine.ActiveScene);
+        sb.AppendLine("money: " + GameManager.money);
+        foreach (GameObject go in Engine.SceneObjects())
+            if (go.activeInHierarchy)
+                foreach (Text t in go.GetComponents<Text>())
+                    if (t.enabled) sb.AppendLine(go.name + ": " + t.text.Replace("\n", "\\n"));
+        return sb.ToString();
+    }
+}

@@ -1,0 +1,130 @@
+// The host's scenes. Scenes are not written as files: each is the list of the project's scripts that
+// the code expects there, one GameObject each, in the order their Awake runs. A script's empty
+// fields are filled as the scene would fill them: the scene's own object of that type, else a blank
+// placeholder named "<Script>.<field>"; data arrays get their plainest working values.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static partial class Host
+{
+    static readonly Type[] MenuScene = { typeof(TextHolder), typeof(LanguageChooser), typeof(introCode), typeof(CanvasRatioChangerMainScreen), typeof(Menu) };
+
+    static readonly Type[] GameScene =
+    {
+        typeof(CurveManager), typeof(WarningMaker), typeof(SteamSupport), typeof(DataStorage), typeof(GUI_Tycoon), typeof(dataDisplay),
+        typeof(minimapScript), typeof(RailMaster), typeof(RoadMaster), typeof(MyMovementTycoon), typeof(PlayList), typeof(GameTextSync),
+        typeof(terrainColorisator), typeof(CloudSpawner), typeof(CanvasSelector), typeof(CanvasRatioChanger),
+        typeof(StationCanvasManager), typeof(BusStationPreview), typeof(TruckDepotCanvas), typeof(AirFieldCanvas), typeof(airdocksCanvas),
+        typeof(TrainCanvas), typeof(BusCanvas), typeof(TruckCanvas), typeof(PlaneCanvas), typeof(airshipCanvas), typeof(GameManager)
+    };
+
+    static readonly Type[] CustomMapScripts = { typeof(CustomMap), typeof(TerrainPlasticer) };
+
+    // Fields that the code hands to Instantiate: their placeholders are prefabs, which don't run.
+    static readonly HashSet<string> Prefabs = new HashSet<string>(("BoxesCarrierPrefab BricksCarrierPrefab BusA BusB BusC CoalCarrierPrefab Curve CurveRot " +
+        "ExplosionCars ForrestBase LocoA LocoB LocoC LocoD OilCarrierPrefab Quarter Sikana SikanaRot SingleRail SingleRailDiagonal Star Tcross " +
+        "TrainStation Trees VagoonPeople VagoonPeople2 VagoonResource WoodCarrierPrefab XCross advanced airport airshipDocksPrefab airshipPrefab " +
+        "apartmens busStop cityPrefab clouds curve depot explosion extraSmallCurve extraSmallCurveI extraSmallCurveIRot extraSmallCurveRot " +
+        "factory fullPrefab hirises houses imageOnMinimap junctionSwitchesCasual junctionSwitchesCurve junctionSwitchesCurveRot " +
+        "junctionSwitchesDiagonal junctionSwitchesSmallCurveA junctionSwitchesSmallCurveB junctionSwitchesSmallCurveRotA junctionSwitchesSmallCurveRotB " +
+        "mountainPrefabs plane1 plane2 prefab railRampPrefab railSteelPrefab railStonePrefab railTunelPrefab regularCarPrefabs roadPrefab " +
+        "roadRampPrefab roadSteelPrefab roadStonePrefab scycrapers selectedPrefab shortDoublePrefab shortPrefab smallCurve smallCurveI " +
+        "smallCurveIRot smallCurveRot straightDiagonal truckA truckB truckC warehouse").Split(' '));
+
+    static readonly Dictionary<Type, Type> Concrete = new Dictionary<Type, Type>
+    {
+        { typeof(Graphic), typeof(Image) }, { typeof(Selectable), typeof(Button) }, { typeof(Renderer), typeof(MeshRenderer) },
+        { typeof(Collider), typeof(BoxCollider) }, { typeof(Texture), typeof(Texture2D) }, { typeof(Component), typeof(Transform) },
+        { typeof(UnityEngine.Object), typeof(GameObject) }, { typeof(Behaviour), typeof(MonoBehaviour) }
+    };
+
+    // The scene's own scripts, by which a field of their type is filled.
+    static List<Component> sceneScripts = new List<Component>();
+    static readonly Dictionary<Type, Component> madeScripts = new Dictionary<Type, Component>();
+    static readonly Dictionary<string, UnityEngine.Object> madePrefabs = new Dictionary<string, UnityEngine.Object>();
+
+    static void Build(int index)
+    {
+        IEnumerable<Type> scripts = index == 0 ? MenuScene : index == 2 ? CustomMapScripts.Concat(GameScene) : GameScene;
+        sceneScripts = scripts.Select(t => new GameObject(t.Name).AddComponent(t)).ToList();
+        if (TextHolder.instance) sceneScripts.Add(TextHolder.instance);
+        madeScripts.Clear();
+        madePrefabs.Clear();
+        foreach (Component script in sceneScripts.ToList()) Fill(script, script.GetType().Name);
+        Data(index);
+    }
+
+    static IEnumerable<FieldInfo> Fields(Type type)
+    {
+        for (Type t = type; t != null && t.Assembly == typeof(GameManager).Assembly; t = t.BaseType)
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(HideInInspector))) yield return f;
+    }
+
+    static void Fill(Component script, string owner)
+    {
+        foreach (FieldInfo f in Fields(script.GetType()))
+        {
+            object value = f.GetValue(script);
+            object filled = Value(f.FieldType, value, owner + "." + f.Name, f.Name);
+            if (!ReferenceEquals(filled, value)) f.SetValue(script, filled);
+        }
+    }
+
+    // What a scene would hold in a field of this type: Unity leaves no serialized field null.
+    static object Value(Type t, object value, string name, string field)
+    {
+        if (typeof(UnityEngine.Object).IsAssignableFrom(t))
+            return value as UnityEngine.Object != null ? value : Blank(t, name, field);
+        if (value != null || t == typeof(object)) return value;
+        if (t == typeof(string)) return "";
+        if (t.IsArray)
+        {
+            Type e = t.GetElementType();
+            int n = typeof(UnityEngine.Object).IsAssignableFrom(e) ? 8 : 0;
+            Array a = Array.CreateInstance(e, n);
+            for (int i = 0; i < n; i++) a.SetValue(Blank(e, name + "[" + i + "]", field), i);
+            return a;
+        }
+        if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+        {
+            Type e = t.GetGenericArguments()[0];
+            var list = (IList)Activator.CreateInstance(t);
+            if (typeof(UnityEngine.Object).IsAssignableFrom(e))
+                for (int i = 0; i < 8; i++) list.Add(Blank(e, name + "[" + i + "]", field));
+            return list;
+        }
+        if (t.IsSerializable && !t.IsAbstract && !typeof(Delegate).IsAssignableFrom(t) && !t.IsInterface && t.GetConstructor(Type.EmptyTypes) != null)
+            return Activator.CreateInstance(t);
+        return null;
+    }
+
+    static UnityEngine.Object Blank(Type t, string name, string field)
+    {
+        if (Concrete.TryGetValue(t, out Type c)) t = c;
+        bool prefab = Prefabs.Contains(field) || field.Contains("prefab") || field.Contains("Prefab");
+        if (!typeof(Component).IsAssignableFrom(t) && t != typeof(GameObject))
+        {
+            var asset = (UnityEngine.Object)Activator.CreateInstance(t, true);
+            asset.name = name;
+            return asset;
+        }
+        if (!prefab && t.Assembly == typeof(GameManager).Assembly)
+        {
+            Component own = sceneScripts.FirstOrDefault(s => t.IsInstanceOfType(s));
+            if (own != null) return own;
+            if (madeScripts.TryGetValue(t, out own) && own) return own;
+        }
+        string key = t.Name + " " + field + name.Substring(name.LastIndexOf('.') + 1);
+        if (prefab && madePrefabs.TryGetValue(key, out UnityEngine.Object p) && p) return p;
+        GameObject go = Engine.NewPlaceholder(name, prefab);
+        UnityEngine.Object made = t == typeof(GameObject) ? go : go.AddComponent(t);
+        if (prefab) madePrefabs[key] = made;
+        return made;
+    }
+}
