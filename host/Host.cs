@@ -35,12 +35,9 @@ public static partial class Host
         Engine.Reset();
         Application.dataPath = System.IO.Path.GetFullPath(dataPath);
         Engine.SceneBuilder = Build;
-        Engine.Filler = c =>
-        {
-            if (!Engine.IsAsset(c.gameObject) && c.GetType().Assembly == typeof(GameManager).Assembly) madeScripts.TryAdd(c.GetType(), c);
-            Fill(c, c.GetType().Name);
-        };
+        Engine.Filler = c => Fill(c, c.GetType().Name);
         Engine.LoadScene(0);
+        Frames(1);
     }
 
     public static string Do(string action)

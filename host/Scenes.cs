@@ -20,7 +20,15 @@ public static partial class Host
         typeof(minimapScript), typeof(RailMaster), typeof(RoadMaster), typeof(MyMovementTycoon), typeof(PlayList), typeof(GameTextSync),
         typeof(terrainColorisator), typeof(CloudSpawner), typeof(CanvasSelector), typeof(CanvasRatioChanger),
         typeof(StationCanvasManager), typeof(BusStationPreview), typeof(TruckDepotCanvas), typeof(AirFieldCanvas), typeof(airdocksCanvas),
-        typeof(TrainCanvas), typeof(BusCanvas), typeof(TruckCanvas), typeof(PlaneCanvas), typeof(airshipCanvas), typeof(GameManager)
+        typeof(TrainCanvas), typeof(BusCanvas), typeof(TruckCanvas), typeof(PlaneCanvas), typeof(airshipCanvas), typeof(WarehousePreview), typeof(GameManager)
+    };
+
+    // Panels that the game shows when asked; they start hidden.
+    static readonly Type[] Panels =
+    {
+        typeof(dataDisplay), typeof(StationCanvasManager), typeof(BusStationPreview), typeof(TruckDepotCanvas), typeof(AirFieldCanvas),
+        typeof(airdocksCanvas), typeof(TrainCanvas), typeof(BusCanvas), typeof(TruckCanvas), typeof(PlaneCanvas), typeof(airshipCanvas),
+        typeof(WarehousePreview)
     };
 
     static readonly Type[] CustomMapScripts = { typeof(CustomMap), typeof(TerrainPlasticer) };
@@ -45,18 +53,16 @@ public static partial class Host
 
     // The scene's own scripts, by which a field of their type is filled.
     static List<Component> sceneScripts = new List<Component>();
-    static readonly Dictionary<Type, Component> madeScripts = new Dictionary<Type, Component>();
     static readonly Dictionary<string, UnityEngine.Object> madePrefabs = new Dictionary<string, UnityEngine.Object>();
 
     static void Build(int index)
     {
         IEnumerable<Type> scripts = index == 0 ? MenuScene : index == 2 ? CustomMapScripts.Concat(GameScene) : GameScene;
-        sceneScripts = scripts.Select(t => new GameObject(t.Name).AddComponent(t)).ToList();
+        sceneScripts = scripts.Select(t => new GameObject(t.Name).AddComponent<RectTransform>().gameObject.AddComponent(t)).ToList();
+        foreach (Component panel in sceneScripts.Where(s => Panels.Contains(s.GetType()))) panel.gameObject.SetActive(false);
         if (TextHolder.instance) sceneScripts.Add(TextHolder.instance);
-        madeScripts.Clear();
         madePrefabs.Clear();
         foreach (Component script in sceneScripts.ToList()) Fill(script, script.GetType().Name);
-        Data(index);
     }
 
     static IEnumerable<FieldInfo> Fields(Type type)
@@ -74,6 +80,7 @@ public static partial class Host
             object filled = Value(f.FieldType, value, owner + "." + f.Name, f.Name);
             if (!ReferenceEquals(filled, value)) f.SetValue(script, filled);
         }
+        Data(script);
     }
 
     // What a scene would hold in a field of this type: Unity leaves no serialized field null.
@@ -86,7 +93,7 @@ public static partial class Host
         if (t.IsArray)
         {
             Type e = t.GetElementType();
-            int n = typeof(UnityEngine.Object).IsAssignableFrom(e) ? 8 : 0;
+            int n = Placeheld(e, field) ? 8 : 0;
             Array a = Array.CreateInstance(e, n);
             for (int i = 0; i < n; i++) a.SetValue(Blank(e, name + "[" + i + "]", field), i);
             return a;
@@ -95,7 +102,7 @@ public static partial class Host
         {
             Type e = t.GetGenericArguments()[0];
             var list = (IList)Activator.CreateInstance(t);
-            if (typeof(UnityEngine.Object).IsAssignableFrom(e))
+            if (Placeheld(e, field))
                 for (int i = 0; i < 8; i++) list.Add(Blank(e, name + "[" + i + "]", field));
             return list;
         }
@@ -104,10 +111,26 @@ public static partial class Host
         return null;
     }
 
+    static bool IsPrefab(string field) => Prefabs.Contains(field) || field.Contains("prefab") || field.Contains("Prefab");
+
+    // The objects that the game makes and picks as it runs: a field of their type is the scene's own
+    // object, or else empty until the game sets it.
+    static readonly Type[] Runtime =
+    {
+        typeof(CityScript), typeof(VehicleScript), typeof(AirPlane), typeof(airship), typeof(TrainScript), typeof(BusScript), typeof(TruckScript),
+        typeof(npcCar), typeof(Station), typeof(BusStation), typeof(TruckDepot), typeof(AirPort), typeof(AirshipDockyard), typeof(WareHouse),
+        typeof(Factory), typeof(railScript_Tycoon), typeof(RoadScript), typeof(CustomMap), typeof(TerrainPlasticer)
+    };
+    static int depth;
+
+    // Arrays of the engine's objects, of the scene's widgets and of prefabs are filled with placeholders.
+    static bool Placeheld(Type e, string field) =>
+        typeof(UnityEngine.Object).IsAssignableFrom(e) && (IsPrefab(field) || !Runtime.Any(r => r.IsAssignableFrom(e)));
+
     static UnityEngine.Object Blank(Type t, string name, string field)
     {
         if (Concrete.TryGetValue(t, out Type c)) t = c;
-        bool prefab = Prefabs.Contains(field) || field.Contains("prefab") || field.Contains("Prefab");
+        bool prefab = IsPrefab(field);
         if (!typeof(Component).IsAssignableFrom(t) && t != typeof(GameObject))
         {
             var asset = (UnityEngine.Object)Activator.CreateInstance(t, true);
@@ -117,13 +140,17 @@ public static partial class Host
         if (!prefab && t.Assembly == typeof(GameManager).Assembly)
         {
             Component own = sceneScripts.FirstOrDefault(s => t.IsInstanceOfType(s));
-            if (own != null) return own;
-            if (madeScripts.TryGetValue(t, out own) && own) return own;
+            if (own != null || Runtime.Any(r => r.IsAssignableFrom(t)) || depth > 2) return own;
         }
         string key = t.Name + " " + field + name.Substring(name.LastIndexOf('.') + 1);
         if (prefab && madePrefabs.TryGetValue(key, out UnityEngine.Object p) && p) return p;
+        // A scene object named like one of the scene's scripts is that script's object.
+        Component named = sceneScripts.FirstOrDefault(s => s.GetType().Name.Equals(field, StringComparison.OrdinalIgnoreCase));
+        if (t == typeof(GameObject) && named != null) return named.gameObject;
         GameObject go = Engine.NewPlaceholder(name, prefab);
+        depth++;
         UnityEngine.Object made = t == typeof(GameObject) ? go : go.AddComponent(t);
+        depth--;
         if (prefab) madePrefabs[key] = made;
         return made;
     }
