@@ -65,7 +65,11 @@ public static partial class Host
         foreach (Component script in sceneScripts.ToList()) Fill(script, script.GetType().Name);
     }
 
-    static IEnumerable<FieldInfo> Fields(Type type)
+    static readonly Dictionary<Type, FieldInfo[]> fields = new Dictionary<Type, FieldInfo[]>();
+
+    static FieldInfo[] Fields(Type type) => fields.TryGetValue(type, out FieldInfo[] f) ? f : fields[type] = SceneFields(type).ToArray();
+
+    static IEnumerable<FieldInfo> SceneFields(Type type)
     {
         for (Type t = type; t != null && t.Assembly == typeof(GameManager).Assembly; t = t.BaseType)
             foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))

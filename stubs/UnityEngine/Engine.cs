@@ -13,7 +13,8 @@ namespace UnityEngine
     {
         public const float FrameTime = 1f / 60f;
         static readonly List<GameObject> all = new List<GameObject>();
-        static readonly List<Object> toDestroy = new List<Object>();
+        internal static readonly List<MonoBehaviour> scripts = new List<MonoBehaviour>();
+        static readonly HashSet<Object> toDestroy = new HashSet<Object>(ReferenceEqualityComparer.Instance);
         static readonly List<Routine> routines = new List<Routine>();
         static readonly List<(MonoBehaviour mb, string method, float at)> invokes = new List<(MonoBehaviour, string, float)>();
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
@@ -34,6 +35,7 @@ namespace UnityEngine
         {
             foreach (GameObject go in all.ToList()) if (go.transform.parent == null) DestroyNow(go);
             all.Clear();
+            scripts.Clear();
             toDestroy.Clear();
             routines.Clear();
             invokes.Clear();
@@ -68,6 +70,7 @@ namespace UnityEngine
             foreach (GameObject go in all.ToList())
                 if (Object.Alive(go) && go.transform.parent == null && !go.keep && !go.asset) DestroyNow(go);
             all.RemoveAll(g => !Object.Alive(g));
+            scripts.RemoveAll(mb => mb.destroyed);
             int first = all.Count;
             ActiveScene = index;
             loading = true;
@@ -105,6 +108,8 @@ namespace UnityEngine
             StepRoutines(true);
             foreach (Object o in toDestroy.ToList()) DestroyNow(o);
             toDestroy.Clear();
+            all.RemoveAll(g => g.destroyed);
+            scripts.RemoveAll(mb => mb.destroyed);
             Input.Clear();
             if (pendingScene is int next)
             {
@@ -115,7 +120,7 @@ namespace UnityEngine
         }
 
         static List<MonoBehaviour> Behaviours() =>
-            all.Where(g => Object.Alive(g) && !IsAsset(g) && g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
+            scripts.Where(mb => !mb.destroyed && mb.gameObject.activeInHierarchy && !IsAsset(mb.gameObject)).ToList();
 
         static IEnumerable<MonoBehaviour> Running() => Behaviours().Where(mb => mb.started && Object.Alive(mb) && mb.isActiveAndEnabled);
 
@@ -165,7 +170,7 @@ namespace UnityEngine
         {
             if (!Object.Alive(obj)) return;
             if (immediate) DestroyNow(obj);
-            else if (!toDestroy.Contains(obj)) toDestroy.Add(obj);
+            else toDestroy.Add(obj);
         }
 
         static void DestroyNow(Object obj)
@@ -178,7 +183,6 @@ namespace UnityEngine
                 foreach (Component c in go.components.ToList()) DestroyNow(c);
                 go.transform.parent?.children.Remove(go.transform);
                 go.destroyed = true;
-                all.Remove(go);
             }
             else if (obj is Component c && !(c is Transform && !c.gameObject.destroyed))
             {

@@ -42,6 +42,7 @@ namespace UnityEngine
         {
             c.go = this;
             components.Add(c);
+            if (c is MonoBehaviour mb) Engine.scripts.Add(mb);
         }
 
         public void SetActive(bool value)
