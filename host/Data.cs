@@ -10,6 +10,26 @@ public static partial class Host
     {
         switch (script)
         {
+            case introCode intro:
+                // The menu's music starts when the intro ends.
+                intro.mainScreenAudio.enabled = false;
+                break;
+            case Menu menu:
+                // Only the main menu shows at the start; the other panels open from it.
+                foreach (GameObject panel in new[] { menu.Settings, menu.creditsParent, menu.htpParent, menu.newGameParent, menu.loadParent, menu.gameIsLoading })
+                    panel.SetActive(false);
+                // The generated map and the one custom map (see CustomMap below).
+                menu.mapSprites = Resize(menu.mapSprites, 2, "Menu.mapSprites");
+                break;
+            case LanguageChooser chooser:
+                // A slot for each of the eleven languages the chooser can offer, which opens from its button.
+                chooser.availableLanguages = Resize(chooser.availableLanguages, 11, "LanguageChooser.availableLanguages");
+                chooser.availableLanguagesImg = Resize(chooser.availableLanguagesImg, 11, "LanguageChooser.availableLanguagesImg");
+                chooser.availableLanguagesPrepared = new TextHolder.Language[11];
+                chooser.preparedLanguages = Enum.GetValues<TextHolder.Language>();
+                chooser.preparedLanguagesIcons = Resize(chooser.preparedLanguagesIcons, chooser.preparedLanguages.Length, "LanguageChooser.preparedLanguagesIcons");
+                chooser.parent.SetActive(false);
+                break;
             case GameManager gm:
                 // SpawnCities draws a name for each of the 48 cities and never the last one.
                 gm.names = Enumerable.Range(1, 49).Select(i => "City " + i).ToList();
@@ -41,4 +61,7 @@ public static partial class Host
                 break;
         }
     }
+
+    static T[] Resize<T>(T[] array, int length, string name) where T : UnityEngine.Object =>
+        Enumerable.Range(0, length).Select(i => i < array.Length ? array[i] : (T)Blank(typeof(T), name + "[" + i + "]", name)).ToArray();
 }

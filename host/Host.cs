@@ -113,10 +113,23 @@ public static partial class Host
         var sb = new StringBuilder();
         sb.AppendLine("scene: " + Engine.ActiveScene);
         sb.AppendLine("money: " + GameManager.money);
+        // The panels and scripts that show: objects with nothing but their place, and the scene's scripts.
+        sb.AppendLine("shown: " + string.Join(", ", Engine.SceneObjects()
+            .Where(g => g.activeInHierarchy && (g.GetComponents<Component>().Length == 1 || sceneScripts.Any(s => s.gameObject == g)) && !g.name.Contains("(Clone)"))
+            .Select(g => g.name)));
         foreach (GameObject go in Engine.SceneObjects())
             if (go.activeInHierarchy)
-                foreach (Text t in go.GetComponents<Text>())
-                    if (t.enabled) sb.AppendLine(go.name + ": " + t.text.Replace("\n", "\\n"));
+                foreach (Component c in go.GetComponents<Component>())
+                    if (Shown(c) is string shown) sb.AppendLine(go.name + ": " + shown.Replace("\n", "\\n"));
         return sb.ToString();
     }
+
+    static string Shown(Component c) => c switch
+    {
+        Text t when t.enabled => t.text,
+        Slider s when s.enabled => s.value.ToString(CultureInfo.InvariantCulture),
+        Toggle t when t.enabled => t.isOn.ToString(),
+        InputField f when f.enabled => f.text,
+        _ => null
+    };
 }

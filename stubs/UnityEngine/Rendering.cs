@@ -260,14 +260,15 @@ namespace UnityEngine
         public void SetLODs(LOD[] lods) => m_LODs = (LOD[])lods.Clone();
     }
 
+    // The project's four quality levels (the menu names them), kept with the player's settings as
+    // Unity keeps them.
     public static class QualitySettings
     {
-        private const int LevelCount = 6;
-        private static int level = 3;
+        private const int LevelCount = 4;
 
-        public static int GetQualityLevel() => level;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => level = Math.Clamp(index, 0, LevelCount - 1);
-        public static void IncreaseLevel(bool applyExpensiveChanges = false) => level = Math.Min(level + 1, LevelCount - 1);
+        public static int GetQualityLevel() => PlayerPrefs.GetInt("UnityGraphicsQuality", LevelCount - 1);
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => PlayerPrefs.SetInt("UnityGraphicsQuality", Math.Clamp(index, 0, LevelCount - 1));
+        public static void IncreaseLevel(bool applyExpensiveChanges = false) => SetQualityLevel(GetQualityLevel() + 1);
     }
 
     public static class Screen
