@@ -117,6 +117,10 @@ public static partial class Host
         sb.AppendLine("shown: " + string.Join(", ", Engine.SceneObjects()
             .Where(g => g.activeInHierarchy && (g.GetComponents<Component>().Length == 1 || sceneScripts.Any(s => s.gameObject == g)) && !g.name.Contains("(Clone)"))
             .Select(g => g.name)));
+        // What the game made from its prefabs, by prefab: how many, and how many of them show.
+        sb.AppendLine("made: " + string.Join(", ", Engine.SceneObjects().Where(g => g.name.EndsWith("(Clone)"))
+            .GroupBy(g => System.Text.RegularExpressions.Regex.Replace(g.name, @"(\[\d+\])?\(Clone\)$", ""))
+            .Select(k => k.Key + " x" + k.Count() + " (" + k.Count(g => g.activeInHierarchy) + " shown)")));
         foreach (GameObject go in Engine.SceneObjects())
             if (go.activeInHierarchy)
                 foreach (Component c in go.GetComponents<Component>())

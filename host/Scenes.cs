@@ -78,12 +78,15 @@ public static partial class Host
 
     static void Fill(Component script, string owner)
     {
+        Component outer = filling;
+        filling = script;
         foreach (FieldInfo f in Fields(script.GetType()))
         {
             object value = f.GetValue(script);
             object filled = Value(f.FieldType, value, owner + "." + f.Name, f.Name);
             if (!ReferenceEquals(filled, value)) f.SetValue(script, filled);
         }
+        filling = outer;
         Data(script);
     }
 
@@ -126,6 +129,8 @@ public static partial class Host
         typeof(Factory), typeof(railScript_Tycoon), typeof(RoadScript), typeof(CustomMap), typeof(TerrainPlasticer)
     };
     static int depth;
+    // The script being filled: the objects it holds are its children, as a panel holds its widgets.
+    static Component filling;
 
     // Arrays of the engine's objects, of the scene's widgets and of prefabs are filled with placeholders.
     static bool Placeheld(Type e, string field) =>
@@ -152,6 +157,7 @@ public static partial class Host
         Component named = sceneScripts.FirstOrDefault(s => s.GetType().Name.Equals(field, StringComparison.OrdinalIgnoreCase));
         if (t == typeof(GameObject) && named != null) return named.gameObject;
         GameObject go = Engine.NewPlaceholder(name, prefab);
+        if (!prefab && filling != null) go.transform.SetParent(filling.transform, false);
         depth++;
         UnityEngine.Object made = t == typeof(GameObject) ? go : go.AddComponent(t);
         depth--;
