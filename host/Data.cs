@@ -41,7 +41,29 @@ public static partial class Host
                 gm.ColorsOfCities = new[] { new Color(0f, 0.6f, 0f), new Color(1f, 0.9f, 0f), new Color(0.5f, 0f, 0.5f), Color.red,
                     new Color(0.5f, 0.5f, 0.5f), new Color(0.55f, 0.3f, 0.1f), new Color(0f, 0.3f, 1f) };
                 // The home town stands in the scene, in the middle of the map's 7x7 grid.
-                if (Engine.ActiveScene == 1) gm.basicTownHall = Engine.NewPlaceholder("GameManager.basicTownHall", false).AddComponent<CityScript>();
+                if (Engine.ActiveScene == 1) gm.basicTownHall = Town("GameManager.basicTownHall", Vector3.zero);
+                break;
+            case CustomMap map:
+                // One custom map, blank: its terrain picture and a holder of a few towns in a row,
+                // with the home town in the middle, as the generated map has it.
+                map.treeAndMountainMap = Resize(map.treeAndMountainMap, 1, "CustomMap.treeAndMountainMap");
+                map.allCities = Resize(map.allCities, 1, "CustomMap.allCities");
+                map.allCities[0].defaultCity = Town("cityHolder.defaultCity", Vector3.zero);
+                map.allCities[0].cities = Enumerable.Range(1, 6).Select(i => Town("cityHolder.cities[" + (i - 1) + "]", new Vector3(30 * i, 0, 0))).ToArray();
+                foreach (CityScript town in map.allCities[0].cities)
+                {
+                    town.transform.SetParent(map.allCities[0].transform, true);
+                    town.gameObject.SetActive(false);
+                }
+                map.allCities[0].gameObject.SetActive(false);
+                map.custNames = new[] { true };
+                map.customIgnoreMountains = new[] { false };
+                map.customColors = new[] { false };
+                break;
+            case GUI_Tycoon gui:
+                // The pause menu, its parts and the windows open only when asked.
+                foreach (GameObject panel in new[] { gui.menuParents, gui.background, gui.menuConfirmButtons, gui.menuSaveButtons, gui.savePart, gui.autosaveWarning, gui.tooltipGO, gui.newCityAnnouncement.gameObject })
+                    panel.SetActive(false);
                 break;
             case CityScript city:
                 // The town hall's height for each of the three city levels.
@@ -60,6 +82,13 @@ public static partial class Host
                 Array.Resize(ref quarter.PosCol, 4);
                 break;
         }
+    }
+
+    static CityScript Town(string name, Vector3 position)
+    {
+        CityScript town = Engine.NewPlaceholder(name, false).AddComponent<CityScript>();
+        town.transform.position = position;
+        return town;
     }
 
     static T[] Resize<T>(T[] array, int length, string name) where T : UnityEngine.Object =>
