@@ -12,7 +12,7 @@ public class StartTests : HostRun
         Assert.Contains("scene: 0", menu);
         Assert.Contains("Menu.NewGameT: New game", menu);
 
-        Run("click:Menu.NewGame", "click:Menu.play");
+        Run("click:Menu.NewGame", "type:Menu.inputFieldName=Hometown", "click:Menu.play");
         Assert.Equal(1, Engine.ActiveScene);
         Assert.Equal(48, GameManager.instance.cities.Count);
         Assert.Equal(1000, GameManager.money);

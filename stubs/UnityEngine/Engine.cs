@@ -5,6 +5,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Reflection;
 
 namespace UnityEngine
@@ -17,7 +18,7 @@ namespace UnityEngine
         static readonly HashSet<Object> toDestroy = new HashSet<Object>(ReferenceEqualityComparer.Instance);
         static readonly List<Routine> routines = new List<Routine>();
         static readonly List<(MonoBehaviour mb, string method, float at)> invokes = new List<(MonoBehaviour, string, float)>();
-        static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
+        static readonly Dictionary<(Type, string), Action<MonoBehaviour>> messages = new Dictionary<(Type, string), Action<MonoBehaviour>>();
         static bool loading;
         static int? pendingScene;
         static AsyncOperation pendingOperation;
@@ -89,27 +90,31 @@ namespace UnityEngine
         public static void Frame()
         {
             Time.Advance();
+            List<MonoBehaviour> frame = Behaviours();
             for (fixedTime += Time.deltaTime; fixedTime >= Time.fixedDeltaTime && Time.deltaTime > 0f; fixedTime -= Time.fixedDeltaTime)
-                foreach (MonoBehaviour mb in Running()) Send(mb, "FixedUpdate");
-            foreach (MonoBehaviour mb in Behaviours())
+                Run(frame, "FixedUpdate");
+            foreach (MonoBehaviour mb in frame)
                 if (!mb.started && mb.isActiveAndEnabled && mb.awoken)
                 {
                     mb.started = true;
                     Send(mb, "Start");
                 }
-            foreach (MonoBehaviour mb in Running()) Send(mb, "Update");
+            Run(frame, "Update");
             foreach (var inv in invokes.Where(i => i.at <= Time.time).ToList())
             {
                 invokes.Remove(inv);
                 if (inv.mb) Call(inv.mb, Find(inv.mb.GetType(), inv.method));
             }
             StepRoutines(false);
-            foreach (MonoBehaviour mb in Running()) Send(mb, "LateUpdate");
+            Run(frame, "LateUpdate");
             StepRoutines(true);
-            foreach (Object o in toDestroy.ToList()) DestroyNow(o);
-            toDestroy.Clear();
-            all.RemoveAll(g => g.destroyed);
-            scripts.RemoveAll(mb => mb.destroyed);
+            if (toDestroy.Count > 0)
+            {
+                foreach (Object o in toDestroy.ToList()) DestroyNow(o);
+                toDestroy.Clear();
+                all.RemoveAll(g => g.destroyed);
+                scripts.RemoveAll(mb => mb.destroyed);
+            }
             Input.Clear();
             if (pendingScene is int next)
             {
@@ -119,10 +124,20 @@ namespace UnityEngine
             }
         }
 
+        // The scripts that take part in this frame: those whose class has a frame message, live and active.
         static List<MonoBehaviour> Behaviours() =>
-            scripts.Where(mb => !mb.destroyed && mb.gameObject.activeInHierarchy && !IsAsset(mb.gameObject)).ToList();
+            scripts.Where(mb => Ticks(mb.GetType()) && !mb.destroyed && mb.gameObject.activeInHierarchy && !IsAsset(mb.gameObject)).ToList();
 
-        static IEnumerable<MonoBehaviour> Running() => Behaviours().Where(mb => mb.started && Object.Alive(mb) && mb.isActiveAndEnabled);
+        static readonly Dictionary<Type, bool> ticks = new Dictionary<Type, bool>();
+
+        static bool Ticks(Type type) => ticks.TryGetValue(type, out bool t) ? t : ticks[type] = new[] { "Start", "Update", "LateUpdate", "FixedUpdate" }.Any(m => Find(type, m) != null);
+
+        // Calls a message on the scripts that have it and run: started, alive, active and enabled.
+        static void Run(List<MonoBehaviour> frame, string message)
+        {
+            foreach (MonoBehaviour mb in frame)
+                if (Find(mb.GetType(), message) is Action<MonoBehaviour> m && mb.started && !mb.destroyed && mb.isActiveAndEnabled) Call(mb, m);
+        }
 
         internal static void Added(Component c)
         {
@@ -202,25 +217,31 @@ namespace UnityEngine
             else if (!(obj is Component)) obj.destroyed = true;
         }
 
-        static MethodInfo Find(Type type, string name)
+        // A script's message as a compiled call, or null where its class has none.
+        static Action<MonoBehaviour> Find(Type type, string name)
         {
-            if (messages.TryGetValue((type, name), out MethodInfo m)) return m;
+            if (messages.TryGetValue((type, name), out Action<MonoBehaviour> call)) return call;
+            MethodInfo m = null;
             for (Type t = type; m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
                 m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-            return messages[(type, name)] = m;
+            if (m != null)
+            {
+                ParameterExpression mb = Expression.Parameter(typeof(MonoBehaviour));
+                Expression body = Expression.Call(Expression.Convert(mb, type), m);
+                if (typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
+                    body = Expression.Call(typeof(Engine).GetMethod(nameof(StartCoroutine), BindingFlags.Static | BindingFlags.NonPublic), mb, body);
+                call = Expression.Lambda<Action<MonoBehaviour>>(body, mb).Compile();
+            }
+            return messages[(type, name)] = call;
         }
 
         internal static void Send(MonoBehaviour mb, string message) => Call(mb, Find(mb.GetType(), message));
 
-        static void Call(MonoBehaviour mb, MethodInfo m)
+        static void Call(MonoBehaviour mb, Action<MonoBehaviour> m)
         {
             if (m == null) return;
-            try
-            {
-                object result = m.Invoke(mb, null);
-                if (result is IEnumerator e) StartCoroutine(mb, e);
-            }
-            catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+            try { m(mb); }
+            catch (Exception e) { Debug.LogException(e); }
         }
 
         class Routine
