@@ -34,10 +34,16 @@ public static partial class Host
             case BuildingScript building:
                 // A building houses people: a city's population is the sum of its buildings'.
                 building.population = 10;
+                // The list that holds a building prefab says its type (GameManager.houses, apartmens, hirises, scycrapers).
+                string list = building.name;
+                building.buildingType = list.Contains("apartmens") ? BuildingScript.type.apartment : list.Contains("hirises") ? BuildingScript.type.hirise
+                    : list.Contains("scycrapers") ? BuildingScript.type.skyscraper : BuildingScript.type.house;
                 break;
             case TesterScript quarter:
                 // A quarter has four building lots.
                 Array.Resize(ref quarter.PosCol, 4);
+                // Its lots and its skyscraper spot are its own children, in its middle.
+                foreach (BoxCollider lot in quarter.PosCol.Append(quarter.Skycraper)) lot.transform.SetParent(quarter.transform, false);
                 break;
         }
     }
