@@ -14,8 +14,9 @@ public static partial class Host
                 // SpawnCities draws a name for each of the 48 cities and never the last one.
                 gm.names = Enumerable.Range(1, 49).Select(i => "City " + i).ToList();
                 gm.shortcuts = Enumerable.Range(1, 49).Select(i => "C" + i).ToList();
-                // One reveal threshold and one colour in the spawn order for each of the 48 cities.
-                gm.transportedPassangersToReveal = Enumerable.Range(1, 48).Select(i => 200 * i).ToArray();
+                // One reveal threshold and one colour in the spawn order for each of the 48 cities; the thresholds
+                // together pass the million passengers of the passenger achievement (getBreakPoint).
+                gm.transportedPassangersToReveal = Enumerable.Range(1, 48).Select(i => 1000 * i).ToArray();
                 gm.spawnOrder = Enumerable.Range(0, 48).Select(i => (GameManager.cityType)(i % 7)).ToArray();
                 // A colour for each city type: green, yellow, purple, red, gray, brown, blue.
                 gm.ColorsOfCities = new[] { new Color(0f, 0.6f, 0f), new Color(1f, 0.9f, 0f), new Color(0.5f, 0f, 0.5f), Color.red,
