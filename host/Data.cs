@@ -85,8 +85,6 @@ public static partial class Host
             case TesterScript quarter:
                 // A quarter has four building lots.
                 Array.Resize(ref quarter.PosCol, 4);
-                // Its lots and its skyscraper spot are its own children, in its middle.
-                foreach (BoxCollider lot in quarter.PosCol.Append(quarter.Skycraper)) lot.transform.SetParent(quarter.transform, false);
                 break;
         }
     }
