@@ -113,6 +113,7 @@ public static partial class Host
         var sb = new StringBuilder();
         sb.AppendLine("scene: " + Engine.ActiveScene);
         sb.AppendLine("money: " + GameManager.money);
+        sb.AppendLine(FormattableString.Invariant($"time: {Time.time:0.00} s, speed {Time.timeScale}"));
         // The panels and scripts that show: objects with nothing but their place, and the scene's scripts.
         sb.AppendLine("shown: " + string.Join(", ", Engine.SceneObjects()
             .Where(g => g.activeInHierarchy && (g.GetComponents<Component>().Length == 1 || sceneScripts.Any(s => s.gameObject == g)) && !g.name.Contains("(Clone)"))
