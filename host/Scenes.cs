@@ -123,7 +123,8 @@ public static partial class Host
     {
         typeof(CityScript), typeof(VehicleScript), typeof(AirPlane), typeof(airship), typeof(TrainScript), typeof(BusScript), typeof(TruckScript),
         typeof(npcCar), typeof(Station), typeof(BusStation), typeof(TruckDepot), typeof(AirPort), typeof(AirshipDockyard), typeof(WareHouse),
-        typeof(Factory), typeof(railScript_Tycoon), typeof(RoadScript), typeof(CustomMap), typeof(TerrainPlasticer)
+        typeof(Factory), typeof(railScript_Tycoon), typeof(RoadScript), typeof(CustomMap), typeof(TerrainPlasticer), typeof(TesterScript), typeof(BuildingScript),
+        typeof(BridgeScript), typeof(TunnelScript)
     };
     static int depth;
 

@@ -14,7 +14,7 @@ public class StartTests : HostRun
 
         Run("click:Menu.NewGame", "click:Menu.play");
         Assert.Equal(1, Engine.ActiveScene);
-        Assert.Equal(48, GameManager.instance.cities.Count);
+        Assert.Equal(49, GameManager.instance.cities.Count);
         Assert.Equal(1000, GameManager.money);
         Run("frames:120");
         Assert.Contains(GameManager.instance.citiesRevealed, c => c.name == "Hometown");
