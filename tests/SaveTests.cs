@@ -1,0 +1,84 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class SaveTests : HostRun
+{
+    // From the menu into a new game, the first announcement closed, the game menu open on its Save panel.
+    static readonly string[] ToSavePanel =
+        { "click:Menu.NewGame", "click:Menu.play", "frames:120", "click:GUI_Tycoon.newCityClose", "click:GUI_Tycoon.menuButton", "click:GUI_Tycoon.Save" };
+
+    string SaveFile(string name) => Path.Combine(data, "Saves", name + ".gd");
+
+    static string[] Cities() =>
+        GameManager.instance.citiesRevealed.Select(c => c.name + " " + c.population + " " + c.currentRatingBilancy).ToArray();
+
+    // What a bus does on delivering passengers: the fare, and the next city once enough were carried.
+    static void Deliver()
+    {
+        GUI_Tycoon.instance.earnMoney(300);
+        DataStorage.instance.addPayment(DataStorage.kindOfPayment.fare, 300, DataStorage.kindOfSource.bus, 150);
+        GameManager.instance.revealCity();
+    }
+
+    [Fact]
+    public void SaveWritesTheTypedName()
+    {
+        Start(ToSavePanel);
+        Run("type:GUI_Tycoon.newSaveName=first", "click:GUI_Tycoon.saveGameButton");
+        Assert.True(File.Exists(SaveFile("first")));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void NameAFileCantHoldIsRefusedAndNotWritten()
+    {
+        Start(ToSavePanel);
+        Run("type:GUI_Tycoon.newSaveName=a/b");
+        Assert.Equal("Invalid name", GUI_Tycoon.instance.newSaveName.text);
+        Run("click:GUI_Tycoon.saveGameButton");
+        Assert.False(Directory.Exists(Path.Combine(data, "Saves", "a")));
+        // The code saves under the name it put in place of the refused one.
+        Assert.Equal(new[] { "Choose usable name next time.gd" }, Directory.GetFiles(Path.Combine(data, "Saves")).Select(Path.GetFileName));
+    }
+
+    [Fact]
+    public void SavingOntoASlotReplacesItsFile()
+    {
+        Start(ToSavePanel);
+        Run("type:GUI_Tycoon.newSaveName=first", "click:GUI_Tycoon.saveGameButton");
+        byte[] before = File.ReadAllBytes(SaveFile("first"));
+        Deliver();
+        Run("click:GUI_Tycoon.Save", "click:GUI_Tycoon.savePositions[0]", "click:GUI_Tycoon.saveGameButton");
+        Assert.Single(Directory.GetFiles(Path.Combine(data, "Saves")));
+        Assert.NotEqual(before, File.ReadAllBytes(SaveFile("first")));
+    }
+
+    [Fact]
+    public void LoadFromTheMenuBringsTheSavedGameBackPaused()
+    {
+        Start(ToSavePanel);
+        Deliver();
+        Run("frames:1", "toggle:GUI_Tycoon.hideTooltips=false", "type:GUI_Tycoon.newSaveName=first", "click:GUI_Tycoon.saveGameButton");
+        int money = GameManager.money, seed = GameManager.seed;
+        string[] cities = Cities();
+        // A fresh game, left for the menu, before loading the save.
+        Run("toggle:GUI_Tycoon.hideTooltips=true", "click:GUI_Tycoon.toMainMenu", "click:GUI_Tycoon.toMainMenuConfirm", "frames:1",
+            "click:Menu.NewGame", "click:Menu.play", "frames:2", "click:GUI_Tycoon.menuButton", "click:GUI_Tycoon.toMainMenu",
+            "click:GUI_Tycoon.toMainMenuConfirm", "frames:1", "click:Menu.LoadGame");
+        Assert.NotEqual(money, GameManager.money);
+        Assert.Equal("first", ((UnityEngine.UI.Text)Host.Find("Menu.loadButtonsNames[0]")).text);
+
+        Run("click:Menu.loadButtons[0]", "click:Menu.PlayLoadedGame");
+        Assert.Equal(1, Engine.ActiveScene);
+        Assert.Equal(money, GameManager.money);
+        Assert.Equal(seed, GameManager.seed);
+        Assert.Equal(cities, Cities());
+        Assert.Equal(3, GameManager.instance.numberOfrevealedCities);
+        Assert.True(toolTipScript.hideToolTips);
+        Run("frames:1");
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Empty(Engine.Exceptions);
+    }
+}
