@@ -33,6 +33,10 @@ public static partial class Host
                     gm.cities.Add(gm.basicTownHall);
                 }
                 break;
+            case GUI_Tycoon gui:
+                // The autosave warning is shown only while an autosave is due.
+                gui.autosaveWarning.SetActive(false);
+                break;
             case CityScript city:
                 // The town hall's height for each of the three city levels.
                 city.townHallHeight = new float[3];

@@ -81,4 +81,50 @@ public class SaveTests : HostRun
         Assert.Equal(0f, Time.timeScale);
         Assert.Empty(Engine.Exceptions);
     }
+
+    [Fact]
+    public void LoadWhilePlayingReloadsTheSave()
+    {
+        Start(ToSavePanel);
+        Run("type:GUI_Tycoon.newSaveName=first", "click:GUI_Tycoon.saveGameButton");
+        int money = GameManager.money;
+        string[] cities = Cities();
+        Deliver();
+        Run("frames:1", "click:GUI_Tycoon.Load", "click:GUI_Tycoon.savePositions[0]", "click:GUI_Tycoon.LoadSelectedObject");
+        Assert.Equal(1, Engine.ActiveScene);
+        Assert.Equal(money, GameManager.money);
+        Assert.Equal(cities, Cities());
+        Run("frames:1");
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // New game at triple speed with popups off, so game time runs on.
+    static readonly string[] FastGame =
+        { "click:Menu.NewGame", "click:Menu.play", "frames:60", "click:GUI_Tycoon.newCityClose", "toggle:GUI_Tycoon.donotShowPopups=true", "click:GUI_Tycoon.play2Button" };
+
+    [Fact]
+    public void AutosaveWarnsThenWritesThenHidesTheWarning()
+    {
+        Start(FastGame);
+        var warning = GUI_Tycoon.instance.autosaveWarning;
+        while (!warning.activeSelf && Time.time < 400f) Run("frames:1");
+        Assert.InRange(Time.time, 300f, 300.2f);
+        Assert.False(File.Exists(SaveFile("Autosave")));
+        Run("frames:1");
+        Assert.True(File.Exists(SaveFile("Autosave")));
+        float saved = Time.time;
+        while (warning.activeSelf && Time.time < saved + 10f) Run("frames:1");
+        Assert.InRange(Time.time - saved, 2f, 2.2f);
+    }
+
+    [Fact]
+    public void AutosaveOffWritesNothing()
+    {
+        Start("click:Menu.autosaveButton", "click:Menu.autosaveButton");
+        Run(FastGame);
+        while (Time.time < 310f) Run("frames:1");
+        Assert.False(GUI_Tycoon.instance.autosaveWarning.activeSelf);
+        Assert.False(Directory.Exists(Path.Combine(data, "Saves")));
+    }
 }
