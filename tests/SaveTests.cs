@@ -127,4 +127,29 @@ public class SaveTests : HostRun
         Assert.False(GUI_Tycoon.instance.autosaveWarning.activeSelf);
         Assert.False(Directory.Exists(Path.Combine(data, "Saves")));
     }
+
+    [Fact]
+    public void TheSaveNotTheMenusMapChoosesTheScene()
+    {
+        Start(ToSavePanel);
+        Run("type:GUI_Tycoon.newSaveName=first", "click:GUI_Tycoon.saveGameButton", "click:GUI_Tycoon.toMainMenu", "click:GUI_Tycoon.toMainMenuConfirm", "frames:1",
+            "click:Menu.NewGame", "click:Menu.NextMap", "click:Menu.backToMainMenu2", "click:Menu.LoadGame", "click:Menu.loadButtons[0]", "click:Menu.PlayLoadedGame");
+        Assert.Equal(1, Engine.ActiveScene);
+        Assert.Equal(0, CustomMap.index);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void AFileThatIsNoSaveShowsTheErrorAndStartsAFreshGame()
+    {
+        Start("click:Menu.NewGame", "click:Menu.play", "frames:120", "click:GUI_Tycoon.newCityClose", "click:GUI_Tycoon.menuButton");
+        Directory.CreateDirectory(Path.Combine(data, "Saves"));
+        File.WriteAllText(SaveFile("broken"), "not a save");
+        GameObject error = GUI_Tycoon.instance.errorLoad;
+        Run("click:GUI_Tycoon.Load", "click:GUI_Tycoon.savePositions[0]", "click:GUI_Tycoon.LoadSelectedObject");
+        Assert.True(error.activeSelf);
+        Assert.Equal(1, Engine.ActiveScene);
+        Assert.Equal(GameManager.startMoney, GameManager.money);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
