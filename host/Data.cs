@@ -34,28 +34,38 @@ public static partial class Host
                 // SpawnCities draws a name for each of the 48 cities and never the last one.
                 gm.names = Enumerable.Range(1, 49).Select(i => "City " + i).ToList();
                 gm.shortcuts = Enumerable.Range(1, 49).Select(i => "C" + i).ToList();
-                // One reveal threshold and one colour in the spawn order for each of the 48 cities; the thresholds
-                // together pass the million passengers of the passenger achievement (getBreakPoint).
-                gm.transportedPassangersToReveal = Enumerable.Range(1, 48).Select(i => 1000 * i).ToArray();
-                gm.spawnOrder = Enumerable.Range(0, 48).Select(i => (GameManager.cityType)(i % 7)).ToArray();
+                // One reveal threshold and one colour in the spawn order for each of the 49 cities, the home town with them;
+                // the thresholds together pass the million passengers of the passenger achievement (getBreakPoint).
+                gm.transportedPassangersToReveal = Enumerable.Range(1, 49).Select(i => 1000 * i).ToArray();
+                gm.spawnOrder = Enumerable.Range(0, 49).Select(i => (GameManager.cityType)(i % 7)).ToArray();
                 // A colour for each city type: green, yellow, purple, red, gray, brown, blue.
                 gm.ColorsOfCities = new[] { new Color(0f, 0.6f, 0f), new Color(1f, 0.9f, 0f), new Color(0.5f, 0f, 0.5f), Color.red,
                     new Color(0.5f, 0.5f, 0.5f), new Color(0.55f, 0.3f, 0.1f), new Color(0f, 0.3f, 1f) };
-                // The home town stands in the scene, in the middle of the map's 7x7 grid.
-                if (Engine.ActiveScene == 1) gm.basicTownHall = Town("GameManager.basicTownHall", Vector3.zero);
+                // Each building prefab is of its list's type and knows its index there, by which a save names it.
+                foreach (var (list, kind) in new[] { (gm.houses, BuildingScript.type.house), (gm.apartmens, BuildingScript.type.apartment),
+                    (gm.scycrapers, BuildingScript.type.skyscraper), (gm.hirises, BuildingScript.type.hirise) })
+                    for (int i = 0; i < list.Count; i++) { list[i].buildingType = kind; list[i].prefabIndex = i; }
+                // The home town stands in the scene, in the middle of the map's 7x7 grid. It is revealed from the start and
+                // is the first of the cities, whose index a save keeps: 49 with the 48 that SpawnCities adds, one seed each.
+                if (Engine.ActiveScene == 1)
+                {
+                    gm.basicTownHall = Town("GameManager.basicTownHall", Vector3.zero);
+                    gm.basicTownHall.revealed = true;
+                    gm.cities.Add(gm.basicTownHall);
+                }
                 break;
             case CustomMap map:
-                // One custom map, blank: its terrain picture and a holder of a few towns in a row,
-                // with the home town in the middle, as the generated map has it.
+                // One custom map, blank: its terrain picture and a holder of a few towns in a row. The first
+                // is the home town, revealed from the start, as on the generated map.
                 map.treeAndMountainMap = Resize(map.treeAndMountainMap, 1, "CustomMap.treeAndMountainMap");
                 map.allCities = Resize(map.allCities, 1, "CustomMap.allCities");
-                map.allCities[0].defaultCity = Town("cityHolder.defaultCity", Vector3.zero);
-                map.allCities[0].cities = Enumerable.Range(1, 6).Select(i => Town("cityHolder.cities[" + (i - 1) + "]", new Vector3(30 * i, 0, 0))).ToArray();
+                map.allCities[0].cities = Enumerable.Range(0, 7).Select(i => Town("cityHolder.cities[" + i + "]", new Vector3(30 * i, 0, 0))).ToArray();
                 foreach (CityScript town in map.allCities[0].cities)
                 {
                     town.transform.SetParent(map.allCities[0].transform, true);
-                    town.gameObject.SetActive(false);
+                    town.gameObject.SetActive(town.revealed = town == map.allCities[0].cities[0]);
                 }
+                map.allCities[0].defaultCity = map.allCities[0].cities[0];
                 map.allCities[0].gameObject.SetActive(false);
                 map.custNames = new[] { true };
                 map.customIgnoreMountains = new[] { false };
@@ -77,14 +87,16 @@ public static partial class Host
             case BuildingScript building:
                 // A building houses people: a city's population is the sum of its buildings'.
                 building.population = 10;
-                // The list that holds a building prefab says its type (GameManager.houses, apartmens, hirises, scycrapers).
-                string list = building.name;
-                building.buildingType = list.Contains("apartmens") ? BuildingScript.type.apartment : list.Contains("hirises") ? BuildingScript.type.hirise
-                    : list.Contains("scycrapers") ? BuildingScript.type.skyscraper : BuildingScript.type.house;
+                break;
+            case RoadScript road:
+                // A road serves a truck depot only once one is built by it (GameManager's depot prefab shares the name).
+                road.depot = null;
                 break;
             case TesterScript quarter:
                 // A quarter has four building lots.
                 Array.Resize(ref quarter.PosCol, 4);
+                // The lots and the skyscraper spot stand on the quarter, as the prefab's children.
+                foreach (Collider lot in quarter.PosCol.Append(quarter.Skycraper)) lot.transform.SetParent(quarter.transform, false);
                 break;
         }
     }
