@@ -18,6 +18,8 @@ public static partial class Host
                 // Only the main menu shows at the start; the other panels open from it.
                 foreach (GameObject panel in new[] { menu.Settings, menu.creditsParent, menu.htpParent, menu.newGameParent, menu.loadParent, menu.gameIsLoading })
                     panel.SetActive(false);
+                // The "no saves" notice is its text.
+                menu.NoSavesFound.transform.SetParent(menu.noSaves.transform, false);
                 // The generated map and the one custom map (see CustomMap below).
                 menu.mapSprites = Resize(menu.mapSprites, 2, "Menu.mapSprites");
                 break;
