@@ -35,7 +35,7 @@ public static partial class Host
         Engine.Reset();
         Application.dataPath = System.IO.Path.GetFullPath(dataPath);
         Engine.SceneBuilder = Build;
-        Engine.Filler = c => Fill(c, c.GetType().Name);
+        Engine.Filler = Fill;
         Engine.LoadScene(0);
         Frames(1);
     }

@@ -62,7 +62,7 @@ public static partial class Host
         foreach (Component panel in sceneScripts.Where(s => Panels.Contains(s.GetType()))) panel.gameObject.SetActive(false);
         if (TextHolder.instance) sceneScripts.Add(TextHolder.instance);
         madePrefabs.Clear();
-        foreach (Component script in sceneScripts.ToList()) Fill(script, script.GetType().Name);
+        foreach (Component script in sceneScripts.ToList()) Fill(script);
     }
 
     static readonly Dictionary<Type, FieldInfo[]> fields = new Dictionary<Type, FieldInfo[]>();
@@ -76,14 +76,14 @@ public static partial class Host
                 if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(HideInInspector))) yield return f;
     }
 
-    static void Fill(Component script, string owner)
+    static void Fill(Component script)
     {
         Component outer = filling;
         filling = script;
         foreach (FieldInfo f in Fields(script.GetType()))
         {
             object value = f.GetValue(script);
-            object filled = Value(f.FieldType, value, owner + "." + f.Name, f.Name);
+            object filled = Value(f.FieldType, value, script.GetType().Name + "." + f.Name, f.Name);
             if (!ReferenceEquals(filled, value)) f.SetValue(script, filled);
         }
         filling = outer;
