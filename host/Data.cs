@@ -21,11 +21,17 @@ public static partial class Host
                 gm.ColorsOfCities = new[] { new Color(0f, 0.6f, 0f), new Color(1f, 0.9f, 0f), new Color(0.5f, 0f, 0.5f), Color.red,
                     new Color(0.5f, 0.5f, 0.5f), new Color(0.55f, 0.3f, 0.1f), new Color(0f, 0.3f, 1f) };
                 // The home town stands in the scene, in the middle of the map's 7x7 grid.
+                // A colour for each product on the minimap's city icons.
+                gm.colorOfProducts = Enumerable.Repeat(Color.white, Enum.GetValues<GameManager.Resource>().Length).ToArray();
                 if (Engine.ActiveScene == 1) gm.basicTownHall = Engine.NewPlaceholder("GameManager.basicTownHall", false).AddComponent<CityScript>();
                 break;
             case CityScript city:
                 // The town hall's height for each of the three city levels.
                 city.townHallHeight = new float[3];
+                // A city carries its icon on the minimap's middle layer.
+                var icon = city.gameObject.AddComponent<MinimapIconHolder>();
+                icon.city = city;
+                icon.Layerpriority = MinimapIconHolder.priority.Medium;
                 break;
             case WarningMaker warnings:
                 // A slot for each kind of warning.

@@ -17,7 +17,7 @@ public static partial class Host
     {
         if (args.Length == 0)
         {
-            Console.WriteLine("usage: host DATA_FOLDER [frames:N] [click:Script.field] [type:Script.field=TEXT] [slide:Script.field=V] [toggle:Script.field=true|false] [key:KeyCode] [dump] ...");
+            Console.WriteLine("usage: host DATA_FOLDER [frames:N] [click:Script.field] [type:Script.field=TEXT] [slide:Script.field=V] [toggle:Script.field=true|false] [key:KeyCode[+KeyCode]] [mouse:X,Y[,B]] [dump] ...");
             return 2;
         }
         Start(args[0]);
@@ -35,7 +35,9 @@ public static partial class Host
         Engine.Reset();
         Application.dataPath = System.IO.Path.GetFullPath(dataPath);
         Engine.SceneBuilder = Build;
-        Engine.Filler = c => Fill(c, c.GetType().Name);
+        Engine.Filler = c => Fill(c, c.GetType().Name, c.transform);
+        // The pointer rests mid-screen until an action moves it.
+        Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
         Engine.LoadScene(0);
         Frames(1);
     }
@@ -51,7 +53,16 @@ public static partial class Host
                 Frames(int.Parse(arg));
                 break;
             case "key":
-                Engine.PressKey(Enum.Parse<KeyCode>(arg));
+                // Keys joined by '+' are held together.
+                foreach (string key in arg.Split('+')) Engine.PressKey(Enum.Parse<KeyCode>(key));
+                Frames(1);
+                break;
+            case "mouse":
+                // "X,Y" moves the pointer; "X,Y,B" moves it with button B held for one frame.
+                int[] xyb = arg.Split(',').Select(int.Parse).ToArray();
+                Input.mousePosition = new Vector3(xyb[0], xyb[1], 0f);
+                if (xyb.Length < 3) break;
+                Input.mouseHeld[xyb[2]] = Input.mouseDown[xyb[2]] = true;
                 Frames(1);
                 break;
             case "click":

@@ -40,9 +40,9 @@ public static partial class Host
         "apartmens busStop cityPrefab clouds curve depot explosion extraSmallCurve extraSmallCurveI extraSmallCurveIRot extraSmallCurveRot " +
         "factory fullPrefab hirises houses imageOnMinimap junctionSwitchesCasual junctionSwitchesCurve junctionSwitchesCurveRot " +
         "junctionSwitchesDiagonal junctionSwitchesSmallCurveA junctionSwitchesSmallCurveB junctionSwitchesSmallCurveRotA junctionSwitchesSmallCurveRotB " +
-        "mountainPrefabs plane1 plane2 prefab railRampPrefab railSteelPrefab railStonePrefab railTunelPrefab regularCarPrefabs roadPrefab " +
+        "mountainPrefabs plane1 plane2 planeRow prefab railRampPrefab railSteelPrefab railStonePrefab railTunelPrefab regularCarPrefabs roadPrefab " +
         "roadRampPrefab roadSteelPrefab roadStonePrefab scycrapers selectedPrefab shortDoublePrefab shortPrefab smallCurve smallCurveI " +
-        "smallCurveIRot smallCurveRot straightDiagonal truckA truckB truckC warehouse").Split(' '));
+        "smallCurveIRot smallCurveRot straightDiagonal trainRow truckA truckB truckC warehouse").Split(' '));
 
     static readonly Dictionary<Type, Type> Concrete = new Dictionary<Type, Type>
     {
@@ -61,6 +61,15 @@ public static partial class Host
         sceneScripts = scripts.Select(t => new GameObject(t.Name).AddComponent<RectTransform>().gameObject.AddComponent(t)).ToList();
         foreach (Component panel in sceneScripts.Where(s => Panels.Contains(s.GetType()))) panel.gameObject.SetActive(false);
         if (TextHolder.instance) sceneScripts.Add(TextHolder.instance);
+        if (index > 0)
+        {
+            // The player's camera is the object that MyMovementTycoon moves; it starts above the
+            // home town, looking down at it.
+            Component mover = sceneScripts.First(s => s is MyMovementTycoon);
+            mover.transform.position = new Vector3(0f, 10f, -10f);
+            mover.transform.eulerAngles = new Vector3(45f, 0f, 0f);
+            sceneScripts.Add(mover.gameObject.AddComponent<Camera>());
+        }
         madePrefabs.Clear();
         foreach (Component script in sceneScripts.ToList()) Fill(script, script.GetType().Name);
     }
@@ -76,14 +85,21 @@ public static partial class Host
                 if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(HideInInspector))) yield return f;
     }
 
-    static void Fill(Component script, string owner)
+    // A placeholder's own parts (its texts, buttons, images) are made as its children, so that a
+    // copy of it gets parts of its own.
+    static Transform under;
+
+    static void Fill(Component script, string owner, Transform parent = null)
     {
+        Transform outer = under;
+        under = parent;
         foreach (FieldInfo f in Fields(script.GetType()))
         {
             object value = f.GetValue(script);
             object filled = Value(f.FieldType, value, owner + "." + f.Name, f.Name);
             if (!ReferenceEquals(filled, value)) f.SetValue(script, filled);
         }
+        under = outer;
         Data(script);
     }
 
@@ -123,7 +139,8 @@ public static partial class Host
     {
         typeof(CityScript), typeof(VehicleScript), typeof(AirPlane), typeof(airship), typeof(TrainScript), typeof(BusScript), typeof(TruckScript),
         typeof(npcCar), typeof(Station), typeof(BusStation), typeof(TruckDepot), typeof(AirPort), typeof(AirshipDockyard), typeof(WareHouse),
-        typeof(Factory), typeof(railScript_Tycoon), typeof(RoadScript), typeof(CustomMap), typeof(TerrainPlasticer)
+        typeof(Factory), typeof(railScript_Tycoon), typeof(RoadScript), typeof(CustomMap), typeof(TerrainPlasticer),
+        typeof(BusRow), typeof(cityRow), typeof(PlaneRow), typeof(RowTrain)
     };
     static int depth;
 
@@ -141,6 +158,7 @@ public static partial class Host
             asset.name = name;
             return asset;
         }
+        if (t == typeof(Camera) && sceneScripts.FirstOrDefault(s => s is Camera) is Component camera) return camera;
         if (!prefab && t.Assembly == typeof(GameManager).Assembly)
         {
             Component own = sceneScripts.FirstOrDefault(s => t.IsInstanceOfType(s));
@@ -152,6 +170,7 @@ public static partial class Host
         Component named = sceneScripts.FirstOrDefault(s => s.GetType().Name.Equals(field, StringComparison.OrdinalIgnoreCase));
         if (t == typeof(GameObject) && named != null) return named.gameObject;
         GameObject go = Engine.NewPlaceholder(name, prefab);
+        if (under != null && !prefab) go.transform.SetParent(under, false);
         depth++;
         UnityEngine.Object made = t == typeof(GameObject) ? go : go.AddComponent(t);
         depth--;
