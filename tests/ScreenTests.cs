@@ -63,4 +63,36 @@ public class ScreenTests : HostRun
         foreach (string tab in new[] { "trainsBtn", "busesBtn", "airBtn" }) Run("click:dataDisplay." + tab);
         Assert.Empty(Engine.Exceptions);
     }
+
+    [Fact]
+    public void WarningsBarLogsEventsAndClicksMoveTheCameraToThem()
+    {
+        NewGame(GameManager.Difficulty.easy);
+        WarningMaker bar = WarningMaker.instance;
+        string Click(WarningMaker.warnings kind) => Run("click:WarningMaker.buttons[" + System.Array.IndexOf(bar.remapedIndexes, kind, 0, bar.lastactiveInedex) + "]");
+        Assert.Equal(new[] { WarningMaker.warnings.factory }, bar.remapedIndexes.Take(bar.lastactiveInedex));
+
+        // A delivery reveals a city; two cities fill with passengers over their capacity.
+        GameManager.instance.revealCity();
+        Run("frames:1");
+        var cities = GameManager.instance.citiesRevealed;
+        foreach (CityScript c in cities.Skip(1)) c.passangers = c.passangersapacity + 1;
+        Run("frames:1");
+        bar.displayNewBigCity(cities[0]);
+        Assert.Equal(new[] { WarningMaker.warnings.factory, WarningMaker.warnings.newCity, WarningMaker.warnings.riot, WarningMaker.warnings.bigCity },
+            bar.remapedIndexes.Take(bar.lastactiveInedex));
+        Assert.Equal("2x", bar.texts[2].text);
+        Assert.Contains(cities[2].name, bar.hints[1].showText);
+
+        Click(WarningMaker.warnings.newCity);
+        Assert.Equal(cities[2].transform.position + new Vector3(-5, 3, 0), Camera.position);
+        Assert.Equal(new[] { WarningMaker.warnings.factory, WarningMaker.warnings.riot, WarningMaker.warnings.bigCity }, bar.remapedIndexes.Take(bar.lastactiveInedex));
+        Click(WarningMaker.warnings.riot);
+        Assert.Equal(bar.riotingCities[0].transform.position + new Vector3(-5, 3, 0), Camera.position);
+        Click(WarningMaker.warnings.riot);
+        Assert.Equal(bar.riotingCities[1].transform.position + new Vector3(-5, 3, 0), Camera.position);
+        Click(WarningMaker.warnings.riot);
+        Assert.Equal(bar.riotingCities[0].transform.position + new Vector3(-5, 3, 0), Camera.position);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
