@@ -37,6 +37,14 @@ public static partial class Host
                 // A slot for each kind of warning.
                 warnings.remapedIndexes = new WarningMaker.warnings[Enum.GetValues<WarningMaker.warnings>().Length];
                 break;
+            case GUI_Tycoon gui:
+                // The tooltip panel starts hidden until a tooltip shows it.
+                gui.tooltipGO.SetActive(false);
+                break;
+            case minimapScript minimap:
+                // A tree is a 2x2 block of forest green on the map.
+                minimap.colorsOfTrees = Enumerable.Repeat(new Color(0.1f, 0.4f, 0.1f), 4).ToArray();
+                break;
             case BuildingScript building:
                 // A building houses people: a city's population is the sum of its buildings'.
                 building.population = 10;

@@ -95,4 +95,119 @@ public class ScreenTests : HostRun
         Assert.Equal(bar.riotingCities[0].transform.position + new Vector3(-5, 3, 0), Camera.position);
         Assert.Empty(Engine.Exceptions);
     }
+
+    [Fact]
+    public void CityLabelsShowTheirCitiesAndShowMoreRevealsThePassengers()
+    {
+        NewGame(GameManager.Difficulty.easy);
+        var labels = GUI_Tycoon.instance.allcitiesData;
+        Assert.Equal(GameManager.instance.citiesRevealed, labels.Select(l => l.cityData));
+        DisplayCityData home = labels[0];
+        Assert.True(home.isActiveAndEnabled);
+        string shown = Run("dump");
+        Assert.Contains("DisplayCityData.nameText: Hometown", shown);
+        Assert.Contains("DisplayCityData.populationText: " + home.cityData.population, shown);
+        Assert.Contains("DisplayCityData.passangersText: " + (home.cityData.nextPassangerSorting - 1), shown);
+
+        Run("click:GUI_Tycoon.allcitiesData[0].showMore");
+        Assert.True(home.rollup.activeSelf);
+        int[] waiting = home.cityData.passangersSorted.Where(n => n > 0).OrderByDescending(n => n).ToArray();
+        Assert.Equal(waiting.Select(n => n.ToString()), home.rolledUpPassangerTexts.Take(waiting.Length).Select(t => t.text));
+        Assert.Equal(waiting.Length, home.rolledUpPassangerTypes.Take(6).Count(i => i.gameObject.activeSelf));
+        Run("click:GUI_Tycoon.allcitiesData[0].showMore");
+        Assert.False(home.rollup.activeSelf);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TooltipShowsAfterASecondUnlessTooltipsAreHidden()
+    {
+        NewGame(GameManager.Difficulty.easy, "toggle:GUI_Tycoon.hideTooltips=true", "enter:GameTextSync.chartsTT", "frames:30");
+        GameObject tooltip = GUI_Tycoon.instance.tooltipGO;
+        Assert.False(tooltip.activeSelf);
+        string shown = Run("frames:31", "dump");
+        Assert.True(tooltip.activeSelf);
+        Assert.Contains("GUI_Tycoon.toolTips: " + TextHolder.instance.openDataOverview, shown);
+        Run("exit:GameTextSync.chartsTT");
+        Assert.False(tooltip.activeSelf);
+
+        Run("toggle:GUI_Tycoon.hideTooltips=false", "enter:GameTextSync.chartsTT", "frames:61");
+        Assert.False(tooltip.activeSelf);
+    }
+
+    [Fact]
+    public void MinimapPaintsTreesShowsCityIconsAndZoomsWithinItsLimits()
+    {
+        NewGame(GameManager.Difficulty.easy);
+        minimapScript map = minimapScript.instance;
+        Vector3 tree = Engine.SceneObjects().First(g => g.name == "GameManager.ForrestBase(Clone)").transform.position;
+        Assert.Equal(map.colorsOfTrees[0], map.mapWorkspace.GetPixel((Mathf.FloorToInt(tree.z) + 256) * 2, 1023 - (Mathf.FloorToInt(tree.x) + 256) * 2));
+
+        MinimapCityScript[] icons = Object.FindObjectsOfType<MinimapCityScript>();
+        Assert.Equal(GameManager.instance.citiesRevealed.OrderBy(c => c.name), icons.Select(i => i.refCity).OrderBy(c => c.name));
+        MinimapCityScript icon = icons.First(i => i.refCity != GameManager.instance.citiesRevealed[0]);
+        Assert.Equal(GameManager.instance.ColorsOfCities[(int)icon.refCity.typeOfCity], icon.backGround.color);
+        Assert.Equal(icon.refCity.shortcut, icon.cityName.text);
+        icon.OnPointerClick(new UnityEngine.EventSystems.PointerEventData());
+        Assert.Equal(icon.refCity.transform.position + new Vector3(-5, 3, 0), Camera.position);
+
+        Run("key:PageUp");
+        Assert.Equal(1f + Engine.FrameTime, map.ZoomLevel, 4);
+        for (int i = 0; i < 40; i++) Run("key:PageUp");
+        Assert.Equal(map.MaxZoom, map.ZoomLevel);
+        for (int i = 0; i < 80; i++) Run("key:PageDown");
+        Assert.Equal(map.MinZoom, map.ZoomLevel);
+
+        Run("click:GUI_Tycoon.miniMap");
+        Assert.False(GUI_Tycoon.instance.minimapCanvas.activeSelf);
+        Run("click:GUI_Tycoon.miniMap");
+        Assert.True(GUI_Tycoon.instance.minimapCanvas.activeSelf);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void CameraMovesRotatesFasterWithShiftAndStaysInItsLimits()
+    {
+        NewGame(GameManager.Difficulty.easy);
+        Vector3 start = Camera.position;
+        System.IO.File.WriteAllText("/tmp/cam.txt", start + " " + MyMovementTycoon.builderInstance.isActiveAndEnabled + " " + MyMovementTycoon.builderInstance.hasNoFocus + " " + (MyMovementTycoon.builderInstance.gameObject.name) + " " + GUI_Tycoon.instance.activeMenu + " " + GUI_Tycoon.instance.currentMode);
+        Run("key:W");
+        System.IO.File.AppendAllText("/tmp/cam.txt", " after " + Camera.position);
+        float step = Camera.position.z - start.z;
+        Assert.True(step > 0f);
+        Assert.Equal(start.x, Camera.position.x, 4);
+        start = Camera.position;
+        Run("key:W+LeftShift");
+        Assert.Equal(5 * step, Camera.position.z - start.z, 4);
+        start = Camera.position;
+        Run("key:LeftArrow");
+        Assert.True(Camera.position.x < start.x);
+
+        float yaw = Camera.eulerAngles.y;
+        Run("key:E");
+        Assert.Equal(yaw + 1f, Camera.eulerAngles.y, 3);
+        Run("key:Q+LeftShift");
+        Assert.Equal(yaw - 1f, Camera.eulerAngles.y, 3);
+
+        Camera.position = new Vector3(199.9f, 34.99f, -199.9f);
+        Run("key:D+LeftShift+LeftAlt", "key:S+LeftShift");
+        Assert.Equal(new Vector3(200f, 35f, -200f), Camera.position);
+        Camera.position = new Vector3(0f, 0.65f, 0f);
+        Run("key:LeftControl");
+        Assert.Equal(0.605f, Camera.position.y, 4);
+    }
+
+    [Fact]
+    public void InvertMouseFromTheMenuReversesTheMouseRotation()
+    {
+        Start("toggle:Menu.invertMouseToggle=true", "click:Menu.NewGame", "click:Menu.play", "frames:60");
+        Vector3 angles = Camera.eulerAngles;
+        Run("mouse:960,540,1", "mouse:1000,600,1");
+        Assert.Equal(angles.x - 6f, Camera.eulerAngles.x, 3);
+        Assert.Equal(angles.y + 10f, Camera.eulerAngles.y, 3);
+
+        Start("toggle:Menu.invertMouseToggle=false", "click:Menu.NewGame", "click:Menu.play", "frames:60", "mouse:960,540,1", "mouse:1000,600,1");
+        Assert.Equal(angles.x + 6f, Camera.eulerAngles.x, 3);
+        Assert.Equal(angles.y - 10f + 360f, Camera.eulerAngles.y, 3);
+    }
 }
