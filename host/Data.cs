@@ -10,6 +10,26 @@ public static partial class Host
     {
         switch (script)
         {
+            case introCode intro:
+                // The menu's music starts when the intro ends.
+                intro.mainScreenAudio.enabled = false;
+                break;
+            case Menu menu:
+                // Only the main menu shows at the start; the other panels open from it.
+                foreach (GameObject panel in new[] { menu.Settings, menu.creditsParent, menu.htpParent, menu.newGameParent, menu.loadParent, menu.gameIsLoading })
+                    panel.SetActive(false);
+                // The generated map and the one custom map (see CustomMap below).
+                menu.mapSprites = Resize(menu.mapSprites, 2, "Menu.mapSprites");
+                break;
+            case LanguageChooser chooser:
+                // A slot for each of the eleven languages the chooser can offer, which opens from its button.
+                chooser.availableLanguages = Resize(chooser.availableLanguages, 11, "LanguageChooser.availableLanguages");
+                chooser.availableLanguagesImg = Resize(chooser.availableLanguagesImg, 11, "LanguageChooser.availableLanguagesImg");
+                chooser.availableLanguagesPrepared = new TextHolder.Language[11];
+                chooser.preparedLanguages = Enum.GetValues<TextHolder.Language>();
+                chooser.preparedLanguagesIcons = Resize(chooser.preparedLanguagesIcons, chooser.preparedLanguages.Length, "LanguageChooser.preparedLanguagesIcons");
+                chooser.parent.SetActive(false);
+                break;
             case GameManager gm:
                 // SpawnCities draws a name for each of the 48 cities and never the last one.
                 gm.names = Enumerable.Range(1, 49).Select(i => "City " + i).ToList();
@@ -20,10 +40,32 @@ public static partial class Host
                 // A colour for each city type: green, yellow, purple, red, gray, brown, blue.
                 gm.ColorsOfCities = new[] { new Color(0f, 0.6f, 0f), new Color(1f, 0.9f, 0f), new Color(0.5f, 0f, 0.5f), Color.red,
                     new Color(0.5f, 0.5f, 0.5f), new Color(0.55f, 0.3f, 0.1f), new Color(0f, 0.3f, 1f) };
-                // The home town stands in the scene, in the middle of the map's 7x7 grid.
                 // A colour for each product on the minimap's city icons.
                 gm.colorOfProducts = Enumerable.Repeat(Color.white, Enum.GetValues<GameManager.Resource>().Length).ToArray();
-                if (Engine.ActiveScene == 1) gm.basicTownHall = Engine.NewPlaceholder("GameManager.basicTownHall", false).AddComponent<CityScript>();
+                // The home town stands in the scene, in the middle of the map's 7x7 grid.
+                if (Engine.ActiveScene == 1) gm.basicTownHall = Town("GameManager.basicTownHall", Vector3.zero);
+                break;
+            case CustomMap map:
+                // One custom map, blank: its terrain picture and a holder of a few towns in a row,
+                // with the home town in the middle, as the generated map has it.
+                map.treeAndMountainMap = Resize(map.treeAndMountainMap, 1, "CustomMap.treeAndMountainMap");
+                map.allCities = Resize(map.allCities, 1, "CustomMap.allCities");
+                map.allCities[0].defaultCity = Town("cityHolder.defaultCity", Vector3.zero);
+                map.allCities[0].cities = Enumerable.Range(1, 6).Select(i => Town("cityHolder.cities[" + (i - 1) + "]", new Vector3(30 * i, 0, 0))).ToArray();
+                foreach (CityScript town in map.allCities[0].cities)
+                {
+                    town.transform.SetParent(map.allCities[0].transform, true);
+                    town.gameObject.SetActive(false);
+                }
+                map.allCities[0].gameObject.SetActive(false);
+                map.custNames = new[] { true };
+                map.customIgnoreMountains = new[] { false };
+                map.customColors = new[] { false };
+                break;
+            case GUI_Tycoon gui:
+                // The pause menu, its parts and the windows open only when asked.
+                foreach (GameObject panel in new[] { gui.menuParents, gui.background, gui.menuConfirmButtons, gui.menuSaveButtons, gui.savePart, gui.autosaveWarning, gui.tooltipGO, gui.newCityAnnouncement.gameObject })
+                    panel.SetActive(false);
                 break;
             case CityScript city:
                 // The town hall's height for each of the three city levels.
@@ -37,9 +79,9 @@ public static partial class Host
                 // A slot for each kind of warning.
                 warnings.remapedIndexes = new WarningMaker.warnings[Enum.GetValues<WarningMaker.warnings>().Length];
                 break;
-            case GUI_Tycoon gui:
-                // The tooltip panel starts hidden until a tooltip shows it.
-                gui.tooltipGO.SetActive(false);
+            case MyMovementTycoon mover:
+                // The camera follows nothing until the player picks a vehicle to follow.
+                mover.followThis = null;
                 break;
             case minimapScript minimap:
                 // A tree is a 2x2 block of forest green on the map.
@@ -55,4 +97,14 @@ public static partial class Host
                 break;
         }
     }
+
+    static CityScript Town(string name, Vector3 position)
+    {
+        CityScript town = Engine.NewPlaceholder(name, false).AddComponent<CityScript>();
+        town.transform.position = position;
+        return town;
+    }
+
+    static T[] Resize<T>(T[] array, int length, string name) where T : UnityEngine.Object =>
+        Enumerable.Range(0, length).Select(i => i < array.Length ? array[i] : (T)Blank(typeof(T), name + "[" + i + "]", name)).ToArray();
 }

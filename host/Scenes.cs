@@ -85,21 +85,17 @@ public static partial class Host
                 if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(HideInInspector))) yield return f;
     }
 
-    // A placeholder's own parts (its texts, buttons, images) are made as its children, so that a
-    // copy of it gets parts of its own.
-    static Transform under;
-
-    static void Fill(Component script, string owner, Transform parent = null)
+    static void Fill(Component script, string owner)
     {
-        Transform outer = under;
-        under = parent;
+        Component outer = filling;
+        filling = script;
         foreach (FieldInfo f in Fields(script.GetType()))
         {
             object value = f.GetValue(script);
             object filled = Value(f.FieldType, value, owner + "." + f.Name, f.Name);
             if (!ReferenceEquals(filled, value)) f.SetValue(script, filled);
         }
-        under = outer;
+        filling = outer;
         Data(script);
     }
 
@@ -143,6 +139,8 @@ public static partial class Host
         typeof(BusRow), typeof(cityRow), typeof(PlaneRow), typeof(RowTrain)
     };
     static int depth;
+    // The script being filled: the objects it holds are its children, as a panel holds its widgets.
+    static Component filling;
 
     // Arrays of the engine's objects, of the scene's widgets and of prefabs are filled with placeholders.
     static bool Placeheld(Type e, string field) =>
@@ -170,7 +168,7 @@ public static partial class Host
         Component named = sceneScripts.FirstOrDefault(s => s.GetType().Name.Equals(field, StringComparison.OrdinalIgnoreCase));
         if (t == typeof(GameObject) && named != null) return named.gameObject;
         GameObject go = Engine.NewPlaceholder(name, prefab);
-        if (under != null && !prefab) go.transform.SetParent(under, false);
+        if (!prefab && filling != null) go.transform.SetParent(filling.transform, false);
         depth++;
         UnityEngine.Object made = t == typeof(GameObject) ? go : go.AddComponent(t);
         depth--;

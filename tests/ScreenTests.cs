@@ -10,9 +10,15 @@ public class ScreenTests : HostRun
 
     void NewGame(GameManager.Difficulty difficulty, params string[] actions)
     {
-        Start();
+        Start("click:Menu.NewGame");
         while (GameManager.difficulty != difficulty) Run("click:Menu.Difficulty");
-        Run("click:Menu.NewGame", "click:Menu.play", "frames:60");
+        Play(actions);
+    }
+
+    // The home town's factory is announced at once; the player closes the announcement.
+    void Play(params string[] actions)
+    {
+        Run("click:Menu.play", "frames:1", "click:GUI_Tycoon.newCityClose", "frames:60");
         Run(actions);
     }
 
@@ -99,7 +105,8 @@ public class ScreenTests : HostRun
     [Fact]
     public void CityLabelsShowTheirCitiesAndShowMoreRevealsThePassengers()
     {
-        NewGame(GameManager.Difficulty.easy);
+        // Paused, so that the city doesn't grow between the label's update and the dump.
+        NewGame(GameManager.Difficulty.easy, "key:Space", "frames:1");
         var labels = GUI_Tycoon.instance.allcitiesData;
         Assert.Equal(GameManager.instance.citiesRevealed, labels.Select(l => l.cityData));
         DisplayCityData home = labels[0];
@@ -170,9 +177,7 @@ public class ScreenTests : HostRun
     {
         NewGame(GameManager.Difficulty.easy);
         Vector3 start = Camera.position;
-        System.IO.File.WriteAllText("/tmp/cam.txt", start + " " + MyMovementTycoon.builderInstance.isActiveAndEnabled + " " + MyMovementTycoon.builderInstance.hasNoFocus + " " + (MyMovementTycoon.builderInstance.gameObject.name) + " " + GUI_Tycoon.instance.activeMenu + " " + GUI_Tycoon.instance.currentMode);
         Run("key:W");
-        System.IO.File.AppendAllText("/tmp/cam.txt", " after " + Camera.position);
         float step = Camera.position.z - start.z;
         Assert.True(step > 0f);
         Assert.Equal(start.x, Camera.position.x, 4);
@@ -187,7 +192,7 @@ public class ScreenTests : HostRun
         Run("key:E");
         Assert.Equal(yaw + 1f, Camera.eulerAngles.y, 3);
         Run("key:Q+LeftShift");
-        Assert.Equal(yaw - 1f, Camera.eulerAngles.y, 3);
+        Assert.Equal((yaw + 359f) % 360f, Camera.eulerAngles.y, 3);
 
         Camera.position = new Vector3(199.9f, 34.99f, -199.9f);
         Run("key:D+LeftShift+LeftAlt", "key:S+LeftShift");
@@ -200,13 +205,15 @@ public class ScreenTests : HostRun
     [Fact]
     public void InvertMouseFromTheMenuReversesTheMouseRotation()
     {
-        Start("toggle:Menu.invertMouseToggle=true", "click:Menu.NewGame", "click:Menu.play", "frames:60");
+        Start("toggle:Menu.invertMouseToggle=true", "click:Menu.NewGame");
+        Play();
         Vector3 angles = Camera.eulerAngles;
         Run("mouse:960,540,1", "mouse:1000,600,1");
         Assert.Equal(angles.x - 6f, Camera.eulerAngles.x, 3);
         Assert.Equal(angles.y + 10f, Camera.eulerAngles.y, 3);
 
-        Start("toggle:Menu.invertMouseToggle=false", "click:Menu.NewGame", "click:Menu.play", "frames:60", "mouse:960,540,1", "mouse:1000,600,1");
+        Start("toggle:Menu.invertMouseToggle=false", "click:Menu.NewGame");
+        Play("mouse:960,540,1", "mouse:1000,600,1");
         Assert.Equal(angles.x + 6f, Camera.eulerAngles.x, 3);
         Assert.Equal(angles.y - 10f + 360f, Camera.eulerAngles.y, 3);
     }
