@@ -216,5 +216,74 @@ public class ScreenTests : HostRun
         Play("mouse:960,540,1", "mouse:1000,600,1");
         Assert.Equal(angles.x + 6f, Camera.eulerAngles.x, 3);
         Assert.Equal(angles.y - 10f + 360f, Camera.eulerAngles.y, 3);
+        // The pitch stays between 15 and 75 degrees.
+        Run("mouse:1000,1000,1");
+        Assert.Equal(75f, Camera.eulerAngles.x, 3);
+        Run("mouse:1000,0,1");
+        Assert.Equal(15f, Camera.eulerAngles.x, 3);
+    }
+
+    [Fact]
+    public void WarningSlotsStayPackedAndRiotsCycleOverTheCitiesStillRioting()
+    {
+        NewGame(GameManager.Difficulty.easy);
+        WarningMaker bar = WarningMaker.instance;
+        var cities = GameManager.instance.citiesRevealed;
+        bar.displayNewCity(cities[1]);
+        bar.displayNewCity(cities[0]);
+        foreach (CityScript c in cities) c.passangers = c.passangersapacity + 1;
+        Run("frames:1");
+        Assert.Equal(new[] { WarningMaker.warnings.factory, WarningMaker.warnings.newCity, WarningMaker.warnings.riot }, bar.remapedIndexes.Take(bar.lastactiveInedex));
+        Assert.Contains(cities[0].name, bar.hints[1].showText);
+
+        // The factory's slot is visited and freed: the later slots move down with their hints.
+        string riotHint = bar.hints[2].showText;
+        Run("click:WarningMaker.buttons[0]");
+        Assert.Equal(new[] { WarningMaker.warnings.newCity, WarningMaker.warnings.riot }, bar.remapedIndexes.Take(bar.lastactiveInedex));
+        Assert.Equal(riotHint, bar.hints[1].showText);
+        Assert.False(bar.images[2].gameObject.activeSelf);
+
+        // The second rioting city calms down while it is the next one to visit.
+        Run("click:WarningMaker.buttons[1]");
+        CityScript calm = bar.riotingCities[1], still = bar.riotingCities[0];
+        calm.passangers = 0;
+        Run("frames:1");
+        Assert.Equal(new[] { still }, bar.riotingCities);
+        Assert.Contains(still.name, bar.hints[1].showText);
+        Run("click:WarningMaker.buttons[1]");
+        Assert.Equal(still.transform.position + new Vector3(-5, 3, 0), Camera.position);
+        still.passangers = 0;
+        Run("frames:1");
+        Assert.Equal(new[] { WarningMaker.warnings.newCity }, bar.remapedIndexes.Take(bar.lastactiveInedex));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void CityListScrollsOnceItHoldsMoreThanAPageOfRows()
+    {
+        NewGame(GameManager.Difficulty.easy, "toggle:GUI_Tycoon.donotShowPopups=true");
+        for (int i = 0; i < 11; i++)
+        {
+            GameManager.instance.revealCity();
+            Run("frames:1");
+        }
+        Run("key:Tab", "frames:1", "click:dataDisplay.citiesBtn");
+        Assert.Equal(13, Window.cities.Count);
+        Assert.Equal(12f / 13f, Window.scrollbarCities.size, 4);
+        GameManager.instance.revealCity();
+        Run("frames:70");
+        Assert.Equal(14, Window.cities.Count);
+        Assert.Equal(12f / 14f, Window.scrollbarCities.size, 4);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TooltipShowsAtOnceWhenPausedAndNotOverTheMenu()
+    {
+        NewGame(GameManager.Difficulty.easy, "toggle:GUI_Tycoon.hideTooltips=true", "key:Space", "enter:GameTextSync.moneyTT");
+        Assert.True(GUI_Tycoon.instance.tooltipGO.activeSelf);
+        Assert.Equal(TextHolder.instance.moneyHint, GUI_Tycoon.instance.toolTips.text);
+        Run("exit:GameTextSync.moneyTT", "click:GUI_Tycoon.menuButton", "enter:GameTextSync.moneyTT", "frames:61");
+        Assert.False(GUI_Tycoon.instance.tooltipGO.activeSelf);
     }
 }
