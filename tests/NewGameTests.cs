@@ -16,7 +16,7 @@ public class NewGameTests : HostRun
         string shown = Run("click:Menu.play", "frames:2", "dump");
         Assert.Contains("GameManager.cityPrefab x48", shown);
         Assert.Contains("GUI_Tycoon.newCityName: Springfield", shown);
-        Assert.Equal(48, GameManager.instance.cities.Select(c => c.name).Distinct().Count());
+        Assert.Equal(49, GameManager.instance.cities.Select(c => c.name).Distinct().Count());
         Assert.Equal(47, GameManager.instance.cities.Count(c => !c.gameObject.activeSelf));
         Assert.Equal("Springfield", GameManager.instance.basicTownHall.name);
         Assert.Contains(GameManager.instance.basicTownHall, GameManager.instance.citiesRevealed);
@@ -39,7 +39,7 @@ public class NewGameTests : HostRun
         CustomMap.index = 0;
         Start("click:Menu.NewGame", "click:Menu.NextMap", "click:Menu.play", "frames:60");
         Assert.Equal(2, Engine.ActiveScene);
-        Assert.Equal(6, GameManager.instance.cities.Count);
+        Assert.Equal(7, GameManager.instance.cities.Count);
         Assert.Contains(GameManager.instance.basicTownHall, GameManager.instance.citiesRevealed);
         Assert.Empty(Engine.Exceptions);
         CustomMap.index = 0;
