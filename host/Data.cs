@@ -43,6 +43,8 @@ public static partial class Host
                 // A colour for each city type: green, yellow, purple, red, gray, brown, blue.
                 gm.ColorsOfCities = new[] { new Color(0f, 0.6f, 0f), new Color(1f, 0.9f, 0f), new Color(0.5f, 0f, 0.5f), Color.red,
                     new Color(0.5f, 0.5f, 0.5f), new Color(0.55f, 0.3f, 0.1f), new Color(0f, 0.3f, 1f) };
+                // A colour for each product on the minimap's city icons.
+                gm.colorOfProducts = Enumerable.Repeat(Color.white, Enum.GetValues<GameManager.Resource>().Length).ToArray();
                 // Each building prefab is of its list's type and knows its index there, by which a save names it.
                 foreach (var (list, kind) in new[] { (gm.houses, BuildingScript.type.house), (gm.apartmens, BuildingScript.type.apartment),
                     (gm.scycrapers, BuildingScript.type.skyscraper), (gm.hirises, BuildingScript.type.hirise) })
@@ -81,10 +83,22 @@ public static partial class Host
             case CityScript city:
                 // The town hall's height for each of the three city levels.
                 city.townHallHeight = new float[3];
+                // A city carries its icon on the minimap's middle layer.
+                var icon = city.gameObject.AddComponent<MinimapIconHolder>();
+                icon.city = city;
+                icon.Layerpriority = MinimapIconHolder.priority.Medium;
                 break;
             case WarningMaker warnings:
                 // A slot for each kind of warning.
                 warnings.remapedIndexes = new WarningMaker.warnings[Enum.GetValues<WarningMaker.warnings>().Length];
+                break;
+            case MyMovementTycoon mover:
+                // The camera follows nothing until the player picks a vehicle to follow.
+                mover.followThis = null;
+                break;
+            case minimapScript minimap:
+                // A tree is a 2x2 block of forest green on the map.
+                minimap.colorsOfTrees = Enumerable.Repeat(new Color(0.1f, 0.4f, 0.1f), 4).ToArray();
                 break;
             case BuildingScript building:
                 // A building houses people: a city's population is the sum of its buildings'.

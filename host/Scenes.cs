@@ -40,9 +40,9 @@ public static partial class Host
         "apartmens busStop cityPrefab clouds curve depot explosion extraSmallCurve extraSmallCurveI extraSmallCurveIRot extraSmallCurveRot " +
         "factory fullPrefab hirises houses imageOnMinimap junctionSwitchesCasual junctionSwitchesCurve junctionSwitchesCurveRot " +
         "junctionSwitchesDiagonal junctionSwitchesSmallCurveA junctionSwitchesSmallCurveB junctionSwitchesSmallCurveRotA junctionSwitchesSmallCurveRotB " +
-        "mountainPrefabs plane1 plane2 prefab railRampPrefab railSteelPrefab railStonePrefab railTunelPrefab regularCarPrefabs roadPrefab " +
+        "mountainPrefabs plane1 plane2 planeRow prefab railRampPrefab railSteelPrefab railStonePrefab railTunelPrefab regularCarPrefabs roadPrefab " +
         "roadRampPrefab roadSteelPrefab roadStonePrefab scycrapers selectedPrefab shortDoublePrefab shortPrefab smallCurve smallCurveI " +
-        "smallCurveIRot smallCurveRot straightDiagonal truckA truckB truckC warehouse").Split(' '));
+        "smallCurveIRot smallCurveRot straightDiagonal trainRow truckA truckB truckC warehouse").Split(' '));
 
     static readonly Dictionary<Type, Type> Concrete = new Dictionary<Type, Type>
     {
@@ -61,6 +61,15 @@ public static partial class Host
         sceneScripts = scripts.Select(t => new GameObject(t.Name).AddComponent<RectTransform>().gameObject.AddComponent(t)).ToList();
         foreach (Component panel in sceneScripts.Where(s => Panels.Contains(s.GetType()))) panel.gameObject.SetActive(false);
         if (TextHolder.instance) sceneScripts.Add(TextHolder.instance);
+        if (index > 0)
+        {
+            // The player's camera is the object that MyMovementTycoon moves; it starts above the
+            // home town, looking down at it.
+            Component mover = sceneScripts.First(s => s is MyMovementTycoon);
+            mover.transform.position = new Vector3(0f, 10f, -10f);
+            mover.transform.eulerAngles = new Vector3(45f, 0f, 0f);
+            sceneScripts.Add(mover.gameObject.AddComponent<Camera>());
+        }
         madePrefabs.Clear();
         foreach (Component script in sceneScripts.ToList()) Fill(script);
     }
@@ -127,7 +136,7 @@ public static partial class Host
         typeof(CityScript), typeof(VehicleScript), typeof(AirPlane), typeof(airship), typeof(TrainScript), typeof(BusScript), typeof(TruckScript),
         typeof(npcCar), typeof(Station), typeof(BusStation), typeof(TruckDepot), typeof(AirPort), typeof(AirshipDockyard), typeof(WareHouse),
         typeof(Factory), typeof(railScript_Tycoon), typeof(RoadScript), typeof(CustomMap), typeof(TerrainPlasticer), typeof(TesterScript), typeof(BuildingScript),
-        typeof(BridgeScript), typeof(TunnelScript)
+        typeof(BridgeScript), typeof(TunnelScript), typeof(BusRow), typeof(cityRow), typeof(PlaneRow), typeof(RowTrain)
     };
     static int depth;
     // The script being filled: the objects it holds are its children, as a panel holds its widgets.
@@ -147,6 +156,7 @@ public static partial class Host
             asset.name = name;
             return asset;
         }
+        if (t == typeof(Camera) && sceneScripts.FirstOrDefault(s => s is Camera) is Component camera) return camera;
         if (!prefab && t.Assembly == typeof(GameManager).Assembly)
         {
             Component own = sceneScripts.FirstOrDefault(s => t.IsInstanceOfType(s));
