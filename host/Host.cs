@@ -125,9 +125,10 @@ public static partial class Host
         sb.AppendLine("scene: " + Engine.ActiveScene);
         sb.AppendLine("money: " + GameManager.money);
         sb.AppendLine(FormattableString.Invariant($"time: {Time.time:0.00} s, speed {Time.timeScale}"));
-        // The panels and scripts that show: objects with nothing but their place, and the scene's scripts.
+        // The panels and scripts that show: the scene's scripts, and the plain objects they hold.
         sb.AppendLine("shown: " + string.Join(", ", Engine.SceneObjects()
-            .Where(g => g.activeInHierarchy && (g.GetComponents<Component>().Length == 1 || sceneScripts.Any(s => s.gameObject == g)) && !g.name.Contains("(Clone)"))
+            .Where(g => g.activeInHierarchy && (g.GetComponents<Component>().Length == 1 || sceneScripts.Any(s => s.gameObject == g))
+                && !g.name.EndsWith("(Clone)") && (g.transform.parent == null || sceneScripts.Any(s => s.transform == g.transform.parent)))
             .Select(g => g.name)));
         // What the game made from its prefabs, by prefab: how many, and how many of them show.
         sb.AppendLine("made: " + string.Join(", ", Engine.SceneObjects().Where(g => g.name.EndsWith("(Clone)"))
