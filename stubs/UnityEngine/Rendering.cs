@@ -17,12 +17,6 @@ namespace UnityEngine
         public Material material { get => m_Material; set => m_Material = value; }
 
         public void SetPropertyBlock(MaterialPropertyBlock properties) => m_PropertyBlock = properties;
-
-        public void GetPropertyBlock(MaterialPropertyBlock dest)
-        {
-            dest.Clear();
-            if (m_PropertyBlock != null) dest.CopyFrom(m_PropertyBlock);
-        }
     }
 
     public class MeshRenderer : Renderer { }
@@ -41,12 +35,11 @@ namespace UnityEngine
     public class Material : Object
     {
         [SerializeField] private Color m_Color = Color.white;
-        private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
 
         public Color color { get => m_Color; set => m_Color = value; }
 
-        public float GetFloat(string name) => floats.TryGetValue(name, out float v) ? v : 0f;
-        public void SetFloat(string name, float value) => floats[name] = value;
+        // Blank materials have no shader, so no property holds a value.
+        public float GetFloat(string name) => 0f;
     }
 
     public sealed class MaterialPropertyBlock
@@ -54,13 +47,6 @@ namespace UnityEngine
         private readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
 
         public void SetColor(string name, Color value) => colors[name] = value;
-        public Color GetColor(string name) => colors.TryGetValue(name, out Color c) ? c : Color.clear;
-        public void Clear() => colors.Clear();
-
-        internal void CopyFrom(MaterialPropertyBlock other)
-        {
-            foreach (var pair in other.colors) colors[pair.Key] = pair.Value;
-        }
     }
 
     public class Texture : Object

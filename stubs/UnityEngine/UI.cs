@@ -175,12 +175,5 @@ namespace UnityEngine.UI
 
         public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-
-        // Editing ends when the field loses focus: the host sets text, then calls this to fire onEndEdit.
-        public void DeactivateInputField()
-        {
-            if (!IsActive() || !IsInteractable()) return;
-            m_OnEndEdit.Invoke(m_Text);
-        }
     }
 }
