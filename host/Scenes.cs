@@ -95,8 +95,8 @@ public static partial class Host
             object filled = Value(f.FieldType, value, script.GetType().Name + "." + f.Name, f.Name);
             if (!ReferenceEquals(filled, value)) f.SetValue(script, filled);
         }
-        filling = outer;
         Data(script);
+        filling = outer;
     }
 
     // What a scene would hold in a field of this type: Unity leaves no serialized field null.
