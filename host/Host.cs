@@ -66,28 +66,31 @@ public static partial class Host
                 Frames(1);
                 break;
             case "click":
-                ((IPointerClickHandler)Find(target)).OnPointerClick(new PointerEventData());
+                Event(() => ((IPointerClickHandler)Find(target)).OnPointerClick(new PointerEventData()));
                 Frames(1);
                 break;
             case "type":
-                var field = (InputField)Find(target);
-                field.text = value;
-                field.onEndEdit.Invoke(value);
+                Event(() =>
+                {
+                    var field = (InputField)Find(target);
+                    field.text = value;
+                    field.onEndEdit.Invoke(value);
+                });
                 Frames(1);
                 break;
             case "slide":
-                ((Slider)Find(target)).value = float.Parse(value, CultureInfo.InvariantCulture);
+                Event(() => ((Slider)Find(target)).value = float.Parse(value, CultureInfo.InvariantCulture));
                 Frames(1);
                 break;
             case "toggle":
-                ((Toggle)Find(target)).isOn = bool.Parse(value);
+                Event(() => ((Toggle)Find(target)).isOn = bool.Parse(value));
                 Frames(1);
                 break;
             case "enter":
-                ((IPointerEnterHandler)Find(target)).OnPointerEnter(new PointerEventData());
+                Event(() => ((IPointerEnterHandler)Find(target)).OnPointerEnter(new PointerEventData()));
                 break;
             case "exit":
-                ((IPointerExitHandler)Find(target)).OnPointerExit(new PointerEventData());
+                Event(() => ((IPointerExitHandler)Find(target)).OnPointerExit(new PointerEventData()));
                 break;
             case "dump":
                 return Dump();
@@ -95,6 +98,13 @@ public static partial class Host
                 throw new ArgumentException("unknown action: " + action);
         }
         return "";
+    }
+
+    // An input event: what its handlers throw is logged, as Unity's event system logs it.
+    static void Event(Action handle)
+    {
+        try { handle(); }
+        catch (Exception e) { Debug.LogException(e); }
     }
 
     public static void Frames(int n)
