@@ -50,11 +50,7 @@ namespace UnityEngine
 
         public static IEnumerable<GameObject> SceneObjects() => all.Where(g => Object.Alive(g) && !IsAsset(g)).ToList();
 
-        public static GameObject NewPlaceholder(string name, bool asset)
-        {
-            var go = new GameObject(name) { placeholder = true, asset = asset };
-            return go;
-        }
+        public static GameObject NewPlaceholder(string name, bool asset) => new GameObject(name) { placeholder = true, asset = asset };
 
         public static bool IsAsset(GameObject go) => go.transform.root.gameObject.asset;
 
