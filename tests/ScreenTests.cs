@@ -11,6 +11,8 @@ public class ScreenTests : HostRun
     void NewGame(GameManager.Difficulty difficulty, params string[] actions)
     {
         Start("click:Menu.NewGame");
+        // The same world on every run, whichever tests ran before.
+        GameManager.seed = 1;
         while (GameManager.difficulty != difficulty) Run("click:Menu.Difficulty");
         Play(actions);
     }
