@@ -51,6 +51,12 @@ public static partial class Host
                     for (int i = 0; i < list.Count; i++) { list[i].buildingType = kind; list[i].prefabIndex = i; }
                 // The home town stands in the scene, in the middle of the map's 7x7 grid. It is revealed from the start and
                 // is the first of the cities, whose index a save keeps: 49 with the 48 that SpawnCities adds, one seed each.
+                // The build previews show only in build mode; the airship dockyard's preview looks for a site for airships.
+                foreach (GameObject preview in new[] { gm.TrainStationPreview, gm.busStopPrev, gm.depotPreview, gm.airportPrev, gm.airshipDocksPreview,
+                    gm.railTunelPreview, gm.roadTunelPreview, gm.railSteelPrev, gm.railStonePrev, gm.railRampPrev, gm.roadSteelPrev, gm.roadStonePrev,
+                    gm.roadRampPrev, gm.SingleRailPrev, gm.SingleRailDiagonalPrev, gm.treesPreview, gm.roadPrev, gm.CrossPreview, gm.CrossPreviewGray })
+                    preview.SetActive(false);
+                gm.airshipDocksPreview.GetComponent<PlaneStation>().airships = true;
                 if (Engine.ActiveScene == 1)
                 {
                     gm.basicTownHall = Town("GameManager.basicTownHall", Vector3.zero);
@@ -107,6 +113,15 @@ public static partial class Host
             case RoadScript road:
                 // A road serves a truck depot only once one is built by it (GameManager's depot prefab shares the name).
                 road.depot = null;
+                break;
+            case railScript_Tycoon rail:
+                // A rail leads through a tunnel only once the tunnel sets it (TunnelScript).
+                rail.tunnel = null;
+                break;
+            case TrainScript train:
+                // A locomotive's prefab holds its tender, its first wagon; the player adds the others.
+                foreach (VagoonScript extra in train.vagons.Skip(1)) UnityEngine.Object.DestroyImmediate(extra.gameObject);
+                train.vagons.RemoveRange(1, train.vagons.Count - 1);
                 break;
             case TesterScript quarter:
                 // A quarter has four building lots.

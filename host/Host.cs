@@ -17,7 +17,7 @@ public static partial class Host
     {
         if (args.Length == 0)
         {
-            Console.WriteLine("usage: host DATA_FOLDER [frames:N] [click:Script.field] [type:Script.field=TEXT] [slide:Script.field=V] [toggle:Script.field=true|false] [key:KeyCode[+KeyCode]] [mouse:X,Y[,B]] [dump] ...");
+            Console.WriteLine("usage: host DATA_FOLDER [frames:N] [click:Script.field] [type:Script.field=TEXT] [slide:Script.field=V] [toggle:Script.field=true|false] [key:KeyCode[+KeyCode]] [mouse:X,Y[,B]] [point:NAME[,B]] [dump] ...");
             return 2;
         }
         Start(args[0]);
@@ -92,6 +92,13 @@ public static partial class Host
             case "exit":
                 Event(() => ((IPointerExitHandler)Find(target)).OnPointerExit(new PointerEventData()));
                 break;
+            case "point":
+                // "NAME" puts the pointer on that object, "NAME,B" with button B held for one frame, "" takes it off.
+                string[] nb = arg.Split(',');
+                Engine.Point(nb[0].Length == 0 ? null : Pointed(nb[0]));
+                if (nb.Length > 1) Input.mouseHeld[int.Parse(nb[1])] = Input.mouseDown[int.Parse(nb[1])] = true;
+                Frames(1);
+                break;
             case "dump":
                 return Dump();
             default:
@@ -126,6 +133,18 @@ public static partial class Host
         return value;
     }
 
+    // "Prefab.field[i]": the i-th object that the game made from that prefab, as `made:` counts them; else a scene object.
+    static GameObject Pointed(string name)
+    {
+        string made = name.Split('[')[0];
+        int i = name.Contains('[') ? int.Parse(name.Split('[', ']')[1]) : 0;
+        GameObject[] clones = Engine.SceneObjects().Where(g => MadeFrom(g) == made).ToArray();
+        return clones.Length > 0 ? clones[i] : Find(name) is Component c ? c.gameObject : (GameObject)Find(name);
+    }
+
+    static string MadeFrom(GameObject g) =>
+        g.name.EndsWith("(Clone)") ? System.Text.RegularExpressions.Regex.Replace(g.name, @"(\[\d+\])?\(Clone\)$", "") : null;
+
     public static Component Script(string typeName) =>
         Engine.SceneObjects().SelectMany(g => g.GetComponents<MonoBehaviour>()).First(c => c.GetType().Name == typeName);
 
@@ -141,8 +160,7 @@ public static partial class Host
                 && !g.name.EndsWith("(Clone)") && (g.transform.parent == null || sceneScripts.Any(s => s.transform == g.transform.parent)))
             .Select(g => g.name)));
         // What the game made from its prefabs, by prefab: how many, and how many of them show.
-        sb.AppendLine("made: " + string.Join(", ", Engine.SceneObjects().Where(g => g.name.EndsWith("(Clone)"))
-            .GroupBy(g => System.Text.RegularExpressions.Regex.Replace(g.name, @"(\[\d+\])?\(Clone\)$", ""))
+        sb.AppendLine("made: " + string.Join(", ", Engine.SceneObjects().Where(g => MadeFrom(g) != null).GroupBy(MadeFrom)
             .Select(k => k.Key + " x" + k.Count() + " (" + k.Count(g => g.activeInHierarchy) + " shown)")));
         foreach (GameObject go in Engine.SceneObjects())
             if (go.activeInHierarchy)

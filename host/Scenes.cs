@@ -42,7 +42,37 @@ public static partial class Host
         "junctionSwitchesDiagonal junctionSwitchesSmallCurveA junctionSwitchesSmallCurveB junctionSwitchesSmallCurveRotA junctionSwitchesSmallCurveRotB " +
         "mountainPrefabs plane1 plane2 planeRow prefab railRampPrefab railSteelPrefab railStonePrefab railTunelPrefab regularCarPrefabs roadPrefab " +
         "roadRampPrefab roadSteelPrefab roadStonePrefab scycrapers selectedPrefab shortDoublePrefab shortPrefab smallCurve smallCurveI " +
-        "smallCurveIRot smallCurveRot straightDiagonal trainRow truckA truckB truckC warehouse").Split(' '));
+        "smallCurveIRot smallCurveRot straightDiagonal trainRow truckA truckB truckC warehouse bricksFactory woodFactory petrolFactory " +
+        "containerFactory weirdFactory particle").Split(' '));
+
+    // Fields that share a prefab's name but hold the scene's own objects: a city's airfield, the panels' buttons, a
+    // preview's models.
+    static readonly HashSet<string> NotPrefabs = new HashSet<string>(("CityScript.airport BusStationPreview.BusA BusStationPreview.BusB " +
+        "BusStationPreview.BusC TruckDepotCanvas.BusA TruckDepotCanvas.BusB TruckDepotCanvas.BusC PreviewDiagonalRails.smallCurve " +
+        "PreviewDiagonalRails.straightDiagonal previewStraightRails.straightDiagonal").Split(' '));
+
+    // The project's scripts that a prefab or a preview holds from the start, read from what the code asks its clones
+    // for and from what their own Start or Update must do once they are placed.
+    static readonly Dictionary<string, Type[]> Holds = new (string fields, Type script)[]
+    {
+        ("SingleRail SingleRailDiagonal", typeof(railScript_Tycoon)), ("railTunelPrefab roadTunelPrefab", typeof(TunnelScript)),
+        ("railSteelPrefab railStonePrefab railRampPrefab roadSteelPrefab roadStonePrefab roadRampPrefab", typeof(BridgeScript)),
+        ("junctionSwitchesCasual junctionSwitchesDiagonal junctionSwitchesCurve junctionSwitchesCurveRot junctionSwitchesSmallCurveA " +
+            "junctionSwitchesSmallCurveRotA junctionSwitchesSmallCurveB junctionSwitchesSmallCurveRotB", typeof(railSwitch)),
+        ("roadPrefab", typeof(RoadScript)), ("TrainStation", typeof(StationScript)), ("busStop", typeof(BusStation)),
+        ("depot", typeof(TruckDepot)), ("airport", typeof(AirPort)), ("airshipDocksPrefab", typeof(AirshipDockyard)),
+        ("LocoA LocoB LocoC LocoD", typeof(TrainScript)), ("VagoonPeople VagoonPeople2 VagoonResource", typeof(VagoonScript)),
+        ("BusA BusB BusC", typeof(BusScript)), ("truckA truckB truckC", typeof(TruckScript)), ("regularCarPrefabs", typeof(npcCar)),
+        ("plane1 plane2", typeof(AirPlane)), ("airshipPrefab", typeof(airship)), ("explosion ExplosionCars", typeof(Explosion)),
+        ("particle", typeof(MyParticle)), ("Quarter", typeof(TesterScript)), ("warehouse", typeof(WareHouse)),
+        ("bricksFactory woodFactory petrolFactory containerFactory weirdFactory", typeof(Factory)), ("ForrestBase", typeof(Forrest)),
+        ("TrainStationPreview", typeof(TRainStationPreview)), ("busStopPrev", typeof(BusStationPreviewScript)),
+        ("depotPreview", typeof(DepotScriptPreview)), ("airportPrev airshipDocksPreview", typeof(PlaneStation)),
+        ("railTunelPreview roadTunelPreview", typeof(TunnelPreview)),
+        ("railSteelPrev railStonePrev railRampPrev roadSteelPrev roadStonePrev roadRampPrev", typeof(BridgePreview)),
+        ("SingleRailPrev", typeof(previewStraightRails)), ("SingleRailDiagonalPrev", typeof(PreviewDiagonalRails)),
+        ("treesPreview", typeof(buildTreePreview))
+    }.SelectMany(h => h.fields.Split(' ').Select(f => (f, h.script))).GroupBy(h => h.f).ToDictionary(g => g.Key, g => g.Select(h => h.script).ToArray());
 
     static readonly Dictionary<Type, Type> Concrete = new Dictionary<Type, Type>
     {
@@ -109,7 +139,7 @@ public static partial class Host
         if (t.IsArray)
         {
             Type e = t.GetElementType();
-            int n = Placeheld(e, field) ? 8 : 0;
+            int n = Placeheld(e, name) ? 8 : 0;
             Array a = Array.CreateInstance(e, n);
             for (int i = 0; i < n; i++) a.SetValue(Blank(e, name + "[" + i + "]", field), i);
             return a;
@@ -118,7 +148,7 @@ public static partial class Host
         {
             Type e = t.GetGenericArguments()[0];
             var list = (IList)Activator.CreateInstance(t);
-            if (Placeheld(e, field))
+            if (Placeheld(e, name))
                 for (int i = 0; i < 8; i++) list.Add(Blank(e, name + "[" + i + "]", field));
             return list;
         }
@@ -127,7 +157,12 @@ public static partial class Host
         return null;
     }
 
-    static bool IsPrefab(string field) => Prefabs.Contains(field) || field.Contains("prefab") || field.Contains("Prefab");
+    // "Script.field" or "Script.field[i]": whether that field holds a prefab.
+    static bool IsPrefab(string name)
+    {
+        string path = name.Split('[')[0], field = path.Substring(path.LastIndexOf('.') + 1);
+        return !NotPrefabs.Contains(path) && (Prefabs.Contains(field) || field.Contains("prefab") || field.Contains("Prefab"));
+    }
 
     // The objects that the game makes and picks as it runs: a field of their type is the scene's own
     // object, or else empty until the game sets it.
@@ -136,20 +171,20 @@ public static partial class Host
         typeof(CityScript), typeof(VehicleScript), typeof(AirPlane), typeof(airship), typeof(TrainScript), typeof(BusScript), typeof(TruckScript),
         typeof(npcCar), typeof(Station), typeof(BusStation), typeof(TruckDepot), typeof(AirPort), typeof(AirshipDockyard), typeof(WareHouse),
         typeof(Factory), typeof(railScript_Tycoon), typeof(RoadScript), typeof(CustomMap), typeof(TerrainPlasticer), typeof(TesterScript), typeof(BuildingScript),
-        typeof(BridgeScript), typeof(TunnelScript), typeof(BusRow), typeof(cityRow), typeof(PlaneRow), typeof(RowTrain)
+        typeof(BridgeScript), typeof(TunnelScript), typeof(RailJunction), typeof(BusRow), typeof(cityRow), typeof(PlaneRow), typeof(RowTrain)
     };
     static int depth;
     // The script being filled: the objects it holds are its children, as a panel holds its widgets.
     static Component filling;
 
     // Arrays of the engine's objects, of the scene's widgets and of prefabs are filled with placeholders.
-    static bool Placeheld(Type e, string field) =>
-        typeof(UnityEngine.Object).IsAssignableFrom(e) && (IsPrefab(field) || !Runtime.Any(r => r.IsAssignableFrom(e)));
+    static bool Placeheld(Type e, string name) =>
+        typeof(UnityEngine.Object).IsAssignableFrom(e) && (IsPrefab(name) || !Runtime.Any(r => r.IsAssignableFrom(e)));
 
     static UnityEngine.Object Blank(Type t, string name, string field)
     {
         if (Concrete.TryGetValue(t, out Type c)) t = c;
-        bool prefab = IsPrefab(field);
+        bool prefab = IsPrefab(name);
         if (!typeof(Component).IsAssignableFrom(t) && t != typeof(GameObject))
         {
             var asset = (UnityEngine.Object)Activator.CreateInstance(t, true);
@@ -170,7 +205,8 @@ public static partial class Host
         GameObject go = Engine.NewPlaceholder(name, prefab);
         if (!prefab && filling != null) go.transform.SetParent(filling.transform, false);
         depth++;
-        UnityEngine.Object made = t == typeof(GameObject) ? go : go.AddComponent(t);
+        if (Holds.TryGetValue(field, out Type[] holds)) foreach (Type script in holds) go.AddComponent(script);
+        UnityEngine.Object made = t == typeof(GameObject) ? go : go.GetComponent(t);
         depth--;
         if (prefab) madePrefabs[key] = made;
         return made;

@@ -23,6 +23,8 @@ namespace UnityEngine
         static int? pendingScene;
         static AsyncOperation pendingOperation;
         static float fixedTime;
+        // The object under the pointer: with no colliders here, the host names it instead of casting a ray.
+        static GameObject pointed, entered;
 
         // The host builds scene n: it makes the scene's objects, which wake up once it returns.
         public static Action<int> SceneBuilder;
@@ -41,6 +43,7 @@ namespace UnityEngine
             routines.Clear();
             invokes.Clear();
             Exceptions.Clear();
+            pointed = entered = null;
             pendingScene = null;
             ActiveScene = -1;
             QuitRequested = false;
@@ -61,6 +64,8 @@ namespace UnityEngine
         }
 
         internal static void Register(GameObject go) => all.Add(go);
+
+        public static void Point(GameObject go) => pointed = go;
 
         public static void LoadScene(int index)
         {
@@ -95,6 +100,7 @@ namespace UnityEngine
                     mb.started = true;
                     Send(mb, "Start");
                 }
+            PointerMessages();
             Run(frame, "Update");
             foreach (var inv in invokes.Where(i => i.at <= Time.time).ToList())
             {
@@ -118,6 +124,26 @@ namespace UnityEngine
                 LoadScene(next);
                 pendingOperation.isDone = true;
             }
+        }
+
+        // As Unity does before Update: OnMouseExit to the object the pointer left, OnMouseEnter to the one it
+        // came onto, then OnMouseOver to the one it is over.
+        static void PointerMessages()
+        {
+            if (!Object.Alive(pointed) || !pointed.activeInHierarchy) pointed = null;
+            if (entered != pointed)
+            {
+                if (Object.Alive(entered)) SendAll(entered, "OnMouseExit");
+                entered = pointed;
+                if (entered != null) SendAll(entered, "OnMouseEnter");
+            }
+            if (entered != null) SendAll(entered, "OnMouseOver");
+        }
+
+        static void SendAll(GameObject go, string message)
+        {
+            foreach (MonoBehaviour mb in go.components.OfType<MonoBehaviour>().ToList())
+                if (Object.Alive(mb) && mb.isActiveAndEnabled) Send(mb, message);
         }
 
         // The scripts that take part in this frame: those whose class has a frame message, live and active.

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine's physics types: colliders and bodies hold their state; with no geometry, no query ever hits.
+// Stand-in for the Unity engine's physics types: colliders and bodies hold their state. There is no geometry but the
+// terrain, the flat plane y = 0 on layer 8: a ray on that layer hits it; every other query answers none.
 namespace UnityEngine
 {
     public class Collider : Component
@@ -42,17 +43,19 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
 
+        public const int TerrainLayer = 8;
+
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
             hitInfo = default;
-            return false;
+            float distance = ray.direction.y < 0f ? -ray.origin.y / ray.direction.y : -1f;
+            if ((layerMask & (1 << TerrainLayer)) == 0 || distance < 0f || distance > maxDistance) return false;
+            hitInfo = new RaycastHit { point = ray.GetPoint(distance), normal = Vector3.up, distance = distance };
+            return true;
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            hitInfo = default;
-            return false;
-        }
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+            Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
 
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => new RaycastHit[0];
 
