@@ -51,6 +51,9 @@ public static partial class Host
                     for (int i = 0; i < list.Count; i++) { list[i].buildingType = kind; list[i].prefabIndex = i; }
                 // The home town stands in the scene, in the middle of the map's 7x7 grid. It is revealed from the start and
                 // is the first of the cities, whose index a save keeps: 49 with the 48 that SpawnCities adds, one seed each.
+                // How far from a town's centre its stations may stand, by the town's level: a step past the town's reach at
+                // that level (maxCityDistance1..3); an airfield stands past level 2's reach and within 14 (PlaneStation).
+                gm.stationDistances = new[] { 0, gm.maxCityDistance1 + 1, gm.maxCityDistance2 + 1, gm.maxCityDistance3 + 1, 14 };
                 // The build previews show only in build mode; the airship dockyard's preview looks for a site for airships.
                 foreach (GameObject preview in new[] { gm.TrainStationPreview, gm.busStopPrev, gm.depotPreview, gm.airportPrev, gm.airshipDocksPreview,
                     gm.railTunelPreview, gm.roadTunelPreview, gm.railSteelPrev, gm.railStonePrev, gm.railRampPrev, gm.roadSteelPrev, gm.roadStonePrev,
