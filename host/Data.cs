@@ -120,11 +120,48 @@ public static partial class Host
             case railScript_Tycoon rail:
                 // A rail leads through a tunnel only once the tunnel sets it (TunnelScript).
                 rail.tunnel = null;
+                // A piece spans one cell back from its origin, as the builder's one-cell push for rotations 4..7 shows
+                // (MyMovementTycoon); a diagonal piece spans the cell's diagonal. Its length is that span (getDistance).
+                rail.isDiagonal = rail.name.EndsWith("Diagonal");
+                rail.length = rail.isDiagonal ? Mathf.Sqrt(2f) : 1f;
+                rail.otherSide.localPosition = new Vector3(0f, 0f, -rail.length);
+                break;
+            case StationScript station:
+                // The station holds its platform rail, three cells long as the minimap paints it, which is a junction
+                // of its own network, its stop, and whose switch is the station's (StationScript.Start, createSemafors).
+                var platform = Engine.NewPlaceholder("StationScript.rail", false).AddComponent<railScript_Tycoon>();
+                platform.transform.SetParent(station.transform, false);
+                platform.length = 3f;
+                platform.otherSide.localPosition = new Vector3(0f, 0f, -3f);
+                platform.stationRail = true;
+                platform.type = railScript_Tycoon.animationType.station;
+                platform.usedType = railScript_Tycoon.diagonalType.station;
+                platform.StopStation = station;
+                platform.isJunction = true;
+                platform.junction = platform.gameObject.AddComponent<RailJunction>();
+                platform.junction.isStation = true;
+                platform.junction.thisRail = platform;
+                platform.junction.linkedJunction = platform.junction;
+                platform.junction.networkList.Add(platform.junction);
+                platform.junction.ConnectedStations.Add(station);
+                platform.junction.attachedSwitch = station.localSwitch;
+                station.localSwitch.junction = platform.junction;
+                station.rail = platform;
                 break;
             case TrainScript train:
                 // A locomotive's prefab holds its tender, its first wagon; the player adds the others.
                 foreach (VagoonScript extra in train.vagons.Skip(1)) UnityEngine.Object.DestroyImmediate(extra.gameObject);
                 train.vagons.RemoveRange(1, train.vagons.Count - 1);
+                // The tender is the locomotive's coal wagon, drawn at the coal wagon's spacing (timeDilatationOfCoalVagon).
+                train.vagons[0].locomotive = train;
+                train.vagons[0].type = GameManager.Resource.coal;
+                train.vagons[0].timeBehindLocomotive = TrainScript.timeDilatationOfCoalVagon;
+                // The locomotive moves and is destroyed as a whole (recycleTrain, upgrade): its own object.
+                train.parent = train.transform;
+                // Kinds A, B, C and S are levels 1 to 4 (instantiateTrainFromLoad; scrap refunds index locoCost by it);
+                // the code gives no wagon count: one more wagon a level, two for A.
+                train.level = "ABCD".IndexOf(train.name[train.name.Length - 1]) + 1;
+                train.vagoonCapacity = train.level + 1;
                 break;
             case TesterScript quarter:
                 // A quarter has four building lots.
