@@ -162,6 +162,10 @@ public static partial class Host
                 // the code gives no wagon count: one more wagon a level, two for A.
                 train.level = "ABCD".IndexOf(train.name[train.name.Length - 1]) + 1;
                 train.vagoonCapacity = train.level + 1;
+                // The code gives no braking distance: at the script's 0.35 a train at full speed still runs 3.6 cells
+                // after the brake (breaksOnStation), past the end of a 3-cell platform; the plainest rate that stops it
+                // there sheds its whole speed each second.
+                train.BreakMultiply = 1f;
                 break;
             case TesterScript quarter:
                 // A quarter has four building lots.
