@@ -67,22 +67,121 @@ public class RailTests : HostRun
         Run("frames:1");
     }
 
+    // Opens station A's panel and buys a locomotive of kind A on lane 0 with one passenger wagon.
+    TrainScript BuyTrain()
+    {
+        Run("point:" + Name(stationA) + ",0", "click:StationCanvasManager.addVehicleButton[0]", "click:StationCanvasManager.addVehicleA",
+            "click:StationCanvasManager.addVagoonPeople_1", "point:");
+        return stationA.pendingTrains[0];
+    }
+
+    // From the station panel to the train's panel; the route gets the other town and the train starts.
+    void RouteAndStart()
+    {
+        Run("point:" + Name(stationA) + ",0", "click:StationCanvasManager.displayTrains_Loco[0]", "point:",
+            "click:TrainCanvas.citiesColors[1]", "click:TrainCanvas.selectCityButtons[0]", "click:TrainCanvas.startTrain");
+    }
+
     [Fact]
-    public void Explore()
+    public void StationsAndRailsArePlacedFromTheirPrefabsPaidAndJoinBothTownsInOneNetwork()
+    {
+        Play();
+        int before = GameManager.money;
+        Network();
+        Assert.Equal(before - 2 * gm.priceOfBasicTrainStation - line.Count * gm.priceOfRail, GameManager.money);
+        Assert.All(line, r => Assert.Equal("GameManager.SingleRail(Clone)", r.name));
+        Assert.Same(home, stationA.city);
+        Assert.Same(other, stationB.city);
+        // The rails' own Start walked the line to both station junctions and joined them, at the line's length.
+        RailJunction a = stationA.rail.junction, b = stationB.rail.junction;
+        RailJunction.pathSegment way = Assert.Single(a.connections);
+        Assert.Same(b, way.connectedJunction);
+        Assert.Same(line[0], way.wayToGo);
+        Assert.Equal(line.Count + 3, way.length);
+        Assert.Same(a, Assert.Single(b.connections).connectedJunction);
+        Assert.Same(a.linkedJunction, b.linkedJunction);
+        Assert.Equal(new[] { home, other }, a.linkedJunction.ConnectedCities.OrderBy(c => c != home));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void RemoveRailRefundsOneAndCutsTheLineBetweenTheStations()
     {
         Network();
-        Run("point:" + Name(stationA) + ",0", "click:StationCanvasManager.addVehicleButton[0]", "click:StationCanvasManager.addVehicleA", "click:StationCanvasManager.addVagoonPeople_1", "point:",
-            "click:StationCanvasManager.displayTrains_Loco[0]", "click:TrainCanvas.citiesColors[1]", "click:TrainCanvas.selectCityButtons[0]", "click:TrainCanvas.startTrain");
-        TrainScript train = stationA.pendingTrains[0];
-        string s = $"route {string.Join(",", train.runThisRoute.citiesOnRoute.Select(c => c.name))} running {train.running} money {GameManager.money} pass {train.passangersUnsorted}\n";
-        for (int i = 0; i < 100; i++)
-        {
-            Go(30); if (i % 4 != 0 && !train.onThisRail.stationRail) continue;
-            s += $"{i}: rail {line.IndexOf(train.onThisRail)} st {train.onThisRail.stationRail} t {train.evaluationTime:0.00} v {train.trainSpeed:0.000} pos {train.transform.position} pass {train.passangersUnsorted} money {GameManager.money} ts {Time.timeScale} run {train.running} brk {train.breaking}\n";
-        }
-        s += Run("dump").Split('\n').Where(l => l.StartsWith("GUI_Tycoon.announ") || l.StartsWith("shown")).Aggregate("", (a, b) => a + b + "\n");
-        s += string.Join("\n", Engine.Exceptions.Select(e => e.ToString()).Take(3));
-        Assert.Fail(s);
+        railScript_Tycoon piece = line[5];
+        int before = GameManager.money;
+        piece.RemoveRail();
+        Run("frames:1");
+        Assert.Equal(before + 1, GameManager.money);
+        Assert.False(piece);
+        Assert.Null(line[4].FirstEnd);
+        Assert.Null(line[6].SecondEnd);
+        Assert.Empty(stationA.rail.junction.connections);
+        Assert.Empty(stationB.rail.junction.connections);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TheStationPanelBuysALocomotiveAndWagonsUpgradesAndDemolishesOnlyAnEmptyStation()
+    {
+        Network();
+        int before = GameManager.money;
+        TrainScript train = BuyTrain();
+        Assert.Equal("GameManager.LocoA(Clone)", train.name);
+        Assert.Equal(before - gm.locoCost[0], GameManager.money);
+        Assert.Equal((2, 12), (train.vagons.Count, train.passangersCapacity));
+        Assert.Contains("StationCanvasManager.nameText: Train station " + home.name, Run("point:" + Name(stationA) + ",0", "dump"));
+
+        // A level-2 station has a third lane, for the price of the upgrade.
+        GUI_Tycoon.instance.earnMoney(1000);
+        before = GameManager.money;
+        Run("click:StationCanvasManager.upgrade");
+        Assert.Equal((2, 3, 3), (stationA.level, stationA.lanes, stationA.pendingTrains.Length));
+        Assert.Equal(before - gm.priceOfUpgradedTrainStation, GameManager.money);
+        Assert.Same(train, stationA.pendingTrains[0]);
+
+        // Demolishing is refused while the train stands in the station.
+        before = GameManager.money;
+        Run("click:StationCanvasManager.recycle", "click:StationCanvasManager.recycleConfirm", "frames:1");
+        Assert.True(stationA);
+        Assert.Equal(before, GameManager.money);
+
+        // Emptied, it goes and refunds half of what it cost.
+        stationA.unlogTrain(train);
+        int refund = stationA.returnMoney;
+        Assert.Equal(gm.priceOfBasicTrainStation / 2 + gm.priceOfUpgradedTrainStation / 2, refund);
+        Run("point:", "point:" + Name(stationA) + ",0", "click:StationCanvasManager.recycle", "click:StationCanvasManager.recycleConfirm", "frames:1");
+        Assert.False(stationA);
+        Assert.Equal(before + refund, GameManager.money);
+        Assert.DoesNotContain(stationA, home.allTrainStations);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ATrainRoutedToTheOtherTownLoadsRunsTheLineUnloadsThereAndIsPaidTwoAPassenger()
+    {
+        Network();
+        TrainScript train = BuyTrain();
+        float waiting = home.passangers;
+        RouteAndStart();
+        Assert.Equal(new[] { home, other }, train.runThisRoute.citiesOnRoute);
+        Assert.True(train.running);
+        int aboard = train.passangersUnsorted;
+        Assert.InRange(aboard, 1, 12);
+        Assert.Same(stationB, train.targetStation);
+
+        // It runs the line piece by piece, by its own movement.
+        Go(600);
+        Assert.Contains(train.onThisRail, line);
+        Assert.Equal(1, train.trainSpeed, 3);
+        while (train.passangersUnsorted > 0) Go(10);
+        Assert.Same(stationB.rail, train.onThisRail);
+        Assert.Equal(0, train.trainSpeed);
+        Assert.Same(train, stationB.pendingTrains[train.stationRailNumber]);
+        DataStorage.timedIntPassengers fare = DataStorage.instance.moneyFares.Last();
+        Assert.Equal((2 * aboard, DataStorage.kindOfSource.train, aboard), (fare.value, fare.source, fare.passengers));
+        Assert.Equal(aboard, gm.transportedPassangers);
+        Assert.Empty(Engine.Exceptions);
     }
 
     // Runs n frames; an announcement that pauses the game (a town's next level) is closed as the player closes it.
