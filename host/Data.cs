@@ -126,6 +126,13 @@ public static partial class Host
                 rail.length = rail.isDiagonal ? Mathf.Sqrt(2f) : 1f;
                 rail.otherSide.localPosition = new Vector3(0f, 0f, -rail.length);
                 break;
+            case CurveData curve:
+                // A curve's samples: samplesCount + 1 of each (getPointInterpolated reads index samplesCount); the code
+                // gives no shape, so the plainest one: every sample at the curve's start, heading 0.
+                curve.interpolatedX = new float[curve.samplesCount + 1];
+                curve.interpolatedZ = new float[curve.samplesCount + 1];
+                curve.interpolatedRotation = new float[curve.samplesCount + 1];
+                break;
             case StationScript station:
                 // The station holds its platform rail, three cells long as the minimap paints it, which is a junction
                 // of its own network, its stop, and whose switch is the station's (StationScript.Start, createSemafors).

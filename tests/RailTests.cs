@@ -70,16 +70,16 @@ public class RailTests : HostRun
     // Opens station A's panel and buys a locomotive of kind A on lane 0 with one passenger wagon.
     TrainScript BuyTrain()
     {
-        Run("point:" + Name(stationA) + ",0", "click:StationCanvasManager.addVehicleButton[0]", "click:StationCanvasManager.addVehicleA",
-            "click:StationCanvasManager.addVagoonPeople_1", "point:");
+        Open(stationA);
+        Run("click:StationCanvasManager.addVehicleButton[0]", "click:StationCanvasManager.addVehicleA", "click:StationCanvasManager.addVagoonPeople_1");
         return stationA.pendingTrains[0];
     }
 
     // From the station panel to the train's panel; the route gets the other town and the train starts.
     void RouteAndStart()
     {
-        Run("point:" + Name(stationA) + ",0", "click:StationCanvasManager.displayTrains_Loco[0]", "point:",
-            "click:TrainCanvas.citiesColors[1]", "click:TrainCanvas.selectCityButtons[0]", "click:TrainCanvas.startTrain");
+        Open(stationA);
+        Run("click:StationCanvasManager.displayTrains_Loco[0]", "click:TrainCanvas.citiesColors[1]", "click:TrainCanvas.selectCityButtons[0]", "click:TrainCanvas.startTrain");
     }
 
     [Fact]
@@ -130,7 +130,7 @@ public class RailTests : HostRun
         Assert.Equal("GameManager.LocoA(Clone)", train.name);
         Assert.Equal(before - gm.locoCost[0], GameManager.money);
         Assert.Equal((2, 12), (train.vagons.Count, train.passangersCapacity));
-        Assert.Contains("StationCanvasManager.nameText: Train station " + home.name, Run("point:" + Name(stationA) + ",0", "dump"));
+        Assert.Contains("StationCanvasManager.nameText: Train station " + home.name, Run("dump"));
 
         // A level-2 station has a third lane, for the price of the upgrade.
         GUI_Tycoon.instance.earnMoney(1000);
@@ -150,7 +150,8 @@ public class RailTests : HostRun
         stationA.unlogTrain(train);
         int refund = stationA.returnMoney;
         Assert.Equal(gm.priceOfBasicTrainStation / 2 + gm.priceOfUpgradedTrainStation / 2, refund);
-        Run("point:", "point:" + Name(stationA) + ",0", "click:StationCanvasManager.recycle", "click:StationCanvasManager.recycleConfirm", "frames:1");
+        Open(stationA);
+        Run("click:StationCanvasManager.recycle", "click:StationCanvasManager.recycleConfirm", "frames:1");
         Assert.False(stationA);
         Assert.Equal(before + refund, GameManager.money);
         Assert.DoesNotContain(stationA, home.allTrainStations);
@@ -182,6 +183,66 @@ public class RailTests : HostRun
         Assert.Equal((2 * aboard, DataStorage.kindOfSource.train, aboard), (fare.value, fare.source, fare.passengers));
         Assert.Equal(aboard, gm.transportedPassangers);
         Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TheTrainPanelStopsUpgradesCopiesTheRouteToAnotherTrainAndScrapsTheTrain()
+    {
+        Network();
+        TrainScript train = BuyTrain();
+        RouteAndStart();
+        Go(300);
+        // Pressed while it runs, it stops at the next station and stays there.
+        Open(train);
+        Run("click:TrainCanvas.startTrain");
+        Assert.True(train.stopInNextStation);
+        while (train.running) Go(10);
+        Go(600);
+        Assert.Same(stationB.rail, train.onThisRail);
+        Assert.Equal(0, train.trainSpeed);
+
+        // Upgraded to kind B: a new locomotive takes its place, its route, wagons and lane.
+        GUI_Tycoon.instance.earnMoney(2000);
+        int before = GameManager.money;
+        Open(train);
+        Run("click:TrainCanvas.upgrade", "click:TrainCanvas.upgrade1", "frames:1");
+        TrainScript upgraded = GUI_Tycoon.instance.trainCanvas.activeTrain;
+        Assert.False(train);
+        Assert.Equal(("GameManager.LocoB(Clone)", 2), (upgraded.name, upgraded.level));
+        Assert.Equal(before - gm.locoCostBUpgrade, GameManager.money);
+        Assert.Equal(new[] { home, other }, upgraded.runThisRoute.citiesOnRoute);
+        Assert.Equal(2, upgraded.vagons.Count);
+        Assert.Same(upgraded, stationB.pendingTrains[upgraded.stationRailNumber]);
+
+        // Its route, copied, is pasted onto a second train bought at the home station.
+        Open(upgraded);
+        Run("click:TrainCanvas.copyTrack");
+        Open(stationA);
+        Run("click:StationCanvasManager.addVehicleButton[1]",
+            "click:StationCanvasManager.addVehicleA", "click:StationCanvasManager.displayTrains_Loco[1]", "click:TrainCanvas.pasteTrack");
+        TrainScript second = stationA.pendingTrains[1];
+        Assert.Same(second, GUI_Tycoon.instance.trainCanvas.activeTrain);
+        Assert.Equal(new[] { home, other }, second.runThisRoute.citiesOnRoute);
+
+        // Scrapped, the upgraded train refunds its kind's price and leaves its lane free.
+        before = GameManager.money;
+        List<VagoonScript> wagons = upgraded.vagons.ToList();
+        Open(upgraded);
+        Run("click:TrainCanvas.recycle", "click:TrainCanvas.recycleConfirm", "frames:1");
+        Assert.Equal(before + gm.locoCost[1], GameManager.money);
+        Assert.False(upgraded);
+        Assert.All(wagons, w => Assert.False(w));
+        Assert.True(stationB.hasFreeSpaceForVehicle(upgraded.stationRailNumber));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // Opens an object's panel as the player does: the open panels closed, the camera moved above the object as it
+    // starts above the home town, the pointer put on it and clicked, which pins the panel.
+    void Open(Component c)
+    {
+        Run("click:TrainCanvas.close", "click:StationCanvasManager.close", "point:");
+        MyMovementTycoon.builderInstance.transform.position = c.transform.position + new Vector3(0f, 10f, -10f);
+        Run("frames:1", "point:" + Name(c) + ",0");
     }
 
     // Runs n frames; an announcement that pauses the game (a town's next level) is closed as the player closes it.
