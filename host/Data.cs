@@ -133,6 +133,14 @@ public static partial class Host
                 curve.interpolatedZ = new float[curve.samplesCount + 1];
                 curve.interpolatedRotation = new float[curve.samplesCount + 1];
                 break;
+            case railSwitch sw:
+                // A switch's signals and way detectors are its own parts, and know it (SemaforController.hardLock,
+                // junctionWayDetector.evaluateChange); a blank switch that a part's own fill nests holds none.
+                foreach (SemaforController signal in new[] { sw.semaforA1, sw.semaforA2, sw.semaforA3, sw.semaforB1, sw.semaforB2, sw.semaforB3, sw.semaforA_Single, sw.semaforB_Single })
+                    if (signal) signal.rSwitch = sw;
+                foreach (junctionWayDetector detector in new[] { sw.detectorA1, sw.detectorA2, sw.detectorA3, sw.detectorB1, sw.detectorB2, sw.detectorB3, sw.detectorA_Single, sw.detectorB_Single })
+                    if (detector) detector.parent = sw;
+                break;
             case StationScript station:
                 // The station holds its platform rail, three cells long as the minimap paints it, which is a junction
                 // of its own network, its stop, and whose switch is the station's (StationScript.Start, createSemafors).

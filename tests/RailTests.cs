@@ -175,7 +175,7 @@ public class RailTests : HostRun
         Go(600);
         Assert.Contains(train.onThisRail, line);
         Assert.Equal(1, train.trainSpeed, 3);
-        while (train.passangersUnsorted > 0) Go(10);
+        Until(() => train.passangersUnsorted == 0);
         Assert.Same(stationB.rail, train.onThisRail);
         Assert.Equal(0, train.trainSpeed);
         Assert.Same(train, stationB.pendingTrains[train.stationRailNumber]);
@@ -196,7 +196,7 @@ public class RailTests : HostRun
         Open(train);
         Run("click:TrainCanvas.startTrain");
         Assert.True(train.stopInNextStation);
-        while (train.running) Go(10);
+        Until(() => !train.running);
         Go(600);
         Assert.Same(stationB.rail, train.onThisRail);
         Assert.Equal(0, train.trainSpeed);
@@ -236,6 +236,44 @@ public class RailTests : HostRun
         Assert.Empty(Engine.Exceptions);
     }
 
+    // Each rail with its neighbours, by position.
+    static string[] Links() => Object.FindObjectsOfType<railScript_Tycoon>()
+        .Select(r => $"{r.transform.position} {r.transform.eulerAngles.y} {r.stationRail} {r.FirstEnd?.transform.position} {r.SecondEnd?.transform.position}").OrderBy(l => l).ToArray();
+
+    [Fact]
+    public void SaveAndLoadBringBackTheRailsLinksStationsTrainAndRouteAndTheTrainGoesOn()
+    {
+        Network();
+        TrainScript train = BuyTrain();
+        RouteAndStart();
+        Go(300);
+        string[] links = Links();
+        var stations = new[] { stationA, stationB }.Select(st => (st.transform.position, st.city.name, st.level)).ToArray();
+        float length = stationA.rail.junction.connections[0].length;
+        (string, int, int) aboard = (train.name, train.passangersUnsorted, train.vagons.Count);
+        string[] route = train.runThisRoute.citiesOnRoute.Select(c => c.name).ToArray();
+        Run("click:TrainCanvas.close", "click:GUI_Tycoon.menuButton", "click:GUI_Tycoon.Save", "type:GUI_Tycoon.newSaveName=rails", "click:GUI_Tycoon.saveGameButton",
+            "click:GUI_Tycoon.menuButton", "click:GUI_Tycoon.Load", "click:GUI_Tycoon.savePositions[0]", "click:GUI_Tycoon.LoadSelectedObject", "frames:2");
+
+        Assert.False(train);
+        Assert.Equal(links, Links());
+        StationScript[] loaded = Object.FindObjectsOfType<StationScript>().OrderBy(st => st.city != GameManager.instance.basicTownHall).ToArray();
+        Assert.Equal(stations, loaded.Select(st => (st.transform.position, st.city.name, st.level)));
+        RailJunction.pathSegment way = Assert.Single(loaded[0].rail.junction.connections);
+        Assert.Same(loaded[1].rail.junction, way.connectedJunction);
+        Assert.Equal(length, way.length);
+        train = Assert.Single(Object.FindObjectsOfType<TrainScript>());
+        Assert.Equal(aboard, (train.name, train.passangersUnsorted, train.vagons.Count));
+        Assert.Equal(route, train.runThisRoute.citiesOnRoute.Select(c => c.name));
+        Assert.True(train.running);
+
+        // It goes on to the other town and unloads there.
+        Until(() => train.passangersUnsorted == 0);
+        Assert.Same(loaded[1].rail, train.onThisRail);
+        Assert.Equal(2 * aboard.Item2, DataStorage.instance.moneyFares.Last().value);
+        Assert.Empty(Engine.Exceptions);
+    }
+
     // Opens an object's panel as the player does: the open panels closed, the camera moved above the object as it
     // starts above the home town, the pointer put on it and clicked, which pins the panel.
     void Open(Component c)
@@ -245,13 +283,22 @@ public class RailTests : HostRun
         Run("frames:1", "point:" + Name(c) + ",0");
     }
 
-    // Runs n frames; an announcement that pauses the game (a town's next level) is closed as the player closes it.
+    // Runs frames until the condition holds, for at most a minute of game time.
+    void Until(System.Func<bool> done)
+    {
+        for (int i = 0; i < 360 && !done(); i++) Go(10);
+        Assert.True(done(), "still waiting");
+    }
+
+    // Runs n frames; an announcement that pauses the game (a town's next level) is closed as the player closes it, and
+    // a game that stands paused (as a loaded one starts) is played on.
     void Go(int n)
     {
         for (int i = 0; i < n; i += 10)
         {
             Run("frames:10");
             if (Time.timeScale == 0) Run("click:GUI_Tycoon.newCityClose");
+            if (Time.timeScale == 0) Run("click:GUI_Tycoon.playButton");
         }
     }
 
