@@ -29,10 +29,12 @@ public class RailTests : HostRun
     }
 
     // A station placed in rail build mode, as the builder's click places the selected prefab.
-    StationScript PlaceStation(Vector3 at)
+    StationScript PlaceStation(Vector3 at) => PlaceStation(at, yaw);
+
+    StationScript PlaceStation(Vector3 at, float angle)
     {
         Run("click:GUI_Tycoon.rails", "click:GUI_Tycoon.railStation");
-        var station = Object.Instantiate(gm.selectedPrefab, at, Quaternion.Euler(0, yaw, 0)).GetComponent<StationScript>();
+        var station = Object.Instantiate(gm.selectedPrefab, at, Quaternion.Euler(0, angle, 0)).GetComponent<StationScript>();
         Run("frames:2");
         return station;
     }
@@ -233,6 +235,46 @@ public class RailTests : HostRun
         Assert.False(upgraded);
         Assert.All(wagons, w => Assert.False(w));
         Assert.True(stationB.hasFreeSpaceForVehicle(upgraded.stationRailNumber));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ATJunctionGetsItsSwitchAndABlockedWayMakesRailStarTakeTheOther()
+    {
+        Network();
+        // A branch leaves the last piece before station B sideways, where B's platform meets it, to a station C of the
+        // same town. The branch's ray would find that piece's end taken: the piece becomes a junction with the branch as
+        // its switch's way, as SaveGame's load sets it, and the piece's own code builds the switch and splits the graph.
+        railScript_Tycoon piece = line.Last();
+        float side = (yaw + 90) % 360;
+        Vector3 at = piece.transform.position;
+        StationScript stationC = PlaceStation(at - Quaternion.Euler(0, side, 0) * Vector3.forward, side);
+        railScript_Tycoon branch = PlaceRail(at, side, piece, stationC.rail);
+        stationC.rail.FirstEnd = branch;
+        piece.isJunction = true;
+        piece.junction = piece.gameObject.AddComponent<RailJunction>();
+        piece.junction.thisRail = piece;
+        piece.junction.FE_vyhybka1 = branch;
+        piece.junction.createSwitches(piece.isDiagonal);
+        piece.updateJunction(branch, piece.SecondEnd, piece.FirstEnd, true);
+        Run("frames:1");
+
+        RailJunction fork = piece.junction;
+        Assert.Same(other, stationC.city);
+        Assert.Equal("GameManager.junctionSwitchesCasual(Clone)", fork.attachedSwitch.name);
+        Assert.Contains(fork.attachedSwitch, railSwitch.allSwitches);
+        Assert.Same(fork, Assert.Single(stationA.rail.junction.connections).connectedJunction);
+        Assert.Equal(new[] { stationA.rail.junction, stationB.rail.junction, stationC.rail.junction }.OrderBy(j => j.GetHashCode()),
+            fork.connections.Select(c => c.connectedJunction).OrderBy(j => j.GetHashCode()));
+
+        // From the fork to the other town: the nearer of its two stations, then, with that way blocked, the other one.
+        var stream = new List<RailJunction.pathSegment>();
+        RailJunction.pathSegment first = RailStar.FindNextJunction(fork, other, other, 0, stream);
+        Assert.Contains(first.wayToGo, new[] { piece.FirstEnd, branch });
+        fork.blockWay(first.wayToGo);
+        RailJunction.pathSegment second = RailStar.FindNextJunction(fork, other, other, 0, stream);
+        Assert.Contains(second.wayToGo, new[] { piece.FirstEnd, branch });
+        Assert.NotSame(first.wayToGo, second.wayToGo);
         Assert.Empty(Engine.Exceptions);
     }
 
