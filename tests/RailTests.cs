@@ -278,6 +278,28 @@ public class RailTests : HostRun
         Assert.Empty(Engine.Exceptions);
     }
 
+    [Fact]
+    public void TheStatisticsTrainsTabListsEachTrainWithItsStateWagonsAndLoad()
+    {
+        Network();
+        TrainScript train = BuyTrain();
+        RouteAndStart();
+        Go(600);
+        string shown = Run("click:TrainCanvas.close", "key:Tab", "frames:1", "click:dataDisplay.trainsBtn", "frames:1", "dump");
+        RowTrain row = Assert.Single(dataDisplay.instance.trains);
+        Assert.Same(train, row.train);
+        Assert.Contains("RowTrain.statusText: " + TextHolder.instance.running, shown);
+        Assert.Contains("RowTrain.routeTexts[0]: " + home.shortcut, shown);
+        Assert.Contains("RowTrain.routeTexts[1]: " + other.shortcut, shown);
+        Assert.Contains("RowTrain.iconVagont[0]: 1", shown);
+        Assert.Contains("RowTrain.passengersCap: " + train.passangersUnsorted + " / 12", shown);
+
+        // A train standing in a station reads so once the tab refreshes.
+        Until(() => train.onThisRail == stationB.rail && train.trainSpeed == 0);
+        Assert.Contains("RowTrain.statusText: " + TextHolder.instance.inStation, Run("frames:60", "dump"));
+        Assert.Empty(Engine.Exceptions);
+    }
+
     // Each rail with its neighbours, by position.
     static string[] Links() => Object.FindObjectsOfType<railScript_Tycoon>()
         .Select(r => $"{r.transform.position} {r.transform.eulerAngles.y} {r.stationRail} {r.FirstEnd?.transform.position} {r.SecondEnd?.transform.position}").OrderBy(l => l).ToArray();
