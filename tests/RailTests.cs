@@ -107,6 +107,25 @@ public class RailTests : HostRun
     }
 
     [Fact]
+    public void ADiagonalLinkedBetweenTwoStraightsAtRightAnglesBecomesAQuarterCurve()
+    {
+        Play();
+        // North from (0,0,-1) to (0,0,0), a diagonal to (1,0,1), east from there to (2,0,1).
+        railScript_Tycoon north = PlaceRail(Vector3.zero, 0, null, null), east = PlaceRail(new Vector3(2, 0, 1), 90, null, null);
+        Run("frames:1");
+        railScript_Tycoon diagonal = PlaceRail(new Vector3(1, 0, 1), 45, east, north);
+        Assert.Equal("GameManager.SingleRailDiagonal(Clone)", diagonal.name);
+        Assert.Equal(gm.priceOfDiagonalRail, gm.currentPrice);
+        north.FirstEnd = diagonal;
+        east.SecondEnd = diagonal;
+        Run("frames:1");
+        Assert.Equal((railScript_Tycoon.animationType.Curve, railScript_Tycoon.diagonalType.Curve), (diagonal.type, diagonal.usedType));
+        Assert.Equal(1, diagonal.rotation);
+        Assert.True(Vector3.Distance(Vector3.zero, diagonal.otherSide.position) < 1e-4f);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void RemoveRailRefundsOneAndCutsTheLineBetweenTheStations()
     {
         Network();
