@@ -180,7 +180,7 @@ public class RailTests : HostRun
     }
 
     [Fact]
-    public void ATrainRoutedToTheOtherTownLoadsRunsTheLineUnloadsThereAndIsPaidTwoAPassenger()
+    public void ATrainRoutedToTheOtherTownLoadsRunsTheLineUnloadsThereIsPaidTwoAPassengerAndRevealsACity()
     {
         Network();
         TrainScript train = BuyTrain();
@@ -196,13 +196,16 @@ public class RailTests : HostRun
         Go(600);
         Assert.Contains(train.onThisRail, line);
         Assert.Equal(1, train.trainSpeed, 3);
+        // The passengers it brings pass the next city's threshold.
+        gm.transportedPassangers = gm.transportedPassangersToReveal[0];
         Until(() => train.passangersUnsorted == 0);
         Assert.Same(stationB.rail, train.onThisRail);
         Assert.Equal(0, train.trainSpeed);
         Assert.Same(train, stationB.pendingTrains[train.stationRailNumber]);
         DataStorage.timedIntPassengers fare = DataStorage.instance.moneyFares.Last();
         Assert.Equal((2 * aboard, DataStorage.kindOfSource.train, aboard), (fare.value, fare.source, fare.passengers));
-        Assert.Equal(aboard, gm.transportedPassangers);
+        Assert.Equal((3, 0), (gm.numberOfrevealedCities, gm.transportedPassangers));
+        Assert.Contains(gm.lastRevealedCity, gm.citiesRevealed);
         Assert.Empty(Engine.Exceptions);
     }
 
