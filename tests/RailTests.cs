@@ -143,6 +143,37 @@ public class RailTests : HostRun
     }
 
     [Fact]
+    public void WithNoMountainHitATunnelRemovesItselfUnpaidABridgeIsPaidAndATunnelledRailRefundsHalfItsTunnel()
+    {
+        Network();
+        int before = GameManager.money;
+        // A tunnel measures itself between the mountain's sides; here its ray meets none and it goes, unpaid.
+        Run("click:GUI_Tycoon.railTunnel");
+        var tunnel = Object.Instantiate(gm.selectedPrefab, new Vector3(40, 0, 40), Quaternion.identity).GetComponent<TunnelScript>();
+        Run("frames:1");
+        Assert.False(tunnel);
+        Assert.Equal(before, GameManager.money);
+
+        // A bridge's pylons find no rail under them: it stays, for its flat price.
+        Run("click:GUI_Tycoon.BridgeTrain", "click:GUI_Tycoon.BridgeTrainSteel");
+        var bridge = Object.Instantiate(gm.selectedPrefab, new Vector3(40, 0, 40), Quaternion.identity).GetComponent<BridgeScript>();
+        Run("frames:1");
+        Assert.True(bridge);
+        Assert.Equal(before - 25, GameManager.money);
+
+        // A rail that a four-cell tunnel stretched, as the tunnel sets it, refunds 1 and half the tunnel's 4 x 50.
+        railScript_Tycoon piece = line[3];
+        piece.tunnel = new GameObject("tunnel");
+        piece.tunnelMultiplier = 1f / 4;
+        before = GameManager.money;
+        piece.RemoveRail();
+        Run("frames:1");
+        Assert.Equal(before + 1 + 4 * gm.priceOfRailTunnel / 2, GameManager.money);
+        Assert.False(piece.tunnel);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void TheStationPanelBuysALocomotiveAndWagonsUpgradesAndDemolishesOnlyAnEmptyStation()
     {
         Network();
