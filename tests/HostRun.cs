@@ -19,6 +19,8 @@ public abstract class HostRun : IDisposable
 
     protected void Start(params string[] actions)
     {
+        // As in a new process: a save picked in an earlier run and never played is no longer loading.
+        SaveGame.loading = false;
         Host.Start(data);
         Run(actions);
     }

@@ -11,17 +11,18 @@ public class WorldTests : HostRun
     public void PointingAtTheWarehouseAndFactoryShowsTheirPanelUntilThePointerLeavesUnlessPinned()
     {
         Play();
+        string home = GameManager.instance.basicTownHall.name;
         string shown = Run("point:GameManager.warehouse[0]", "dump");
-        Assert.Contains("WarehousePreview.nameOfObject: Warehouse Hometown", shown);
+        Assert.Contains("WarehousePreview.nameOfObject: Warehouse " + home, shown);
         Assert.Contains("WarehousePreview.nextConsumptionTimer: ", shown);
 
         Factory factory = GameManager.instance.basicTownHall.fac;
         shown = Run("point:" + factory.name.Replace("(Clone)", ""), "dump");
-        Assert.Contains("WarehousePreview.nameOfObject: Factory Hometown", shown);
+        Assert.Contains("WarehousePreview.nameOfObject: Factory " + home, shown);
         Assert.DoesNotContain("WarehousePreview.nameOfObject", Run("point:", "dump"));
 
         Run("point:GameManager.warehouse,0", "point:");
-        Assert.Contains("WarehousePreview.nameOfObject: Warehouse Hometown", Run("dump"));
+        Assert.Contains("WarehousePreview.nameOfObject: Warehouse " + home, Run("dump"));
         Assert.Empty(Engine.Exceptions);
     }
 
