@@ -42,18 +42,26 @@ public class RailTests : HostRun
     // A straight piece placed as the builder places the selected rail, linked to the pieces its rays would meet.
     railScript_Tycoon PlaceRail(Vector3 at, float angle, railScript_Tycoon first, railScript_Tycoon second)
     {
+        // The builder's rotation picks the piece; it is the player's setting and goes back as it was.
+        (int rotation, bool diagonal) was = (GameManager.rotation, GameManager.diagonal);
         GameManager.rotation = (int)(angle / 45);
         gm.selectRail();
+        (GameManager.rotation, GameManager.diagonal) = was;
         var rail = Object.Instantiate(gm.selectedPrefab, at, Quaternion.Euler(0, angle, 0)).GetComponent<railScript_Tycoon>();
         rail.FirstEnd = first;
         rail.SecondEnd = second;
         return rail;
     }
 
-    // Station A by the home town, station B by the other town, a straight line of rails between them.
     void Network()
     {
         Play();
+        Line();
+    }
+
+    // Station A by the home town, station B by the other town, a straight line of rails between them.
+    void Line()
+    {
         stationA = PlaceStation(across);
         int n = (int)Mathf.Round((other.transform.position.x * along.x + other.transform.position.z * along.z)) - 3;
         stationB = PlaceStation(across + along * (n + 3));
@@ -89,7 +97,7 @@ public class RailTests : HostRun
     {
         Play();
         int before = GameManager.money;
-        Network();
+        Line();
         Assert.Equal(before - 2 * gm.priceOfBasicTrainStation - line.Count * gm.priceOfRail, GameManager.money);
         Assert.All(line, r => Assert.Equal("GameManager.SingleRail(Clone)", r.name));
         Assert.Same(home, stationA.city);
