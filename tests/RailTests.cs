@@ -206,8 +206,10 @@ public class RailTests : HostRun
         Assert.True(stationA);
         Assert.Equal(before, GameManager.money);
 
-        // Emptied, it goes and refunds half of what it cost.
-        stationA.unlogTrain(train);
+        // Once the train has left for the other town, it goes and refunds half of what it cost.
+        RouteAndStart();
+        Until(() => stationA.pendingTrains[0] == null);
+        before = GameManager.money;
         int refund = stationA.returnMoney;
         Assert.Equal(gm.priceOfBasicTrainStation / 2 + gm.priceOfUpgradedTrainStation / 2, refund);
         Open(stationA);
