@@ -251,6 +251,35 @@ public class RailTests : HostRun
     }
 
     [Fact]
+    public void OnTheTrainPanelARoutesCitiesMoveAndGoAndTheRouteCanCircle()
+    {
+        Network();
+        TrainScript train = BuyTrain();
+        Open(stationA);
+        Run("click:StationCanvasManager.displayTrains_Loco[0]", "click:TrainCanvas.citiesColors[1]", "click:TrainCanvas.selectCityButtons[0]");
+        List<CityScript> route = train.runThisRoute.citiesOnRoute;
+        Assert.Equal(new[] { home, other }, route);
+        Assert.Contains(train, other.trainsOverThisCity);
+
+        // The second city, shown, moves before the first.
+        Assert.Contains("TrainCanvas.cityNameImageText: " + other.name, Run("click:TrainCanvas.citiesColors[1]", "dump"));
+        Run("click:TrainCanvas.moveCityBack");
+        Assert.Equal(new[] { other, home }, route);
+
+        // The route runs in a circle, and back.
+        Run("click:TrainCanvas.circle");
+        Assert.True(train.circle);
+        Run("click:TrainCanvas.circle");
+        Assert.False(train.circle);
+
+        // The home town, now second, leaves the route.
+        Run("click:TrainCanvas.citiesColors[1]", "click:TrainCanvas.removeCity");
+        Assert.Equal(new[] { other }, route);
+        Assert.DoesNotContain(train, home.trainsOverThisCity);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void TheTrainPanelStopsUpgradesCopiesTheRouteToAnotherTrainAndScrapsTheTrain()
     {
         Network();
