@@ -126,6 +126,12 @@ public static partial class Host
                 rail.length = rail.isDiagonal ? Mathf.Sqrt(2f) : 1f;
                 rail.otherSide.localPosition = new Vector3(0f, 0f, -rail.length);
                 break;
+            case TrainCanvas trainPanel:
+                // A route holds up to nine cities, a slot and a pointer each ("0-8", updateTrackChanges).
+                trainPanel.citiesColors = Resize(trainPanel.citiesColors, 9, "TrainCanvas.citiesColors");
+                trainPanel.citiesColorsText = Resize(trainPanel.citiesColorsText, 9, "TrainCanvas.citiesColorsText");
+                trainPanel.pointersToCity = Resize(trainPanel.pointersToCity, 9, "TrainCanvas.pointersToCity");
+                break;
             case CurveData curve:
                 // A curve's samples: samplesCount + 1 of each (getPointInterpolated reads index samplesCount); the code
                 // gives no shape, so the plainest one: every sample at the curve's start, heading 0.
