@@ -132,6 +132,10 @@ public static partial class Host
                 trainPanel.citiesColorsText = Resize(trainPanel.citiesColorsText, 9, "TrainCanvas.citiesColorsText");
                 trainPanel.pointersToCity = Resize(trainPanel.pointersToCity, 9, "TrainCanvas.pointersToCity");
                 break;
+            case VagoonScript wagon when wagon.name.StartsWith("GameManager.Vagoon"):
+                // A passenger wagon carries passengers (loadTrain, the save counts them so); a goods wagon starts empty.
+                wagon.type = wagon.name.Contains("People") ? GameManager.Resource.passanger : GameManager.Resource.empty;
+                break;
             case CurveData curve:
                 // A curve's samples: samplesCount + 1 of each (getPointInterpolated reads index samplesCount); the code
                 // gives no shape, so the plainest one: every sample at the curve's start, heading 0.

@@ -189,7 +189,7 @@ public class RailTests : HostRun
         TrainScript train = BuyTrain();
         Assert.Equal("GameManager.LocoA(Clone)", train.name);
         Assert.Equal(before - gm.locoCost[0], GameManager.money);
-        Assert.Equal((2, 12), (train.vagons.Count, train.passangersCapacity));
+        Assert.Equal((2, 12, GameManager.Resource.passanger), (train.vagons.Count, train.passangersCapacity, train.vagons[1].type));
         Assert.Contains("StationCanvasManager.nameText: Train station " + home.name, Run("dump"));
 
         // A level-2 station has a third lane, for the price of the upgrade.
@@ -406,7 +406,7 @@ public class RailTests : HostRun
         string[] links = Links();
         var stations = new[] { stationA, stationB }.Select(st => (st.transform.position, st.city.name, st.level)).ToArray();
         float length = stationA.rail.junction.connections[0].length;
-        (string, int, int) aboard = (train.name, train.passangersUnsorted, train.vagons.Count);
+        var aboard = (train.name, train.passangersUnsorted, string.Join(",", train.vagons.Select(v => v.type)));
         string[] route = train.runThisRoute.citiesOnRoute.Select(c => c.name).ToArray();
         Run("click:TrainCanvas.close", "click:GUI_Tycoon.menuButton", "click:GUI_Tycoon.Save", "type:GUI_Tycoon.newSaveName=rails", "click:GUI_Tycoon.saveGameButton",
             "click:GUI_Tycoon.menuButton", "click:GUI_Tycoon.Load", "click:GUI_Tycoon.savePositions[0]", "click:GUI_Tycoon.LoadSelectedObject", "frames:2");
@@ -419,14 +419,14 @@ public class RailTests : HostRun
         Assert.Same(loaded[1].rail.junction, way.connectedJunction);
         Assert.Equal(length, way.length);
         train = Assert.Single(Object.FindObjectsOfType<TrainScript>());
-        Assert.Equal(aboard, (train.name, train.passangersUnsorted, train.vagons.Count));
+        Assert.Equal(aboard, (train.name, train.passangersUnsorted, string.Join(",", train.vagons.Select(v => v.type))));
         Assert.Equal(route, train.runThisRoute.citiesOnRoute.Select(c => c.name));
         Assert.True(train.running);
 
         // It goes on to the other town and unloads there.
         Until(() => train.passangersUnsorted == 0);
         Assert.Same(loaded[1].rail, train.onThisRail);
-        Assert.Equal(2 * aboard.Item2, DataStorage.instance.moneyFares.Last().value);
+        Assert.Equal(2 * aboard.passangersUnsorted, DataStorage.instance.moneyFares.Last().value);
         Assert.Empty(Engine.Exceptions);
     }
 
