@@ -172,6 +172,9 @@ public static partial class Host
                 platform.junction.attachedSwitch = station.localSwitch;
                 station.localSwitch.junction = platform.junction;
                 station.rail = platform;
+                // Half the basic station's price (150), which a placed station sets anew (Start) and a loaded one keeps,
+                // adding the upgrades' halves to it (SetLevelFromLoad).
+                station.returnMoney = 75;
                 break;
             case TrainScript train:
                 // A locomotive's prefab holds its tender, its first wagon; the player adds the others.

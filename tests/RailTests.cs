@@ -404,7 +404,7 @@ public class RailTests : HostRun
         RouteAndStart();
         Go(300);
         string[] links = Links();
-        var stations = new[] { stationA, stationB }.Select(st => (st.transform.position, st.city.name, st.level)).ToArray();
+        var stations = new[] { stationA, stationB }.Select(st => (st.transform.position, st.city.name, st.level, st.returnMoney)).ToArray();
         float length = stationA.rail.junction.connections[0].length;
         var aboard = (train.name, train.passangersUnsorted, string.Join(",", train.vagons.Select(v => v.type)));
         string[] route = train.runThisRoute.citiesOnRoute.Select(c => c.name).ToArray();
@@ -414,7 +414,7 @@ public class RailTests : HostRun
         Assert.False(train);
         Assert.Equal(links, Links());
         StationScript[] loaded = Object.FindObjectsOfType<StationScript>().OrderBy(st => st.city != GameManager.instance.basicTownHall).ToArray();
-        Assert.Equal(stations, loaded.Select(st => (st.transform.position, st.city.name, st.level)));
+        Assert.Equal(stations, loaded.Select(st => (st.transform.position, st.city.name, st.level, st.returnMoney)));
         RailJunction.pathSegment way = Assert.Single(loaded[0].rail.junction.connections);
         Assert.Same(loaded[1].rail.junction, way.connectedJunction);
         Assert.Equal(length, way.length);
