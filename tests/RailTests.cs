@@ -221,6 +221,32 @@ public class RailTests : HostRun
     }
 
     [Fact]
+    public void TheSpecialLocomotiveNeedsOneLeftToBuyAndScrappingItGivesItBack()
+    {
+        Play();
+        stationA = PlaceStation(across);
+        GUI_Tycoon.instance.earnMoney(gm.locoCost[3]);
+        Open(stationA);
+        Run("click:StationCanvasManager.addVehicleButton[0]", "click:StationCanvasManager.addVehicleS");
+        Assert.Null(stationA.pendingTrains[0]);
+
+        // A town's third level leaves one to the player (GameTests); bought, it costs its price and is used up.
+        gm.SuperMachinesLeft = 1;
+        int before = GameManager.money;
+        Run("click:StationCanvasManager.addVehicleS");
+        TrainScript train = stationA.pendingTrains[0];
+        Assert.Equal(("GameManager.LocoD(Clone)", 4), (train.name, train.level));
+        Assert.Equal((before - gm.locoCost[3], 0), (GameManager.money, gm.SuperMachinesLeft));
+        Assert.Contains("StationCanvasManager.SpecialLocomotiveCount: 0x", Run("dump"));
+
+        // Scrapped, it refunds its price and is left to the player again.
+        Run("click:StationCanvasManager.displayTrains_Loco[0]", "click:TrainCanvas.recycle", "click:TrainCanvas.recycleConfirm", "frames:1");
+        Assert.False(train);
+        Assert.Equal((before, 1), (GameManager.money, gm.SuperMachinesLeft));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void ATrainRoutedToTheOtherTownLoadsRunsTheLineUnloadsThereIsPaidTwoAPassengerAndRevealsACity()
     {
         Network();
