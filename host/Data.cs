@@ -143,6 +143,10 @@ public static partial class Host
                 curve.interpolatedZ = new float[curve.samplesCount + 1];
                 curve.interpolatedRotation = new float[curve.samplesCount + 1];
                 break;
+            case RailJunction junction:
+                // A junction's switch is the one createSwitches makes for it (a station's is the station's own).
+                junction.attachedSwitch = null;
+                break;
             case railSwitch sw:
                 // A switch's signals and way detectors are its own parts, and know it (SemaforController.hardLock,
                 // junctionWayDetector.evaluateChange); a blank switch that a part's own fill nests holds none.
