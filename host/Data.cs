@@ -120,11 +120,84 @@ public static partial class Host
             case railScript_Tycoon rail:
                 // A rail leads through a tunnel only once the tunnel sets it (TunnelScript).
                 rail.tunnel = null;
+                // A piece spans one cell back from its origin, as the builder's one-cell push for rotations 4..7 shows
+                // (MyMovementTycoon); a diagonal piece spans the cell's diagonal. Its length is that span (getDistance).
+                rail.isDiagonal = rail.name.EndsWith("Diagonal");
+                rail.length = rail.isDiagonal ? Mathf.Sqrt(2f) : 1f;
+                rail.otherSide.localPosition = new Vector3(0f, 0f, -rail.length);
+                break;
+            case TrainCanvas trainPanel:
+                // A route holds up to nine cities, a slot and a pointer each ("0-8", updateTrackChanges).
+                trainPanel.citiesColors = Resize(trainPanel.citiesColors, 9, "TrainCanvas.citiesColors");
+                trainPanel.citiesColorsText = Resize(trainPanel.citiesColorsText, 9, "TrainCanvas.citiesColorsText");
+                trainPanel.pointersToCity = Resize(trainPanel.pointersToCity, 9, "TrainCanvas.pointersToCity");
+                break;
+            case VagoonScript wagon when wagon.name.StartsWith("GameManager.Vagoon"):
+                // A passenger wagon carries passengers (loadTrain, the save counts them so); a goods wagon starts empty.
+                wagon.type = wagon.name.Contains("People") ? GameManager.Resource.passanger : GameManager.Resource.empty;
+                break;
+            case CurveData curve:
+                // A curve's samples: samplesCount + 1 of each (getPointInterpolated reads index samplesCount); the code
+                // gives no shape, so the plainest one: every sample at the curve's start, heading 0.
+                curve.interpolatedX = new float[curve.samplesCount + 1];
+                curve.interpolatedZ = new float[curve.samplesCount + 1];
+                curve.interpolatedRotation = new float[curve.samplesCount + 1];
+                break;
+            case RailJunction junction:
+                // A junction's switch is the one createSwitches makes for it (a station's is the station's own).
+                junction.attachedSwitch = null;
+                break;
+            case railSwitch sw:
+                // A switch's signals and way detectors are its own parts, and know it (SemaforController.hardLock,
+                // junctionWayDetector.evaluateChange); a blank switch that a part's own fill nests holds none.
+                foreach (SemaforController signal in new[] { sw.semaforA1, sw.semaforA2, sw.semaforA3, sw.semaforB1, sw.semaforB2, sw.semaforB3, sw.semaforA_Single, sw.semaforB_Single })
+                    if (signal) signal.rSwitch = sw;
+                foreach (junctionWayDetector detector in new[] { sw.detectorA1, sw.detectorA2, sw.detectorA3, sw.detectorB1, sw.detectorB2, sw.detectorB3, sw.detectorA_Single, sw.detectorB_Single })
+                    if (detector) detector.parent = sw;
+                break;
+            case StationScript station:
+                // The station holds its platform rail, three cells long as the minimap paints it, which is a junction
+                // of its own network, its stop, and whose switch is the station's (StationScript.Start, createSemafors).
+                var platform = Engine.NewPlaceholder("StationScript.rail", false).AddComponent<railScript_Tycoon>();
+                platform.transform.SetParent(station.transform, false);
+                platform.length = 3f;
+                platform.otherSide.localPosition = new Vector3(0f, 0f, -3f);
+                platform.stationRail = true;
+                platform.type = railScript_Tycoon.animationType.station;
+                platform.usedType = railScript_Tycoon.diagonalType.station;
+                platform.StopStation = station;
+                platform.isJunction = true;
+                platform.junction = platform.gameObject.AddComponent<RailJunction>();
+                platform.junction.isStation = true;
+                platform.junction.thisRail = platform;
+                platform.junction.linkedJunction = platform.junction;
+                platform.junction.networkList.Add(platform.junction);
+                platform.junction.ConnectedStations.Add(station);
+                platform.junction.attachedSwitch = station.localSwitch;
+                station.localSwitch.junction = platform.junction;
+                station.rail = platform;
+                // Half the basic station's price (150), which a placed station sets anew (Start) and a loaded one keeps,
+                // adding the upgrades' halves to it (SetLevelFromLoad).
+                station.returnMoney = 75;
                 break;
             case TrainScript train:
                 // A locomotive's prefab holds its tender, its first wagon; the player adds the others.
                 foreach (VagoonScript extra in train.vagons.Skip(1)) UnityEngine.Object.DestroyImmediate(extra.gameObject);
                 train.vagons.RemoveRange(1, train.vagons.Count - 1);
+                // The tender is the locomotive's coal wagon, drawn at the coal wagon's spacing (timeDilatationOfCoalVagon).
+                train.vagons[0].locomotive = train;
+                train.vagons[0].type = GameManager.Resource.coal;
+                train.vagons[0].timeBehindLocomotive = TrainScript.timeDilatationOfCoalVagon;
+                // The locomotive moves and is destroyed as a whole (recycleTrain, upgrade): its own object.
+                train.parent = train.transform;
+                // Kinds A, B, C and S are levels 1 to 4 (instantiateTrainFromLoad; scrap refunds index locoCost by it);
+                // the code gives no wagon count: one more wagon a level, two for A.
+                train.level = "ABCD".IndexOf(train.name[train.name.Length - 1]) + 1;
+                train.vagoonCapacity = train.level + 1;
+                // The code gives no braking distance: at the script's 0.35 a train at full speed still runs 3.6 cells
+                // after the brake (breaksOnStation), past the end of a 3-cell platform; the plainest rate that stops it
+                // there sheds its whole speed each second.
+                train.BreakMultiply = 1f;
                 break;
             case TesterScript quarter:
                 // A quarter has four building lots.
