@@ -126,6 +126,47 @@ public static partial class Host
                 foreach (VagoonScript extra in train.vagons.Skip(1)) UnityEngine.Object.DestroyImmediate(extra.gameObject);
                 train.vagons.RemoveRange(1, train.vagons.Count - 1);
                 break;
+            case AirPort port:
+                // An airfield has two runways, the plane on each (getLandingPermission; runway1 and runway2 of its panel).
+                port.linesOccupied = new AirPlane[2];
+                break;
+            case AirPlane plane:
+                // Whether each of the plane's two models shows (VisibilityScript.order 0 and 1): nothing is seen here.
+                plane.visible = new bool[2];
+                // The second plane prefab is the advanced one: an upgrade makes it, and its scrap refund is the advanced price.
+                plane.advancedPlane = plane.name == "GameManager.plane2";
+                break;
+            case AirshipDockyard dock:
+                // A spawn point and a nav point for each of the three parking lines, on the dockyard.
+                dock.spawnPoints = Enumerable.Range(0, 3).Select(i => (Transform)Blank(typeof(Transform), "AirshipDockyard.spawnPoints[" + i + "]", "spawnPoints")).ToArray();
+                dock.navPoints = Enumerable.Range(0, 3).Select(i => (Transform)Blank(typeof(Transform), "AirshipDockyard.navPoints[" + i + "]", "navPoints")).ToArray();
+                break;
+            case AirFieldCanvas airfield:
+                // Five lanes of a primary and a secondary plane: slot i+5 is the partner of slot i among an airfield's ten.
+                airfield.lanes = airfield.lanes.Take(5).ToArray();
+                airfield.addPlanes = airfield.addPlanes.Take(5).ToArray();
+                airfield.addPlanesSecondary = airfield.addPlanesSecondary.Take(5).ToArray();
+                airfield.existingPlaneParent = airfield.existingPlaneParent.Take(5).ToArray();
+                airfield.addPlane = airfield.addPlane.Take(5).ToArray();
+                airfield.addPlaneSec = airfield.addPlaneSec.Take(5).ToArray();
+                airfield.ChangeDestination = airfield.ChangeDestination.Take(5).ToArray();
+                airfield.destinationText = airfield.destinationText.Take(5).ToArray();
+                airfield.actualPlanes = airfield.actualPlanes.Take(5).ToArray();
+                airfield.actualPlanesSecondary = airfield.actualPlanesSecondary.Take(5).ToArray();
+                break;
+            case airdocksCanvas docks:
+                // Five lanes of a primary and a secondary airship: slot i+5 is the partner of slot i among a dockyard's ten.
+                docks.lanes = docks.lanes.Take(5).ToArray();
+                docks.addPlanes = docks.addPlanes.Take(5).ToArray();
+                docks.addPlanesSecondary = docks.addPlanesSecondary.Take(5).ToArray();
+                docks.existingPlaneParent = docks.existingPlaneParent.Take(5).ToArray();
+                docks.addPlane = docks.addPlane.Take(5).ToArray();
+                docks.addPlaneSec = docks.addPlaneSec.Take(5).ToArray();
+                docks.ChangeDestination = docks.ChangeDestination.Take(5).ToArray();
+                docks.destinationText = docks.destinationText.Take(5).ToArray();
+                docks.actualPlanes = docks.actualPlanes.Take(5).ToArray();
+                docks.actualPlanesSecondary = docks.actualPlanesSecondary.Take(5).ToArray();
+                break;
             case TesterScript quarter:
                 // A quarter has four building lots.
                 Array.Resize(ref quarter.PosCol, 4);
