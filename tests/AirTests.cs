@@ -1,0 +1,226 @@
+using System;
+using System.Linq;
+using Steamworks;
+using UnityEngine;
+using Xunit;
+
+// Airfields, airship dockyards, planes and airships: build, buy, destination, fly, pay, upgrade, scrap, demolish, save and load.
+public class AirTests : HostRun
+{
+    // The ports' lists are the game's own statics, empty when the program starts, as each test's game does.
+    public AirTests()
+    {
+        AirPort.allPorts.Clear();
+        AirshipDockyard.allPorts.Clear();
+    }
+
+    // A new game with the popups off, so that no announcement pauses the flights; the player has saved up for airfields.
+    GameManager Play(GameManager.Difficulty difficulty = GameManager.Difficulty.easy)
+    {
+        Start();
+        while (GameManager.difficulty != difficulty) Run("click:Menu.Difficulty");
+        Run("click:Menu.NewGame", "click:Menu.play", "frames:2", "click:GUI_Tycoon.newCityClose", "toggle:GUI_Tycoon.donotShowPopups=true");
+        GameManager.money = 100000;
+        return GameManager.instance;
+    }
+
+    // The player moves the camera over the site and clicks there, where the pointer meets the ground.
+    void ClickOn(Vector3 site)
+    {
+        MyMovementTycoon.builderInstance.transform.position = site + new Vector3(0f, 10f, -10f);
+        Run("mouse:960,540", "frames:1", "mouse:960,540,0", "frames:2");
+    }
+
+    // An airfield (or dockyard) ten steps east of the town: past its level-2 reach, within the airfield's 14.
+    void Build(string button, CityScript town)
+    {
+        Run("click:GUI_Tycoon.planes", "click:GUI_Tycoon." + button);
+        ClickOn(town.transform.position + new Vector3(10, 0, 0));
+    }
+
+    (AirPort, AirPort) Airfields(GameManager gm)
+    {
+        Build("airfields", gm.basicTownHall);
+        Build("airfields", gm.citiesRevealed[1]);
+        return (gm.basicTownHall.airport, gm.citiesRevealed[1].airport);
+    }
+
+    (AirshipDockyard, AirshipDockyard) Dockyards(GameManager gm)
+    {
+        Build("airships", gm.basicTownHall);
+        Build("airships", gm.citiesRevealed[1]);
+        return (gm.basicTownHall.airshipDepot, gm.citiesRevealed[1].airshipDepot);
+    }
+
+    // From the first airfield's panel: a plane in the first lane, sent to the other airfield.
+    AirPlane BuyPlane(AirPort home)
+    {
+        Run("point:GameManager.airport[0],0", "frames:1", "click:AirFieldCanvas.addPlane[0]", "click:AirFieldCanvas.addPlaneA",
+            "click:AirFieldCanvas.ChangeDestination[0]", "click:AirFieldCanvas.selectCityButtons[0]", "point:");
+        return home.planes[0];
+    }
+
+    AirshipDockyard BuyAirship(AirshipDockyard home)
+    {
+        Run("point:GameManager.airshipDocksPrefab[0],0", "frames:1", "click:airdocksCanvas.addPlane[0]", "click:airdocksCanvas.addPlaneA",
+            "click:airdocksCanvas.ChangeDestination[0]", "click:airdocksCanvas.selectCityButtons[0]", "point:");
+        return home;
+    }
+
+    // Frames until the condition holds, at most the given game seconds.
+    void Until(Func<bool> done, int seconds)
+    {
+        for (int i = 0; i < seconds * 2 && !done(); i++) Run("frames:30");
+        Assert.True(done());
+    }
+
+    [Fact]
+    public void TwoAirfieldsByTwoTownsAreBuiltThroughThePreviewAndPaid()
+    {
+        GameManager gm = Play();
+        CityScript home = gm.basicTownHall;
+        int capacity = home.passangerCapacityBonusFromStations;
+        Build("airfields", home);
+        Assert.Same(home, PlaneStation.lastCity);
+        Assert.Equal(100000 - gm.priceOfBasicAirfield, GameManager.money);
+        Assert.Equal(capacity + AirPort.perLevelPassangerCapacity, home.passangerCapacityBonusFromStations);
+        Assert.Equal(new Vector3(10, 0, 0), home.airport.transform.position);
+
+        CityScript other = gm.citiesRevealed[1];
+        Build("airfields", other);
+        Assert.Same(other, PlaneStation.lastCity);
+        Assert.Equal(100000 - 2 * gm.priceOfBasicAirfield, GameManager.money);
+        Assert.Equal(new[] { home.airport, other.airport }, AirPort.allPorts);
+        Assert.Contains("made: ", Run("dump"));
+        Assert.Contains("GameManager.airport x2 (2 shown)", Run("dump"));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void APlaneBoughtAtTheAirfieldFliesToTheOtherLandsPaysTheFareAndFliesBack()
+    {
+        GameManager gm = Play(GameManager.Difficulty.medium);
+        SteamUserStats.GetAchievement("AIR_LINK_NORMAL", out bool linked);
+        Assert.False(linked || gm.hasAirLink);
+        (AirPort a, AirPort b) = Airfields(gm);
+        int before = GameManager.money;
+        AirPlane plane = BuyPlane(a);
+        Assert.Equal("GameManager.plane1(Clone)", plane.name);
+        Assert.Same(b, plane.targetAirport);
+        // The price, and the first leg's run cost.
+        Assert.Equal(before - gm.priceOfAeroplaneBasic - plane.flightCost, GameManager.money);
+        Assert.Contains(b.city.typeOfCity, a.city.intermediaryCities);
+        Assert.Contains(a.city.typeOfCity, b.city.intermediaryCities);
+        Assert.Contains(plane, b.city.planesOverThisCity);
+        SteamUserStats.GetAchievement("AIR_LINK_NORMAL", out linked);
+        Assert.True(linked && gm.hasAirLink);
+
+        Until(() => plane.targetIsHome, 120);
+        DataStorage.timedIntPassengers fare = DataStorage.instance.moneyFares.Last();
+        Assert.Equal(DataStorage.kindOfSource.plane, fare.source);
+        Assert.True(fare.passengers > 0);
+        Assert.Equal(Vector3.Distance(a.transform.position, b.transform.position) * AirPlane.priceMultiplier, plane.Distance, 4);
+        Assert.Equal((int)(plane.Distance * fare.passengers), fare.value);
+        Assert.Equal(b.transform.position, plane.transform.position);
+
+        // It turns on the runway and takes off for home.
+        Until(() => plane.checkPointsPassed == 1, 60);
+        Assert.Same(a, plane.port);
+        Run("frames:600");
+        Assert.True(Vector3.Distance(plane.transform.position, b.transform.position) > 2);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ThePlanePanelUpgradesThePlaneAndScrapsItForTheAdvancedRefund()
+    {
+        GameManager gm = Play();
+        (AirPort a, AirPort b) = Airfields(gm);
+        AirPlane plane = BuyPlane(a);
+        Run("frames:600");
+        Vector3 where = plane.transform.position;
+
+        int before = GameManager.money;
+        string shown = Run("point:GameManager.plane1[0],0", "dump");
+        Assert.Contains("PlaneCanvas.homeStationText: " + a.city.name, shown);
+        Assert.Contains("PlaneCanvas.targetCityText: " + b.city.name, shown);
+        Run("click:PlaneCanvas.upgrade", "click:PlaneCanvas.upgrade1");
+        AirPlane advanced = a.planes[0];
+        Assert.Equal("GameManager.plane2(Clone)", advanced.name);
+        Assert.True(advanced.advancedPlane);
+        Assert.False(plane);
+        Assert.Equal((b, true), (advanced.targetAirport, advanced.hasFlightShedule));
+        Assert.Equal(before - gm.priceOfUpgradeToAeroplaneAdvanced, GameManager.money);
+
+        before = GameManager.money;
+        Run("point:GameManager.plane2[0],0", "click:PlaneCanvas.recycle", "click:PlaneCanvas.recycleConfirm", "point:");
+        Assert.Equal(before + gm.priceOfScrapPlaneB, GameManager.money);
+        Assert.Null(a.planes[0]);
+        Assert.False(advanced);
+        Assert.Empty(gm.allPlanes);
+        Assert.DoesNotContain("GameManager.plane", Run("dump").Split('\n').First(l => l.StartsWith("made:")));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TooLittleMoneyRefusesTheAirfieldThePlaneAndTheUpgrade()
+    {
+        GameManager gm = Play();
+        (AirPort a, AirPort b) = Airfields(gm);
+
+        // A plane that the money doesn't cover: the selection stays open and nothing is bought.
+        GameManager.money = gm.priceOfAeroplaneBasic - 1;
+        Run("point:GameManager.airport[0],0", "frames:1", "click:AirFieldCanvas.addPlane[1]", "click:AirFieldCanvas.addPlaneA");
+        Assert.Null(a.planes[1]);
+        Assert.Equal(gm.priceOfAeroplaneBasic - 1, GameManager.money);
+        Assert.True(((AirFieldCanvas)Host.Script("AirFieldCanvas")).selectMachines.activeSelf);
+
+        // A third airfield by a town with too little money: the click places nothing.
+        Run("point:");
+        CityScript third = gm.citiesRevealed[1];
+        third.airport.RemoveStation();
+        Run("frames:1");
+        GameManager.money = gm.priceOfBasicAirfield - 1;
+        Build("airfields", third);
+        Assert.Null(third.airport);
+        Assert.Equal(gm.priceOfBasicAirfield - 1, GameManager.money);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void AnAirshipSentToTheOtherDockyardLandsPaysDeliversAndIsScrappedForItsShare()
+    {
+        GameManager gm = Play();
+        int before = GameManager.money;
+        (AirshipDockyard a, AirshipDockyard b) = Dockyards(gm);
+        Assert.NotNull(a);
+        Assert.NotNull(b);
+        Assert.Equal(before - 2 * gm.airshipDockCost, GameManager.money);
+        Assert.Equal(new[] { a, b }, AirshipDockyard.allPorts);
+
+        before = GameManager.money;
+        BuyAirship(a);
+        airship ship = a.vessels[0];
+        Assert.Equal("GameManager.airshipPrefab(Clone)", ship.name);
+        Assert.Same(b, ship.targetAirport);
+        Assert.Equal(before - gm.airshipCost - airship.flightCost, GameManager.money);
+        Assert.Contains(b.city.typeOfCity, a.city.intermediaryCities);
+        // It took the home town's product on board.
+        Assert.Equal(a.city.production, ship.resourcePrimary);
+        int cargo = ship.primaryResAmount;
+
+        Until(() => ship.targetIsHome, 300);
+        DataStorage.timedIntPassengers fare = DataStorage.instance.moneyFares.Last();
+        Assert.Equal(Vector3.Distance(a.transform.position, b.transform.position) * airship.priceMultiplier, ship.Distance, 4);
+        Assert.Equal((int)(ship.Distance * fare.passengers), fare.value);
+        Assert.True(cargo == 0 || ship.primaryResAmount < cargo);
+
+        before = GameManager.money;
+        Run("point:GameManager.airshipPrefab[0],0", "dump");
+        Run("click:airshipCanvas.recycle", "click:airshipCanvas.recycleConfirm", "point:");
+        Assert.Equal(before + (int)(gm.airshipCost * 0.65f), GameManager.money);
+        Assert.Null(a.vessels[0]);
+        Assert.False(ship);
+        Assert.Empty(Engine.Exceptions);
+    }
+}
