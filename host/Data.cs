@@ -143,29 +143,29 @@ public static partial class Host
                 break;
             case AirFieldCanvas airfield:
                 // Five lanes of a primary and a secondary plane: slot i+5 is the partner of slot i among an airfield's ten.
-                airfield.lanes = airfield.lanes.Take(5).ToArray();
-                airfield.addPlanes = airfield.addPlanes.Take(5).ToArray();
-                airfield.addPlanesSecondary = airfield.addPlanesSecondary.Take(5).ToArray();
-                airfield.existingPlaneParent = airfield.existingPlaneParent.Take(5).ToArray();
-                airfield.addPlane = airfield.addPlane.Take(5).ToArray();
-                airfield.addPlaneSec = airfield.addPlaneSec.Take(5).ToArray();
-                airfield.ChangeDestination = airfield.ChangeDestination.Take(5).ToArray();
-                airfield.destinationText = airfield.destinationText.Take(5).ToArray();
-                airfield.actualPlanes = airfield.actualPlanes.Take(5).ToArray();
-                airfield.actualPlanesSecondary = airfield.actualPlanesSecondary.Take(5).ToArray();
+                airfield.lanes = Lanes(airfield.lanes);
+                airfield.addPlanes = Lanes(airfield.addPlanes);
+                airfield.addPlanesSecondary = Lanes(airfield.addPlanesSecondary);
+                airfield.existingPlaneParent = Lanes(airfield.existingPlaneParent);
+                airfield.addPlane = Lanes(airfield.addPlane);
+                airfield.addPlaneSec = Lanes(airfield.addPlaneSec);
+                airfield.ChangeDestination = Lanes(airfield.ChangeDestination);
+                airfield.destinationText = Lanes(airfield.destinationText);
+                airfield.actualPlanes = Lanes(airfield.actualPlanes);
+                airfield.actualPlanesSecondary = Lanes(airfield.actualPlanesSecondary);
                 break;
             case airdocksCanvas docks:
                 // Five lanes of a primary and a secondary airship: slot i+5 is the partner of slot i among a dockyard's ten.
-                docks.lanes = docks.lanes.Take(5).ToArray();
-                docks.addPlanes = docks.addPlanes.Take(5).ToArray();
-                docks.addPlanesSecondary = docks.addPlanesSecondary.Take(5).ToArray();
-                docks.existingPlaneParent = docks.existingPlaneParent.Take(5).ToArray();
-                docks.addPlane = docks.addPlane.Take(5).ToArray();
-                docks.addPlaneSec = docks.addPlaneSec.Take(5).ToArray();
-                docks.ChangeDestination = docks.ChangeDestination.Take(5).ToArray();
-                docks.destinationText = docks.destinationText.Take(5).ToArray();
-                docks.actualPlanes = docks.actualPlanes.Take(5).ToArray();
-                docks.actualPlanesSecondary = docks.actualPlanesSecondary.Take(5).ToArray();
+                docks.lanes = Lanes(docks.lanes);
+                docks.addPlanes = Lanes(docks.addPlanes);
+                docks.addPlanesSecondary = Lanes(docks.addPlanesSecondary);
+                docks.existingPlaneParent = Lanes(docks.existingPlaneParent);
+                docks.addPlane = Lanes(docks.addPlane);
+                docks.addPlaneSec = Lanes(docks.addPlaneSec);
+                docks.ChangeDestination = Lanes(docks.ChangeDestination);
+                docks.destinationText = Lanes(docks.destinationText);
+                docks.actualPlanes = Lanes(docks.actualPlanes);
+                docks.actualPlanesSecondary = Lanes(docks.actualPlanesSecondary);
                 break;
             case TesterScript quarter:
                 // A quarter has four building lots.
@@ -181,6 +181,13 @@ public static partial class Host
         CityScript town = Engine.NewPlaceholder(name, false).AddComponent<CityScript>();
         town.transform.position = position;
         return town;
+    }
+
+    // The first five of a panel's eight placeholders: one for each lane; the others are no part of the panel.
+    static T[] Lanes<T>(T[] slots) where T : UnityEngine.Object
+    {
+        foreach (T extra in slots.Skip(5)) UnityEngine.Object.DestroyImmediate(extra is Component c ? c.gameObject : extra);
+        return slots.Take(5).ToArray();
     }
 
     static T[] Resize<T>(T[] array, int length, string name) where T : UnityEngine.Object =>

@@ -31,11 +31,11 @@ public class AirTests : HostRun
         Run("mouse:960,540", "frames:1", "mouse:960,540,0", "frames:2");
     }
 
-    // An airfield (or dockyard) ten steps east of the town: past its level-2 reach, within the airfield's 14.
+    // Airfields ten steps east of the town, dockyards ten steps west: past its level-2 reach, within the airfield's 14.
     void Build(string button, CityScript town)
     {
         Run("click:GUI_Tycoon.planes", "click:GUI_Tycoon." + button);
-        ClickOn(town.transform.position + new Vector3(10, 0, 0));
+        ClickOn(town.transform.position + new Vector3(button == "airfields" ? 10 : -10, 0, 0));
     }
 
     (AirPort, AirPort) Airfields(GameManager gm)
@@ -221,6 +221,99 @@ public class AirTests : HostRun
         Assert.Equal(before + (int)(gm.airshipCost * 0.65f), GameManager.money);
         Assert.Null(a.vessels[0]);
         Assert.False(ship);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void AnUpgradedAirfieldIsDemolishedWithItsPlaneAndTheDockyardWithItsAirshipForTheirRefunds()
+    {
+        GameManager gm = Play();
+        (AirPort a, AirPort b) = Airfields(gm);
+        AirPlane plane = BuyPlane(a);
+        int before = GameManager.money, capacity = a.city.passangerCapacityBonusFromStations;
+        Run("point:GameManager.airport[0],0", "frames:1", "click:AirFieldCanvas.upgrade", "point:");
+        Assert.Equal(2, a.level);
+        Assert.True(a.level2.activeSelf);
+        Assert.Equal(before - gm.priceOfUpgradedAirfield, GameManager.money);
+        Assert.Equal(capacity + AirPort.perLevelPassangerCapacity, a.city.passangerCapacityBonusFromStations);
+
+        // The code doesn't refuse an airfield with planes: it scraps them, each for its refund.
+        before = GameManager.money;
+        capacity = a.city.passangerCapacityBonusFromStations;
+        Run("point:GameManager.airport[0],0", "frames:1", "click:AirFieldCanvas.recycle", "click:AirFieldCanvas.recycleConfirm", "point:");
+        Assert.Equal(before + (int)(gm.priceOfUpgradedAirfield * 0.75f) + gm.priceOfScrapPlaneA, GameManager.money);
+        Assert.Null(a.city.airport);
+        Assert.False(a);
+        Assert.False(plane);
+        Assert.Equal(capacity - 2 * AirPort.perLevelPassangerCapacity, gm.basicTownHall.passangerCapacityBonusFromStations);
+        Assert.Equal(new[] { b }, AirPort.allPorts);
+
+        (AirshipDockyard dock, _) = Dockyards(gm);
+        BuyAirship(dock);
+        airship ship = dock.vessels[0];
+        before = GameManager.money;
+        Run("point:GameManager.airshipDocksPrefab[0],0", "frames:1", "click:airdocksCanvas.recycle", "click:airdocksCanvas.recycleConfirm", "point:");
+        Assert.Equal(before + (int)(gm.airshipDockCost * 0.6f) + (int)(gm.airshipCost * 0.65f), GameManager.money);
+        Assert.Null(gm.basicTownHall.airshipDepot);
+        Assert.False(ship);
+        Assert.Single(AirshipDockyard.allPorts);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TheStatisticsAirTabListsThePlanesAndAirships()
+    {
+        GameManager gm = Play();
+        (AirPort a, AirPort b) = Airfields(gm);
+        BuyPlane(a);
+        (AirshipDockyard dock, _) = Dockyards(gm);
+        BuyAirship(dock);
+        string shown = Run("key:Tab", "frames:1", "click:dataDisplay.airBtn", "dump");
+        Assert.Contains("dataDisplay.planeRow x2 (2 shown)", shown);
+        string[] rows = shown.Split('\n').Where(l => l.StartsWith("PlaneRow.")).ToArray();
+        Assert.Equal(2, rows.Count(r => r == "PlaneRow.textFrom: " + a.city.name));
+        Assert.Equal(2, rows.Count(r => r == "PlaneRow.textTo: " + b.city.name));
+        Assert.Contains("PlaneRow.passengersCap: " + a.planes[0].passangersOnBoard + " / 10", rows);
+        Assert.Contains("PlaneRow.passengersCap: " + dock.vessels[0].passangersOnBoard + " / 128", rows);
+
+        shown = Run("click:dataDisplay.chartsBtn", "dump");
+        Assert.Contains("dataDisplay.AirplanesVehicles: 2", shown);
+        Assert.Contains("dataDisplay.AirplanesCapacity: " + (10 + 128), shown);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ASaveWithAirfieldsDockyardsPlanesAndAirshipsLoadsThemBackAndTheFlightsGoOn()
+    {
+        GameManager gm = Play();
+        (AirPort a, AirPort b) = Airfields(gm);
+        BuyPlane(a);
+        (AirshipDockyard d, AirshipDockyard e) = Dockyards(gm);
+        BuyAirship(d);
+        Run("frames:300");
+        string[] towns = { a.city.name, b.city.name };
+        Run("click:GUI_Tycoon.menuButton", "click:GUI_Tycoon.Save", "type:GUI_Tycoon.newSaveName=air", "click:GUI_Tycoon.saveGameButton",
+            "click:GUI_Tycoon.Continue", "click:GUI_Tycoon.menuButton", "click:GUI_Tycoon.Load", "click:GUI_Tycoon.savePositions[0]",
+            "click:GUI_Tycoon.LoadSelectedObject", "frames:1");
+        gm = GameManager.instance;
+        AirPort a2 = gm.citiesRevealed.First(c => c.name == towns[0]).airport, b2 = gm.citiesRevealed.First(c => c.name == towns[1]).airport;
+        Assert.True(a2 && b2);
+        AirPlane plane = a2.planes[0];
+        Assert.Same(b2, plane.targetAirport);
+        AirshipDockyard d2 = a2.city.airshipDepot, e2 = b2.city.airshipDepot;
+        Assert.True(d2 && e2);
+        airship ship = d2.vessels[0];
+        Assert.Same(e2, ship.targetAirport);
+        Assert.Equal((false, false), (plane.targetIsHome, ship.targetIsHome));
+        // The loaded game starts paused: the player plays on, with the popups off again.
+        Run("toggle:GUI_Tycoon.donotShowPopups=true", "click:GUI_Tycoon.playButton");
+        Func<int> fares = () => DataStorage.instance.moneyFares.Count(f => f.source == DataStorage.kindOfSource.plane);
+        Assert.Equal(0, fares());
+        Until(() => plane.targetIsHome, 120);
+        int paid = fares();
+        Assert.True(paid > 0);
+        Until(() => ship.targetIsHome, 300);
+        Assert.True(fares() > paid);
         Assert.Empty(Engine.Exceptions);
     }
 }
