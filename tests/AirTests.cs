@@ -67,10 +67,10 @@ public class AirTests : HostRun
         return home;
     }
 
-    // Frames until the condition holds, at most the given game seconds.
-    void Until(Func<bool> done, int seconds)
+    // Frames until the condition holds, at most the given game seconds, looked at every step frames.
+    void Until(Func<bool> done, int seconds, int step = 30)
     {
-        for (int i = 0; i < seconds * 2 && !done(); i++) Run("frames:30");
+        for (int i = 0; i < seconds * 60 / step && !done(); i++) Run("frames:" + step);
         Assert.True(done());
     }
 
@@ -198,6 +198,9 @@ public class AirTests : HostRun
         Assert.Equal(before - 2 * gm.airshipDockCost, GameManager.money);
         Assert.Equal(new[] { a, b }, AirshipDockyard.allPorts);
 
+        // The home town's factory has a load of its product waiting.
+        CityScript home = a.city;
+        home.resources = airship.goodsCapacity;
         before = GameManager.money;
         BuyAirship(a);
         airship ship = a.vessels[0];
@@ -205,19 +208,22 @@ public class AirTests : HostRun
         Assert.Same(b, ship.targetAirport);
         Assert.Equal(before - gm.airshipCost - airship.flightCost, GameManager.money);
         Assert.Contains(b.city.typeOfCity, a.city.intermediaryCities);
-        // It took the home town's product on board.
-        Assert.Equal(a.city.production, ship.resourcePrimary);
-        int cargo = ship.primaryResAmount;
+        Assert.Equal((home.production, airship.goodsCapacity), (ship.resourcePrimary, ship.primaryResAmount));
 
-        Until(() => ship.targetIsHome, 300);
+        Until(() => ship.targetIsHome, 300, 1);
         DataStorage.timedIntPassengers fare = DataStorage.instance.moneyFares.Last();
+        Assert.Equal(DataStorage.kindOfSource.plane, fare.source);
         Assert.Equal(Vector3.Distance(a.transform.position, b.transform.position) * airship.priceMultiplier, ship.Distance, 4);
         Assert.Equal((int)(ship.Distance * fare.passengers), fare.value);
-        Assert.True(cargo == 0 || ship.primaryResAmount < cargo);
+
+        // The cargo goes to the other town's warehouse, if it has one by then (it grows as the game runs) and the
+        // good isn't the town's own, which its warehouse is kept full of.
+        int delivered = DataStorage.instance.resources.Last().value;
+        Assert.Equal(b.city.cityWareHouse && b.city.production != home.production ? airship.goodsCapacity : 0, delivered);
+        Assert.Equal(airship.goodsCapacity - delivered, ship.primaryResAmount);
 
         before = GameManager.money;
-        Run("point:GameManager.airshipPrefab[0],0", "dump");
-        Run("click:airshipCanvas.recycle", "click:airshipCanvas.recycleConfirm", "point:");
+        Run("point:GameManager.airshipPrefab[0],0", "frames:1", "click:airshipCanvas.recycle", "click:airshipCanvas.recycleConfirm", "point:");
         Assert.Equal(before + (int)(gm.airshipCost * 0.65f), GameManager.money);
         Assert.Null(a.vessels[0]);
         Assert.False(ship);
