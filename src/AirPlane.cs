@@ -289,6 +289,7 @@ public void upgrade() {
 	script.homeAirport = homeAirport;
 	script.targetAirport = targetAirport;
 	script.hasFlightShedule = hasFlightShedule;
+	script.targetIsHome = targetIsHome; script.port = port;
 	script.startPoint = startPoint;
 	script.landingTrace = landingTrace; script.landingTrace2 = landingTrace2; script.landingTrace3 = landingTrace3;
 	script.takeOfftimeRemains = takeOfftimeRemains;
@@ -313,7 +314,7 @@ public void upgrade() {
 	// The new plane takes over the airport slot before this object is destroyed.
 	homeAirport.planes[indexInAirport] = script;
 	
-	script.progress = progress;
+	script.progress = progress; script.checkPointsPassed = checkPointsPassed; script.loadRotationMultiply();
 	script.startRot = startRot;
 	
 	GameManager.instance.allPlanes.Remove(this);

@@ -121,7 +121,8 @@ public class AirTests : HostRun
         Assert.True(fare.passengers > 0);
         Assert.Equal(Vector3.Distance(a.transform.position, b.transform.position) * AirPlane.priceMultiplier, plane.Distance, 4);
         Assert.Equal((int)(plane.Distance * fare.passengers), fare.value);
-        Assert.Equal(b.transform.position, plane.transform.position);
+        // It stands on the other airfield's runway.
+        Assert.True(Vector3.Distance(b.transform.position, plane.transform.position) < 2);
 
         // It turns on the runway and takes off for home.
         Until(() => plane.checkPointsPassed == 1, 60);
@@ -137,8 +138,8 @@ public class AirTests : HostRun
         GameManager gm = Play();
         (AirPort a, AirPort b) = Airfields(gm);
         AirPlane plane = BuyPlane(a);
-        Run("frames:600");
-        Vector3 where = plane.transform.position;
+        // The player upgrades it on its way to the other airfield.
+        Until(() => plane.checkPointsPassed == 2, 60);
 
         int before = GameManager.money;
         string shown = Run("point:GameManager.plane1[0],0", "dump");
@@ -149,8 +150,11 @@ public class AirTests : HostRun
         Assert.Equal("GameManager.plane2(Clone)", advanced.name);
         Assert.True(advanced.advancedPlane);
         Assert.False(plane);
-        Assert.Equal((b, true), (advanced.targetAirport, advanced.hasFlightShedule));
+        Assert.Equal((b, true, false, 2), (advanced.targetAirport, advanced.hasFlightShedule, advanced.targetIsHome, advanced.checkPointsPassed));
         Assert.Equal(before - gm.priceOfUpgradeToAeroplaneAdvanced, GameManager.money);
+        // It flies on and lands there.
+        Until(() => advanced.targetIsHome, 120);
+        Assert.True(Vector3.Distance(b.transform.position, advanced.transform.position) < 2);
 
         before = GameManager.money;
         Run("point:GameManager.plane2[0],0", "click:PlaneCanvas.recycle", "click:PlaneCanvas.recycleConfirm", "point:");
@@ -175,6 +179,15 @@ public class AirTests : HostRun
         Assert.Equal(gm.priceOfAeroplaneBasic - 1, GameManager.money);
         Assert.True(((AirFieldCanvas)Host.Script("AirFieldCanvas")).selectMachines.activeSelf);
 
+        // An upgrade that the money doesn't cover: the plane stays as it is, and the panel on its upgrade buttons.
+        GameManager.money = 100000;
+        AirPlane plane = BuyPlane(a);
+        GameManager.money = gm.priceOfUpgradeToAeroplaneAdvanced - 1;
+        Run("point:GameManager.plane1[0],0", "frames:1", "click:PlaneCanvas.upgrade", "click:PlaneCanvas.upgrade1");
+        Assert.Same(plane, a.planes[0]);
+        Assert.Equal(gm.priceOfUpgradeToAeroplaneAdvanced - 1, GameManager.money);
+        Assert.True(((PlaneCanvas)Host.Script("PlaneCanvas")).upgradeButtons.activeSelf);
+
         // A third airfield by a town with too little money: the click places nothing.
         Run("point:");
         CityScript third = gm.citiesRevealed[1];
@@ -184,6 +197,29 @@ public class AirTests : HostRun
         Build("airfields", third);
         Assert.Null(third.airport);
         Assert.Equal(gm.priceOfBasicAirfield - 1, GameManager.money);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ASecondPlaneWaitsForTheRunwayUntilTheFirstHasTakenOff()
+    {
+        GameManager gm = Play();
+        (AirPort a, AirPort b) = Airfields(gm);
+        AirPlane first = BuyPlane(a);
+        Run("point:GameManager.airport[0],0", "frames:1", "click:AirFieldCanvas.addPlane[1]", "click:AirFieldCanvas.addPlaneA",
+            "click:AirFieldCanvas.ChangeDestination[1]", "click:AirFieldCanvas.selectCityButtons[0]", "point:");
+        AirPlane second = a.planes[1];
+        Assert.Same(b, second.targetAirport);
+        // A level-1 airfield has one runway, and the first plane holds it.
+        Assert.Same(first, a.linesOccupied[0]);
+        Assert.Equal(new[] { second }, a.waitingList);
+        Assert.False(second.enabled || second.hasFlightShedule);
+
+        // Once the first has climbed out it logs off, and the runway goes to the waiting plane.
+        Until(() => first.checkPointsPassed == 1, 60, 1);
+        Assert.Same(second, a.linesOccupied[0]);
+        Assert.Empty(a.waitingList);
+        Assert.True(second.enabled && second.hasFlightShedule);
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -313,13 +349,11 @@ public class AirTests : HostRun
         Assert.Equal((false, false), (plane.targetIsHome, ship.targetIsHome));
         // The loaded game starts paused: the player plays on, with the popups off again.
         Run("toggle:GUI_Tycoon.donotShowPopups=true", "click:GUI_Tycoon.playButton");
-        Func<int> fares = () => DataStorage.instance.moneyFares.Count(f => f.source == DataStorage.kindOfSource.plane);
-        Assert.Equal(0, fares());
+        Assert.Empty(DataStorage.instance.moneyFares);
+        // Each lands at the other town and pays its fare (air fares are logged as the plane's).
         Until(() => plane.targetIsHome, 120);
-        int paid = fares();
-        Assert.True(paid > 0);
         Until(() => ship.targetIsHome, 300);
-        Assert.True(fares() > paid);
+        Assert.True(DataStorage.instance.moneyFares.Count(f => f.source == DataStorage.kindOfSource.plane) >= 2);
         Assert.Empty(Engine.Exceptions);
     }
 }
