@@ -334,6 +334,7 @@ public class AirTests : HostRun
         BuyAirship(d);
         Run("frames:300");
         string[] towns = { a.city.name, b.city.name };
+        Vector3[] sites = { a.transform.position, b.transform.position, d.transform.position, e.transform.position };
         Run("click:GUI_Tycoon.menuButton", "click:GUI_Tycoon.Save", "type:GUI_Tycoon.newSaveName=air", "click:GUI_Tycoon.saveGameButton",
             "click:GUI_Tycoon.Continue", "click:GUI_Tycoon.menuButton", "click:GUI_Tycoon.Load", "click:GUI_Tycoon.savePositions[0]",
             "click:GUI_Tycoon.LoadSelectedObject", "frames:1");
@@ -344,6 +345,7 @@ public class AirTests : HostRun
         Assert.Same(b2, plane.targetAirport);
         AirshipDockyard d2 = a2.city.airshipDepot, e2 = b2.city.airshipDepot;
         Assert.True(d2 && e2);
+        Assert.Equal(sites, new[] { a2, b2, (Component)d2, e2 }.Select(x => x.transform.position));
         airship ship = d2.vessels[0];
         Assert.Same(e2, ship.targetAirport);
         Assert.Equal((false, false), (plane.targetIsHome, ship.targetIsHome));
