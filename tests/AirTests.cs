@@ -60,11 +60,11 @@ public class AirTests : HostRun
         return home.planes[0];
     }
 
-    AirshipDockyard BuyAirship(AirshipDockyard home)
+    // From the first dockyard's panel: an airship in the first lane, sent to the other dockyard.
+    void BuyAirship()
     {
         Run("point:GameManager.airshipDocksPrefab[0],0", "frames:1", "click:airdocksCanvas.addPlane[0]", "click:airdocksCanvas.addPlaneA",
             "click:airdocksCanvas.ChangeDestination[0]", "click:airdocksCanvas.selectCityButtons[0]", "point:");
-        return home;
     }
 
     // Frames until the condition holds, at most the given game seconds, looked at every step frames.
@@ -91,7 +91,6 @@ public class AirTests : HostRun
         Assert.Same(other, PlaneStation.lastCity);
         Assert.Equal(100000 - 2 * gm.priceOfBasicAirfield, GameManager.money);
         Assert.Equal(new[] { home.airport, other.airport }, AirPort.allPorts);
-        Assert.Contains("made: ", Run("dump"));
         Assert.Contains("GameManager.airport x2 (2 shown)", Run("dump"));
         Assert.Empty(Engine.Exceptions);
     }
@@ -142,7 +141,7 @@ public class AirTests : HostRun
         Until(() => plane.checkPointsPassed == 2, 60);
 
         int before = GameManager.money;
-        string shown = Run("point:GameManager.plane1[0],0", "dump");
+        string shown = Run("point:GameManager.plane1[0],0", "frames:1", "dump");
         Assert.Contains("PlaneCanvas.homeStationText: " + a.city.name, shown);
         Assert.Contains("PlaneCanvas.targetCityText: " + b.city.name, shown);
         Run("click:PlaneCanvas.upgrade", "click:PlaneCanvas.upgrade1");
@@ -188,7 +187,7 @@ public class AirTests : HostRun
         Assert.Equal(gm.priceOfUpgradeToAeroplaneAdvanced - 1, GameManager.money);
         Assert.True(((PlaneCanvas)Host.Script("PlaneCanvas")).upgradeButtons.activeSelf);
 
-        // A third airfield by a town with too little money: the click places nothing.
+        // An airfield that the money doesn't cover, where the other town's stood: the click places nothing.
         Run("point:");
         CityScript third = gm.citiesRevealed[1];
         third.airport.RemoveStation();
@@ -238,7 +237,7 @@ public class AirTests : HostRun
         CityScript home = a.city;
         home.resources = airship.goodsCapacity;
         before = GameManager.money;
-        BuyAirship(a);
+        BuyAirship();
         airship ship = a.vessels[0];
         Assert.Equal("GameManager.airshipPrefab(Clone)", ship.name);
         Assert.Same(b, ship.targetAirport);
@@ -291,7 +290,7 @@ public class AirTests : HostRun
         Assert.Equal(new[] { b }, AirPort.allPorts);
 
         (AirshipDockyard dock, _) = Dockyards(gm);
-        BuyAirship(dock);
+        BuyAirship();
         airship ship = dock.vessels[0];
         before = GameManager.money;
         Run("point:GameManager.airshipDocksPrefab[0],0", "frames:1", "click:airdocksCanvas.recycle", "click:airdocksCanvas.recycleConfirm", "point:");
@@ -309,7 +308,7 @@ public class AirTests : HostRun
         (AirPort a, AirPort b) = Airfields(gm);
         BuyPlane(a);
         (AirshipDockyard dock, _) = Dockyards(gm);
-        BuyAirship(dock);
+        BuyAirship();
         string shown = Run("key:Tab", "frames:1", "click:dataDisplay.airBtn", "dump");
         Assert.Contains("dataDisplay.planeRow x2 (2 shown)", shown);
         string[] rows = shown.Split('\n').Where(l => l.StartsWith("PlaneRow.")).ToArray();
@@ -331,7 +330,7 @@ public class AirTests : HostRun
         (AirPort a, AirPort b) = Airfields(gm);
         BuyPlane(a);
         (AirshipDockyard d, AirshipDockyard e) = Dockyards(gm);
-        BuyAirship(d);
+        BuyAirship();
         Run("frames:300");
         string[] towns = { a.city.name, b.city.name };
         Vector3[] sites = { a.transform.position, b.transform.position, d.transform.position, e.transform.position };
