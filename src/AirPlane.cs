@@ -312,7 +312,7 @@ public void upgrade() {
 	script.oldRotation = oldRotation; script.newRotation = newRotation;
 	
 	// The new plane takes over the airport slot before this object is destroyed.
-	homeAirport.planes[indexInAirport] = script;
+	homeAirport.planes[indexInAirport] = script; script.indexInAirport = indexInAirport;
 	
 	script.progress = progress; script.checkPointsPassed = checkPointsPassed; script.loadRotationMultiply();
 	script.startRot = startRot;

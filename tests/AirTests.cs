@@ -52,12 +52,12 @@ public class AirTests : HostRun
         return (gm.basicTownHall.airshipDepot, gm.citiesRevealed[1].airshipDepot);
     }
 
-    // From the first airfield's panel: a plane in the first lane, sent to the other airfield.
-    AirPlane BuyPlane(AirPort home)
+    // From the first airfield's panel: a plane in that lane, sent to the other airfield.
+    AirPlane BuyPlane(AirPort home, int lane = 0)
     {
-        Run("point:GameManager.airport[0],0", "frames:1", "click:AirFieldCanvas.addPlane[0]", "click:AirFieldCanvas.addPlaneA",
-            "click:AirFieldCanvas.ChangeDestination[0]", "click:AirFieldCanvas.selectCityButtons[0]", "point:");
-        return home.planes[0];
+        Run("point:GameManager.airport[0],0", "frames:1", "click:AirFieldCanvas.addPlane[" + lane + "]", "click:AirFieldCanvas.addPlaneA",
+            "click:AirFieldCanvas.ChangeDestination[" + lane + "]", "click:AirFieldCanvas.selectCityButtons[0]", "point:");
+        return home.planes[lane];
     }
 
     // From the first dockyard's panel: an airship in the first lane, sent to the other dockyard.
@@ -132,20 +132,23 @@ public class AirTests : HostRun
     }
 
     [Fact]
-    public void ThePlanePanelUpgradesThePlaneAndScrapsItForTheAdvancedRefund()
+    public void ThePlanePanelUpgradesAPlaneOnItsWayAndScrapsItForTheAdvancedRefund()
     {
         GameManager gm = Play();
         (AirPort a, AirPort b) = Airfields(gm);
-        AirPlane plane = BuyPlane(a);
-        // The player upgrades it on its way to the other airfield.
-        Until(() => plane.checkPointsPassed == 2, 60);
+        // The other airfield has its second runway, so that the two planes don't wait for each other there.
+        Run("point:GameManager.airport[1],0", "frames:1", "click:AirFieldCanvas.upgrade", "point:", "click:AirFieldCanvas.close", "mouse:200,900");
+        Assert.Equal(2, b.level);
+        AirPlane first = BuyPlane(a), plane = BuyPlane(a, 1);
+        // The player upgrades the second lane's plane on its way to the other airfield.
+        Until(() => plane.checkPointsPassed == 2, 90);
 
         int before = GameManager.money;
-        string shown = Run("point:GameManager.plane1[0],0", "frames:1", "dump");
+        string shown = Run("point:GameManager.plane1[1],0", "frames:1", "dump");
         Assert.Contains("PlaneCanvas.homeStationText: " + a.city.name, shown);
         Assert.Contains("PlaneCanvas.targetCityText: " + b.city.name, shown);
         Run("click:PlaneCanvas.upgrade", "click:PlaneCanvas.upgrade1");
-        AirPlane advanced = a.planes[0];
+        AirPlane advanced = a.planes[1];
         Assert.Equal("GameManager.plane2(Clone)", advanced.name);
         Assert.True(advanced.advancedPlane);
         Assert.False(plane);
@@ -158,10 +161,10 @@ public class AirTests : HostRun
         before = GameManager.money;
         Run("point:GameManager.plane2[0],0", "click:PlaneCanvas.recycle", "click:PlaneCanvas.recycleConfirm", "point:");
         Assert.Equal(before + gm.priceOfScrapPlaneB, GameManager.money);
-        Assert.Null(a.planes[0]);
         Assert.False(advanced);
-        Assert.Empty(gm.allPlanes);
-        Assert.DoesNotContain("GameManager.plane", Run("dump").Split('\n').First(l => l.StartsWith("made:")));
+        Assert.Equal(new[] { first, null }, a.planes.Take(2));
+        Assert.Equal(new[] { first }, gm.allPlanes);
+        Assert.DoesNotContain("GameManager.plane2", Run("dump").Split('\n').First(l => l.StartsWith("made:")));
         Assert.Empty(Engine.Exceptions);
     }
 
