@@ -199,6 +199,62 @@ public static partial class Host
                 // there sheds its whole speed each second.
                 train.BreakMultiply = 1f;
                 break;
+            case AirPort port:
+                // An airfield has two runways, the plane on each (getLandingPermission; runway1 and runway2 of its panel).
+                port.linesOccupied = new AirPlane[2];
+                // A flat layout of its points along x (at one spot, a plane circles the approach point for ever): runway 0 from
+                // landingPoints[0] to [1], the 2.8 of a take-off or landing roll (AirPlane.TraceADistance), runway B beside it;
+                // each end's approach point (_N) and farther nav point (NavBalls) out along the runway's line; parking beside it.
+                for (int end = 0; end < 2; end++)
+                {
+                    float side = end == 0 ? -1f : 1f;
+                    port.landingPoints[end].localPosition = new Vector3(1.4f * side, 0f, 0f);
+                    port.landingPointsB[end].localPosition = new Vector3(1.4f * side, 0f, 1f);
+                    port.landingPoints_N[end].localPosition = new Vector3(8f * side, 0f, 0f);
+                    port.landingPointsB_N[end].localPosition = new Vector3(8f * side, 0f, 1f);
+                    port.NavBalls[end].localPosition = new Vector3(30f * side, 0f, 0f);
+                }
+                // A plane starts its take-off roll at runway end 0 with its nose (its -x) along the runway.
+                port.landingPoints[0].localEulerAngles = port.landingPointsB[0].localEulerAngles = new Vector3(0f, 180f, 0f);
+                for (int i = 0; i < port.waitingPositions.Length; i++) port.waitingPositions[i].localPosition = new Vector3(i - 1f, 0f, -1.5f);
+                break;
+            case AirPlane plane:
+                // Whether each of the plane's two models shows (VisibilityScript.order 0 and 1): nothing is seen here.
+                plane.visible = new bool[2];
+                // The second plane prefab is the advanced one: an upgrade makes it, and its scrap refund is the advanced price.
+                plane.advancedPlane = plane.name == "GameManager.plane2";
+                break;
+            case AirshipDockyard dock:
+                // A spawn point and a nav point for each of the three parking lines, on the dockyard.
+                dock.spawnPoints = Enumerable.Range(0, 3).Select(i => (Transform)Blank(typeof(Transform), "AirshipDockyard.spawnPoints[" + i + "]", "spawnPoints")).ToArray();
+                dock.navPoints = Enumerable.Range(0, 3).Select(i => (Transform)Blank(typeof(Transform), "AirshipDockyard.navPoints[" + i + "]", "navPoints")).ToArray();
+                break;
+            case AirFieldCanvas airfield:
+                // Five lanes of a primary and a secondary plane: slot i+5 is the partner of slot i among an airfield's ten.
+                airfield.lanes = Lanes(airfield.lanes);
+                airfield.addPlanes = Lanes(airfield.addPlanes);
+                airfield.addPlanesSecondary = Lanes(airfield.addPlanesSecondary);
+                airfield.existingPlaneParent = Lanes(airfield.existingPlaneParent);
+                airfield.addPlane = Lanes(airfield.addPlane);
+                airfield.addPlaneSec = Lanes(airfield.addPlaneSec);
+                airfield.ChangeDestination = Lanes(airfield.ChangeDestination);
+                airfield.destinationText = Lanes(airfield.destinationText);
+                airfield.actualPlanes = Lanes(airfield.actualPlanes);
+                airfield.actualPlanesSecondary = Lanes(airfield.actualPlanesSecondary);
+                break;
+            case airdocksCanvas docks:
+                // Five lanes of a primary and a secondary airship: slot i+5 is the partner of slot i among a dockyard's ten.
+                docks.lanes = Lanes(docks.lanes);
+                docks.addPlanes = Lanes(docks.addPlanes);
+                docks.addPlanesSecondary = Lanes(docks.addPlanesSecondary);
+                docks.existingPlaneParent = Lanes(docks.existingPlaneParent);
+                docks.addPlane = Lanes(docks.addPlane);
+                docks.addPlaneSec = Lanes(docks.addPlaneSec);
+                docks.ChangeDestination = Lanes(docks.ChangeDestination);
+                docks.destinationText = Lanes(docks.destinationText);
+                docks.actualPlanes = Lanes(docks.actualPlanes);
+                docks.actualPlanesSecondary = Lanes(docks.actualPlanesSecondary);
+                break;
             case TesterScript quarter:
                 // A quarter has four building lots.
                 Array.Resize(ref quarter.PosCol, 4);
@@ -213,6 +269,13 @@ public static partial class Host
         CityScript town = Engine.NewPlaceholder(name, false).AddComponent<CityScript>();
         town.transform.position = position;
         return town;
+    }
+
+    // The first five of a panel's eight placeholders: one for each lane; the others are no part of the panel.
+    static T[] Lanes<T>(T[] slots) where T : UnityEngine.Object
+    {
+        foreach (T extra in slots.Skip(5)) UnityEngine.Object.DestroyImmediate(extra is Component c ? c.gameObject : extra);
+        return slots.Take(5).ToArray();
     }
 
     static T[] Resize<T>(T[] array, int length, string name) where T : UnityEngine.Object =>

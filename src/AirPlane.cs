@@ -289,6 +289,7 @@ public void upgrade() {
 	script.homeAirport = homeAirport;
 	script.targetAirport = targetAirport;
 	script.hasFlightShedule = hasFlightShedule;
+	script.targetIsHome = targetIsHome; script.port = port;
 	script.startPoint = startPoint;
 	script.landingTrace = landingTrace; script.landingTrace2 = landingTrace2; script.landingTrace3 = landingTrace3;
 	script.takeOfftimeRemains = takeOfftimeRemains;
@@ -311,9 +312,9 @@ public void upgrade() {
 	script.oldRotation = oldRotation; script.newRotation = newRotation;
 	
 	// The new plane takes over the airport slot before this object is destroyed.
-	homeAirport.planes[indexInAirport] = script;
+	homeAirport.planes[indexInAirport] = script; script.indexInAirport = indexInAirport;
 	
-	script.progress = progress;
+	script.progress = progress; script.checkPointsPassed = checkPointsPassed; script.loadRotationMultiply();
 	script.startRot = startRot;
 	
 	GameManager.instance.allPlanes.Remove(this);
