@@ -3,6 +3,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static partial class Host
 {
@@ -117,6 +118,57 @@ public static partial class Host
                 // A road serves a truck depot only once one is built by it (GameManager's depot prefab shares the name).
                 road.depot = null;
                 break;
+            case BusStation busStop:
+                // The bus stop's prefab holds the road piece it stands on (a child, tied to it) and names itself as the station
+                // whose connected cities its panel lists (BusStationPreview.updateCitiesData); a lane for each of its three levels.
+                busStop.road = StationRoad(busStop.transform, "BusStation.road");
+                busStop.road.station = busStop;
+                busStop.referenceBusStation = busStop;
+                busStop.linesOccupied = new BusScript[3];
+                break;
+            case TruckDepot depot:
+                // The depot's prefab holds the road piece it stands on, a child tied to it.
+                depot.road = StationRoad(depot.transform, "TruckDepot.road");
+                depot.road.depot = depot;
+                break;
+            case BusScript bus:
+                // A bus starts at its prefab's level: BusA 1, BusB 2, BusC 3 (recycleBus refunds by it).
+                bus.level = bus.name.EndsWith("BusC") ? 3 : bus.name.EndsWith("BusB") ? 2 : 1;
+                break;
+            case TruckScript truck:
+                // A truck starts at its prefab's level: truckA 1, truckB 2, truckC 3 (loads and refunds by it).
+                truck.level = truck.name.EndsWith("truckC") ? 3 : truck.name.EndsWith("truckB") ? 2 : 1;
+                break;
+            case BusStationPreview busPanel:
+                // Five columns of bus slots in each of three rows (slot i, i + 5, i + 10), a lane marker for each of three lanes.
+                foreach (string row in new[] { "addBus", "addBusSec", "addBusThird", "currentBus", "currentBusSec", "currentBusThird", "ChangeDestination" })
+                {
+                    var field = typeof(BusStationPreview).GetField(row);
+                    field.SetValue(busPanel, Resize((Button[])field.GetValue(busPanel), 5, "BusStationPreview." + row));
+                }
+                busPanel.destinationText = Resize(busPanel.destinationText, 5, "BusStationPreview.destinationText");
+                // Each column's destination label and button stand on a holder that shows only while the column has a bus.
+                Holders(busPanel.transform, "BusStationPreview.destination", busPanel.destinationText, busPanel.ChangeDestination);
+                busPanel.blockedPositions = Resize(busPanel.blockedPositions, 3, "BusStationPreview.blockedPositions");
+                busPanel.activatedLanes = new bool[3];
+                break;
+            case TruckDepotCanvas depotPanel:
+                // Five columns of truck slots in each of two rows (slot i and i + 5).
+                depotPanel.addBus = Resize(depotPanel.addBus, 5, "TruckDepotCanvas.addBus");
+                depotPanel.addBusSec = Resize(depotPanel.addBusSec, 5, "TruckDepotCanvas.addBusSec");
+                depotPanel.currentBus = Resize(depotPanel.currentBus, 5, "TruckDepotCanvas.currentBus");
+                depotPanel.currentBusSec = Resize(depotPanel.currentBusSec, 5, "TruckDepotCanvas.currentBusSec");
+                depotPanel.ChangeDestination = Resize(depotPanel.ChangeDestination, 5, "TruckDepotCanvas.ChangeDestination");
+                depotPanel.destinationText = Resize(depotPanel.destinationText, 5, "TruckDepotCanvas.destinationText");
+                Holders(depotPanel.transform, "TruckDepotCanvas.destination", depotPanel.destinationText, depotPanel.ChangeDestination);
+                break;
+            case CurveData curve:
+                // A curve's samples (samplesCount + 1 entries, getPointInterpolated reads up to samplesCount): their shape isn't in
+                // the code, so the plainest: every sample at the curve's start, heading 0.
+                curve.interpolatedX = new float[curve.samplesCount + 1];
+                curve.interpolatedZ = new float[curve.samplesCount + 1];
+                curve.interpolatedRotation = new float[curve.samplesCount + 1];
+                break;
             case railScript_Tycoon rail:
                 // A rail leads through a tunnel only once the tunnel sets it (TunnelScript).
                 rail.tunnel = null;
@@ -140,6 +192,26 @@ public static partial class Host
         CityScript town = Engine.NewPlaceholder(name, false).AddComponent<CityScript>();
         town.transform.position = position;
         return town;
+    }
+
+    // A station's own road piece: a child of the station, holding its RoadScript.
+    static RoadScript StationRoad(Transform station, string name)
+    {
+        GameObject road = Engine.NewPlaceholder(name, false);
+        road.transform.SetParent(station, false);
+        return road.AddComponent<RoadScript>();
+    }
+
+    // Puts each column's label and button on a holder of their own, a child of the panel.
+    static void Holders(Transform panel, string name, Text[] labels, Button[] buttons)
+    {
+        for (int i = 0; i < labels.Length; i++)
+        {
+            GameObject holder = Engine.NewPlaceholder(name + "[" + i + "]", false);
+            holder.transform.SetParent(panel, false);
+            labels[i].transform.SetParent(holder.transform, false);
+            buttons[i].transform.SetParent(holder.transform, false);
+        }
     }
 
     static T[] Resize<T>(T[] array, int length, string name) where T : UnityEngine.Object =>

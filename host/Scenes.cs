@@ -46,10 +46,10 @@ public static partial class Host
         "containerFactory weirdFactory particle").Split(' '));
 
     // Fields that share a prefab's name but hold the scene's own objects: a city's airfield, the panels' buttons, a
-    // preview's models.
+    // preview's models, the depot a road serves.
     static readonly HashSet<string> NotPrefabs = new HashSet<string>(("CityScript.airport BusStationPreview.BusA BusStationPreview.BusB " +
         "BusStationPreview.BusC TruckDepotCanvas.BusA TruckDepotCanvas.BusB TruckDepotCanvas.BusC PreviewDiagonalRails.smallCurve " +
-        "PreviewDiagonalRails.straightDiagonal previewStraightRails.straightDiagonal").Split(' '));
+        "PreviewDiagonalRails.straightDiagonal previewStraightRails.straightDiagonal RoadScript.depot").Split(' '));
 
     // The project's scripts that a prefab or a preview holds from the start, read from what the code asks its clones
     // for and from what their own Start or Update must do once they are placed.

@@ -1,0 +1,95 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Roads, bus stations, truck depots, buses, trucks and trees: build, buy, target, run, deliver, pay, upgrade, scrap,
+// demolish, save and load. Physics contacts don't exist here: where roads meet, their neighbour fields are set as
+// SaveGame's load sets them; everything else runs through the game's own code.
+public class RoadTests : HostRun
+{
+    GameManager gm => GameManager.instance;
+
+    // From the menu into a new game; the player closes the factory announcement and turns off the popups that pause the
+    // game (a town's next level), and gets the second town that the game reveals at the start.
+    CityScript Play()
+    {
+        Start("click:Menu.NewGame", "click:Menu.play", "frames:2", "click:GUI_Tycoon.newCityClose", "toggle:GUI_Tycoon.donotShowPopups=true");
+        return gm.citiesRevealed[1];
+    }
+
+    // Places the selected station prefab by a town, as a click in build mode does (MyMovementTycoon: Instantiate the
+    // selected prefab where the preview stands), then lets its Start and waitToRemoveHouses run.
+    T Place<T>(string menu, CityScript town, Vector3 offset) where T : Component
+    {
+        Run("click:GUI_Tycoon.roads", "click:GUI_Tycoon." + menu);
+        T placed = Object.Instantiate(gm.selectedPrefab, town.transform.position + offset, Quaternion.identity).GetComponent<T>();
+        Run("frames:2", "click:GUI_Tycoon.roadBack");
+        return placed;
+    }
+
+    // A straight road on the grid from one road to another, one piece a cell, laid by the load's RoadScript.instantiateRoad;
+    // each piece's end B meets the next one's end A, as the load links them (roadB3 / roadA3).
+    List<RoadScript> Link(RoadScript from, RoadScript to)
+    {
+        var pieces = new List<RoadScript> { from };
+        Vector3 at = from.transform.position, end = to.transform.position;
+        while (Vector3.Distance(at, end) > 1.5f)
+        {
+            at += Mathf.Abs(end.x - at.x) >= 1 ? new Vector3(System.Math.Sign(end.x - at.x), 0, 0) : new Vector3(0, 0, System.Math.Sign(end.z - at.z));
+            pieces.Add(RoadScript.instantiateRoad(new Vector3(Mathf.Round(at.x), 0, Mathf.Round(at.z)), Vector3.zero, 0));
+        }
+        pieces.Add(to);
+        for (int i = 0; i + 1 < pieces.Count; i++)
+        {
+            pieces[i].roadB3 = pieces[i + 1];
+            pieces[i + 1].roadA3 = pieces[i];
+        }
+        Run("frames:1");
+        return pieces;
+    }
+
+    [Fact]
+    public void ABusBoughtAtTheStationDrivesTheFoundRoadToTheOtherTownAndItsFareIsPaid()
+    {
+        CityScript other = Play();
+        CityScript home = gm.basicTownHall;
+        BusStation homeStop = Place<BusStation>("placeBusStop", home, new Vector3(3, 0, 0));
+        BusStation otherStop = Place<BusStation>("placeBusStop", other, new Vector3(2, 0, 0));
+        List<RoadScript> road = Link(homeStop.road, otherStop.road);
+
+        // The station's panel: a bus in the first slot, then its destination among the towns that roads reach.
+        int before = GameManager.money;
+        Run("point:GameManager.busStop,0", "click:BusStationPreview.addBus[0]", "click:BusStationPreview.BusA");
+        BusScript bus = homeStop.buses[0];
+        Assert.Equal(before - gm.busACost, GameManager.money);
+        Assert.Equal(1, bus.level);
+        Run("click:BusStationPreview.ChangeDestination[0]");
+        Assert.Equal(new[] { other }, homeStop.connectedCities);
+        Assert.Contains("BusStationPreview.selectCitiesNames[0]: " + other.name, Run("dump"));
+        home.passangers = home.passangersSorted[(int)other.typeOfCity] = 10;
+        Run("click:BusStationPreview.selectCityButtons[0]");
+        Assert.Same(other, bus.targetCity);
+        Assert.Same(otherStop, bus.targetStation);
+        Assert.Same(road[1], bus.NextRoad);
+        int carried = bus.passangersOnBoard;
+        Assert.Equal(bus.passangerCapacity, carried);
+
+        // It drives the found road piece by piece, parks at the other town's station and unloads: 2 a passenger.
+        var visited = new List<RoadScript> { bus.onThisRoad };
+        before = GameManager.money;
+        int fares = DataStorage.instance.moneyFares.Count, rewards = DataStorage.instance.moneyRewards.Count;
+        while (!(bus.parkInStation && bus.onThisRoad == otherStop.road && bus.passangersOnBoard == 0) && visited.Count <= road.Count)
+        {
+            Run("frames:10");
+            if (visited.Last() != bus.onThisRoad) visited.Add(bus.onThisRoad);
+        }
+        Assert.Equal(road, visited);
+        DataStorage.timedIntPassengers fare = DataStorage.instance.moneyFares.Last();
+        Assert.Equal((fares + 1, carried * 2, carried), (DataStorage.instance.moneyFares.Count, fare.value, fare.passengers));
+        // Running costs 0.05 a road piece, paid a whole 1 at a time; the other town's rewards for growing meanwhile come on top.
+        int rewarded = DataStorage.instance.moneyRewards.Skip(rewards).Sum(r => r.value);
+        Assert.Equal(before + carried * 2 - (int)(road.Count * bus.moveCost) + rewarded, GameManager.money);
+        Assert.Empty(Engine.Exceptions);
+    }
+}
