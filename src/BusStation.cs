@@ -338,6 +338,7 @@ public class BusStation : Station {
 				city.passangerCapacityBonusFromStations += GameManager.instance.busStationLevel2Capacity;
 				city.updateLimits();
 				GUI_Tycoon.instance.pay(GameManager.instance.priceofUpgradedBusStop);
+				returnMoney += Mathf.FloorToInt(GameManager.instance.priceofUpgradedBusStop * 0.5f);
 				DataStorage.instance.addPayment(DataStorage.kindOfPayment.purchase, GameManager.instance.priceofUpgradedBusStop, DataStorage.kindOfSource.other);
 				if (waitingList.Count > 0 || waitingListOfIncomingBuses.Count > 0){
 					for (int i = 0; i < waitingList.Count; i++){
@@ -360,6 +361,7 @@ public class BusStation : Station {
 				city.passangerCapacityBonusFromStations += GameManager.instance.busStationLevel3Capacity;
 				city.updateLimits();
 				GUI_Tycoon.instance.pay(GameManager.instance.priceofUpgradedBusStop2);
+				returnMoney += Mathf.FloorToInt(GameManager.instance.priceofUpgradedBusStop2 * 0.5f);
 				DataStorage.instance.addPayment(DataStorage.kindOfPayment.purchase, GameManager.instance.priceofUpgradedBusStop2, DataStorage.kindOfSource.other);
 				if (waitingList.Count > 0 || waitingListOfIncomingBuses.Count > 0){
 					for (int i = 0; i < waitingList.Count; i++){

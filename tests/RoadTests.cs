@@ -92,4 +92,102 @@ public class RoadTests : HostRun
         Assert.Equal(before + carried * 2 - (int)(road.Count * bus.moveCost) + rewarded, GameManager.money);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // Two towns' bus stations joined by a road, and a bus bought at the home town's station and sent to the other town.
+    (BusStation home, BusStation other, List<RoadScript> road, BusScript bus) BusLine()
+    {
+        CityScript other = Play();
+        BusStation homeStop = Place<BusStation>("placeBusStop", gm.basicTownHall, new Vector3(3, 0, 0));
+        BusStation otherStop = Place<BusStation>("placeBusStop", other, new Vector3(2, 0, 0));
+        List<RoadScript> road = Link(homeStop.road, otherStop.road);
+        Run("point:GameManager.busStop,0", "click:BusStationPreview.addBus[0]", "click:BusStationPreview.BusA",
+            "click:BusStationPreview.ChangeDestination[0]", "click:BusStationPreview.selectCityButtons[0]", "click:BusStationPreview.close", "point:");
+        return (homeStop, otherStop, road, homeStop.buses[0]);
+    }
+
+    [Fact]
+    public void ABusUpgradedFromItsPanelKeepsItsRouteAndScrappedItRefundsHalfItsPriceAndIsGone()
+    {
+        var (home, other, road, bus) = BusLine();
+        Run("frames:300");
+        RoadScript on = bus.onThisRoad;
+        int before = GameManager.money;
+        // The pointer off the station's panel, then on the bus: its panel, the upgrade to the B bus.
+        Run("mouse:100,100", "point:GameManager.BusA,0", "click:BusCanvas.upgrade", "click:BusCanvas.upgrade1");
+        BusScript upgraded = home.buses[0];
+        Assert.NotSame(bus, upgraded);
+        Assert.False(bus);
+        Assert.Equal((2, other.city, on, 0), (upgraded.level, upgraded.targetCity, upgraded.onThisRoad, upgraded.indexInStation));
+        Assert.Equal(before - gm.upgradeBusB, GameManager.money);
+        Assert.Same(upgraded, GUI_Tycoon.instance.busCanvas.activeBus);
+
+        before = GameManager.money;
+        Run("click:BusCanvas.recycle", "click:BusCanvas.recycleConfirm", "frames:1");
+        Assert.Equal(before + gm.busBCost / 2, GameManager.money);
+        Assert.False(upgraded);
+        Assert.True(home.buses[0] == null);
+        Assert.DoesNotContain(upgraded, gm.allBuses);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ATownThatNoRoadReachesIsNotOfferedAsABusTarget()
+    {
+        CityScript other = Play();
+        BusStation homeStop = Place<BusStation>("placeBusStop", gm.basicTownHall, new Vector3(3, 0, 0));
+        Place<BusStation>("placeBusStop", other, new Vector3(2, 0, 0));
+        Run("point:GameManager.busStop,0", "click:BusStationPreview.addBus[0]", "click:BusStationPreview.BusA", "click:BusStationPreview.ChangeDestination[0]");
+        Assert.Empty(homeStop.connectedCities);
+        BusStationPreview panel = GUI_Tycoon.instance.busStationCanvas;
+        Assert.True(panel.noMoreCities.gameObject.activeSelf);
+        Assert.DoesNotContain(panel.selectCityButtons, b => b.gameObject.activeSelf);
+        Assert.Null(homeStop.buses[0].targetCity);
+        Assert.Contains(homeStop.buses[0], homeStop.waitingList);
+    }
+
+    [Fact]
+    public void StationsAndRoadsPayTheirPricesUpgradesCostAndDemolishingRefundsWhatTheCodeSays()
+    {
+        CityScript other = Play();
+        // A bus stop placed by a click in road build mode: 60.
+        int before = GameManager.money;
+        Run("click:GUI_Tycoon.roads", "click:GUI_Tycoon.placeBusStop", "mouse:960,600", "frames:1", "mouse:960,600,0", "frames:2");
+        var stop = (BusStation)Object.FindObjectsOfType<BusStation>().Single(s => s.name.EndsWith("(Clone)"));
+        Assert.Equal(before - gm.priceofBasicBusStop, GameManager.money);
+        Assert.Same(gm.basicTownHall, stop.city);
+        Assert.Contains(stop, gm.basicTownHall.allBusStations);
+
+        // Its panel's upgrade: 300 to level 2.
+        before = GameManager.money;
+        Run("click:GUI_Tycoon.roadBack", "mouse:100,100", "point:GameManager.busStop,0", "frames:1", "click:BusStationPreview.upgrade");
+        Assert.Equal((2, before - gm.priceofUpgradedBusStop), (stop.level, GameManager.money));
+
+        // A truck depot by the other town: 250.
+        before = GameManager.money;
+        TruckDepot depot = Place<TruckDepot>("placeStorage", other, new Vector3(1.5f, 0, 1.5f));
+        Assert.Equal(before - gm.priceOfTruckDepot, GameManager.money);
+        Assert.Same(depot, other.truckDepot);
+
+        // Demolishing from their panels gives back half of what was paid, the stop's road with it.
+        before = GameManager.money;
+        RoadScript stopRoad = stop.road;
+        Run("click:BusStationPreview.recycle", "click:BusStationPreview.recycleConfirm", "point:", "frames:1");
+        Assert.Equal(before + gm.priceofBasicBusStop / 2 + gm.priceofUpgradedBusStop / 2, GameManager.money);
+        Assert.False(stop || stopRoad);
+        Assert.DoesNotContain(stop, gm.basicTownHall.allBusStations);
+        before = GameManager.money;
+        Run("point:GameManager.depot,0", "click:TruckDepotCanvas.recycle", "click:TruckDepotCanvas.recycleConfirm", "point:", "frames:1");
+        Assert.Equal(before + gm.priceOfTruckDepot / 2, GameManager.money);
+        Assert.False(depot);
+        Assert.True(other.truckDepot == null);
+
+        // A plain road costs 1; removing it (what a click in remove mode calls on the road it hits) gives nothing back.
+        Run("click:GUI_Tycoon.roads", "click:GUI_Tycoon.placeRoads", "mouse:960,700,0", "frames:1", "click:GUI_Tycoon.roadBack");
+        RoadScript road = RoadScript.lastPlacedRoad;
+        before = GameManager.money;
+        road.RemoveRoad();
+        Assert.Equal(before, GameManager.money);
+        Assert.False(road);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
