@@ -190,4 +190,43 @@ public class RoadTests : HostRun
         Assert.False(road);
         Assert.Empty(Engine.Exceptions);
     }
+
+    static int Trees() => Engine.SceneObjects().Count(g => g.name.StartsWith("GameManager.Trees[") && g.activeInHierarchy);
+
+    [Fact]
+    public void PlantingAForestCosts100AndAddsItsTreesAndClearingCostsItsPriceAndTheTreesAreGone()
+    {
+        Play();
+        // Planting mode: the preview stands on the cell under the pointer; where it finds only the ground, its Update
+        // plants there (buildTreePreview), which is the call made here, as there are no colliders.
+        Run("click:GUI_Tycoon.plantTrees", "mouse:960,700", "frames:1");
+        Vector3 spot = gm.treesPreview.transform.position;
+        Assert.Equal((0.5f, 0.5f), (spot.x - Mathf.Floor(spot.x), spot.z - Mathf.Floor(spot.z)));
+        int before = GameManager.money, trees = Trees();
+        Forrest.plantTree(spot);
+        Run("frames:1");
+        Forrest planted = Forrest.evaluated;
+        Assert.Equal(before - gm.plantForestCost, GameManager.money);
+        Assert.Equal(trees + 9, Trees());
+        Assert.Contains(planted, gm.allSpawnedForrests);
+
+        // Clearing (what a click in deforest mode calls on the forest it hits): 400, and its trees are gone.
+        Run("click:GUI_Tycoon.plantTrees", "click:GUI_Tycoon.defforestRoad");
+        before = GameManager.money;
+        planted.Remove();
+        Run("frames:1");
+        Assert.Equal((before - gm.removeForestCost, trees), (GameManager.money, Trees()));
+        Assert.False(planted);
+
+        // A forest of the generated world is only hidden and kept, and planting on its spot brings it back for 100.
+        Forrest wild = Object.FindObjectsOfType<Forrest>().First(f => f.gameObject.activeInHierarchy && !gm.allSpawnedForrests.Contains(f));
+        wild.Remove();
+        Assert.False(wild.gameObject.activeSelf);
+        Assert.Contains(wild, gm.allRemovedForrests);
+        before = GameManager.money;
+        Forrest.plantTree(wild.transform.position);
+        Assert.True(wild.gameObject.activeSelf);
+        Assert.Equal(before - gm.plantForestCost, GameManager.money);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
