@@ -229,4 +229,60 @@ public class RoadTests : HostRun
         Assert.Equal(before - gm.plantForestCost, GameManager.money);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // A warehouse's stock of one product.
+    static int Stock(WareHouse w, GameManager.Resource product) => product switch
+    {
+        GameManager.Resource.bricks => w.bricks, GameManager.Resource.wood => w.wood, GameManager.Resource.oil => w.oil,
+        GameManager.Resource.containers => w.boxes, _ => w.coal
+    };
+
+    [Fact]
+    public void ATruckCarriesItsTownsProductToTheOtherTownsWarehouseWhoseConsumptionThenPays()
+    {
+        // A world where the second town makes another product than the home town (else its warehouse is full of it).
+        CityScript home, other;
+        do
+        {
+            other = Play();
+            home = gm.basicTownHall;
+        } while (other.production == home.production);
+        // Deliveries raise the second town's rating: with its next building it grows to level 2, which brings its factory
+        // and warehouse.
+        other.addRating(CityScript.ratingToLevelUp2);
+        for (int i = 0; i < 100 && other.level < 2; i++) Run("frames:30");
+        Assert.Equal(2, other.level);
+        WareHouse warehouse = other.cityWareHouse;
+        int stock = Stock(warehouse, home.production);
+
+        TruckDepot homeDepot = Place<TruckDepot>("placeStorage", home, new Vector3(2.5f, 0, 2.5f));
+        TruckDepot otherDepot = Place<TruckDepot>("placeStorage", other, new Vector3(2.5f, 0, 2.5f));
+        List<RoadScript> road = Link(homeDepot.road, otherDepot.road);
+        int before = GameManager.money;
+        Run("mouse:100,100", "point:GameManager.depot,0", "click:TruckDepotCanvas.addBus[0]", "click:TruckDepotCanvas.BusA",
+            "click:TruckDepotCanvas.ChangeDestination[0]");
+        TruckScript truck = homeDepot.trucks[0];
+        Assert.Equal((before - gm.truckACost, 1), (GameManager.money, truck.level));
+        Assert.Equal(new[] { otherDepot }, homeDepot.connectedCities);
+        Run("click:TruckDepotCanvas.selectCityButtons[0]", "click:TruckDepotCanvas.close", "point:");
+        Assert.Same(otherDepot, truck.targetStation);
+
+        // It waits for a whole unit of the town's product, loads it and drives the road to the other town's depot.
+        var visited = new List<RoadScript> { truck.onThisRoad };
+        for (int i = 0; i < 3000 && Stock(warehouse, home.production) == stock; i++)
+        {
+            Run("frames:10");
+            if (visited.Last() != truck.onThisRoad) visited.Add(truck.onThisRoad);
+        }
+        Assert.Equal(road, visited);
+        Assert.Equal(stock + 1, Stock(warehouse, home.production));
+        Assert.Equal(GameManager.Resource.empty, truck.resource);
+
+        // The warehouse's consumption takes one of it and pays.
+        before = GameManager.money;
+        warehouse.consume();
+        Assert.Equal(stock, Stock(warehouse, home.production));
+        Assert.True(GameManager.money > before);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
