@@ -134,6 +134,8 @@ public static partial class Host
             case BusScript bus:
                 // A bus starts at its prefab's level: BusA 1, BusB 2, BusC 3 (recycleBus refunds by it).
                 bus.level = bus.name.EndsWith("BusC") ? 3 : bus.name.EndsWith("BusB") ? 2 : 1;
+                // Its passengers counted by the seven city types they travel to (the load reads all seven: SaveGame.BusesData.Load).
+                bus.passangersSorted = new int[Enum.GetValues<GameManager.cityType>().Length];
                 break;
             case TruckScript truck:
                 // A truck starts at its prefab's level: truckA 1, truckB 2, truckC 3 (loads and refunds by it).

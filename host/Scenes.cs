@@ -205,7 +205,8 @@ public static partial class Host
         GameObject go = Engine.NewPlaceholder(name, prefab);
         if (!prefab && filling != null) go.transform.SetParent(filling.transform, false);
         depth++;
-        if (Holds.TryGetValue(field, out Type[] holds)) foreach (Type script in holds) go.AddComponent(script);
+        // A field named like a prefab that holds a scene object (NotPrefabs: a panel's BusA button) holds no prefab's scripts.
+        if (Holds.TryGetValue(field, out Type[] holds) && !NotPrefabs.Contains(name.Split('[')[0])) foreach (Type script in holds) go.AddComponent(script);
         UnityEngine.Object made = t == typeof(GameObject) ? go : go.GetComponent(t);
         depth--;
         if (prefab) madePrefabs[key] = made;

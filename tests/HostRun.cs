@@ -19,6 +19,9 @@ public abstract class HostRun : IDisposable
 
     protected void Start(params string[] actions)
     {
+        // As a new run of the game starts: a test that ends within two frames of a load leaves the load's flag on
+        // (GameManager.deactivateLoading clears it two frames later), which the next test's game would read.
+        SaveGame.loading = false;
         Host.Start(data);
         Run(actions);
     }

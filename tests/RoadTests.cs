@@ -33,7 +33,7 @@ public class RoadTests : HostRun
     List<RoadScript> Link(RoadScript from, RoadScript to)
     {
         var pieces = new List<RoadScript> { from };
-        Vector3 at = from.transform.position, end = to.transform.position;
+        Vector3 at = new Vector3(Mathf.Round(from.transform.position.x), 0, Mathf.Round(from.transform.position.z)), end = to.transform.position;
         while (Vector3.Distance(at, end) > 1.5f)
         {
             at += Mathf.Abs(end.x - at.x) >= 1 ? new Vector3(System.Math.Sign(end.x - at.x), 0, 0) : new Vector3(0, 0, System.Math.Sign(end.z - at.z));
@@ -143,6 +143,8 @@ public class RoadTests : HostRun
         Assert.DoesNotContain(panel.selectCityButtons, b => b.gameObject.activeSelf);
         Assert.Null(homeStop.buses[0].targetCity);
         Assert.Contains(homeStop.buses[0], homeStop.waitingList);
+        Run("click:BusStationPreview.closeCitiesSelection");
+        Assert.False(GUI_Tycoon.openedCitySelection);
     }
 
     [Fact]
@@ -283,6 +285,68 @@ public class RoadTests : HostRun
         warehouse.consume();
         Assert.Equal(stock, Stock(warehouse, home.production));
         Assert.True(GameManager.money > before);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TheCarsTabListsBusesAndTrucksAndARowsButtonMovesTheCameraToItsVehicle()
+    {
+        var (home, other, road, bus) = BusLine();
+        TruckDepot depot = Place<TruckDepot>("placeStorage", home.city, new Vector3(-2.5f, 0, 2.5f));
+        Run("mouse:100,100", "point:GameManager.depot,0", "click:TruckDepotCanvas.addBus[0]", "click:TruckDepotCanvas.BusA",
+            "click:TruckDepotCanvas.close", "point:", "frames:60");
+        TruckScript truck = depot.trucks[0];
+
+        string shown = Run("key:Tab", "frames:1", "click:dataDisplay.busesBtn", "dump");
+        List<BusRow> rows = ((dataDisplay)Host.Script("dataDisplay")).buses;
+        Assert.Equal(new CarScript[] { bus, truck }, rows.Select(r => r.car));
+        Assert.Contains("BusRow.textFrom: " + home.city.name, shown);
+        Assert.Contains("BusRow.textTo: " + other.city.name, shown);
+        Assert.Contains("BusRow.textTo: " + TextHolder.instance.noDestination, shown);
+        Assert.Contains("BusRow.statusText: " + TextHolder.instance.inStation, shown);
+
+        Run("click:dataDisplay.buses[1].iconBtn");
+        Assert.Equal(truck.transform.position + new Vector3(1f, 1.25f, 0f), MyMovementTycoon.builderInstance.transform.position);
+        Assert.False(dataDisplay.instance.gameObject.activeSelf);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // What a save should bring back, by positions and names (the objects themselves are new after a load): each road
+    // with its neighbours, each station with its town, level and refund, each depot, each vehicle with its home and target.
+    static string[] World()
+    {
+        string at(Component c) => c ? c.transform.position.x + "," + c.transform.position.z : "-";
+        return Object.FindObjectsOfType<RoadScript>()
+                .Select(r => "road " + at(r) + " " + r.transform.eulerAngles.y + " station " + at(r.station) + " depot " + at(r.depot) + " links " +
+                    string.Join(" ", new[] { r.roadA1, r.roadA2, r.roadA3, r.roadB1, r.roadB2, r.roadB3 }.Select(at)))
+            .Concat(Object.FindObjectsOfType<BusStation>().Where(b => b.city)
+                .Select(b => "bus stop " + at(b) + " " + b.city.name + " level " + b.level + " refund " + b.returnMoney + " road " + at(b.road)))
+            .Concat(Object.FindObjectsOfType<TruckDepot>().Where(d => d.city).Select(d => "depot " + at(d) + " " + d.city.name + " road " + at(d.road)))
+            .Concat(GameManager.instance.allBuses.Select(b => "bus level " + b.level + " slot " + b.indexInStation + " from " + at(b.homeStation) +
+                " to " + b.targetCity?.name + " station " + at(b.targetStation)))
+            .Concat(GameManager.instance.allTrucks.Select(t => "truck level " + t.level + " slot " + t.indexInStation + " from " + at(t.homeStation) +
+                " to " + at(t.targetStation)))
+            .OrderBy(line => line).ToArray();
+    }
+
+    [Fact]
+    public void ASaveFromThePauseMenuBringsBackTheRoadsTheirLinksTheStationsAndTheVehiclesWithTheirTargets()
+    {
+        var (home, other, road, bus) = BusLine();
+        Run("mouse:100,100", "point:GameManager.busStop,0", "frames:1", "click:BusStationPreview.upgrade", "click:BusStationPreview.close", "point:");
+        TruckDepot homeDepot = Place<TruckDepot>("placeStorage", home.city, new Vector3(-2.5f, 0, 2.5f));
+        TruckDepot otherDepot = Place<TruckDepot>("placeStorage", other.city, new Vector3(-2.5f, 0, 2.5f));
+        Link(homeDepot.road, otherDepot.road);
+        Run("point:GameManager.depot,0", "click:TruckDepotCanvas.addBus[0]", "click:TruckDepotCanvas.BusA", "click:TruckDepotCanvas.ChangeDestination[0]",
+            "click:TruckDepotCanvas.selectCityButtons[0]", "click:TruckDepotCanvas.close", "point:", "frames:120");
+        string[] world = World();
+        Assert.Contains(world, line => line.StartsWith("truck level 1 slot 0 from " + homeDepot.transform.position.x));
+        Assert.Contains(world, line => line.StartsWith("bus stop ") && line.Contains(" level 2 refund 180 "));
+
+        Run("click:GUI_Tycoon.menuButton", "click:GUI_Tycoon.Save", "type:GUI_Tycoon.newSaveName=roads", "click:GUI_Tycoon.saveGameButton");
+        Run("click:GUI_Tycoon.menuButton", "click:GUI_Tycoon.Load", "click:GUI_Tycoon.savePositions[0]", "click:GUI_Tycoon.LoadSelectedObject", "frames:3");
+        Assert.False(bus);
+        Assert.Equal(world, World());
         Assert.Empty(Engine.Exceptions);
     }
 }
