@@ -146,23 +146,27 @@ public static partial class Host
                 foreach (string row in new[] { "addBus", "addBusSec", "addBusThird", "currentBus", "currentBusSec", "currentBusThird", "ChangeDestination" })
                 {
                     var field = typeof(BusStationPreview).GetField(row);
-                    field.SetValue(busPanel, Resize((Button[])field.GetValue(busPanel), 5, "BusStationPreview." + row));
+                    field.SetValue(busPanel, Keep((Button[])field.GetValue(busPanel), 5));
                 }
-                busPanel.destinationText = Resize(busPanel.destinationText, 5, "BusStationPreview.destinationText");
+                busPanel.destinationText = Keep(busPanel.destinationText, 5);
+                busPanel.blockedPositions = Keep(busPanel.blockedPositions, 3);
+                busPanel.activatedLanes = new bool[3];
                 // Each column's destination label and button stand on a holder that shows only while the column has a bus.
                 Holders(busPanel.transform, "BusStationPreview.destination", busPanel.destinationText, busPanel.ChangeDestination);
-                busPanel.blockedPositions = Resize(busPanel.blockedPositions, 3, "BusStationPreview.blockedPositions");
-                busPanel.activatedLanes = new bool[3];
+                // A town's name is its button's label.
+                for (int i = 0; i < busPanel.selectCityButtons.Length; i++) busPanel.selectCitiesNames[i].transform.SetParent(busPanel.selectCityButtons[i].transform, false);
                 break;
             case TruckDepotCanvas depotPanel:
                 // Five columns of truck slots in each of two rows (slot i and i + 5).
-                depotPanel.addBus = Resize(depotPanel.addBus, 5, "TruckDepotCanvas.addBus");
-                depotPanel.addBusSec = Resize(depotPanel.addBusSec, 5, "TruckDepotCanvas.addBusSec");
-                depotPanel.currentBus = Resize(depotPanel.currentBus, 5, "TruckDepotCanvas.currentBus");
-                depotPanel.currentBusSec = Resize(depotPanel.currentBusSec, 5, "TruckDepotCanvas.currentBusSec");
-                depotPanel.ChangeDestination = Resize(depotPanel.ChangeDestination, 5, "TruckDepotCanvas.ChangeDestination");
-                depotPanel.destinationText = Resize(depotPanel.destinationText, 5, "TruckDepotCanvas.destinationText");
+                depotPanel.addBus = Keep(depotPanel.addBus, 5);
+                depotPanel.addBusSec = Keep(depotPanel.addBusSec, 5);
+                depotPanel.currentBus = Keep(depotPanel.currentBus, 5);
+                depotPanel.currentBusSec = Keep(depotPanel.currentBusSec, 5);
+                depotPanel.ChangeDestination = Keep(depotPanel.ChangeDestination, 5);
+                depotPanel.destinationText = Keep(depotPanel.destinationText, 5);
                 Holders(depotPanel.transform, "TruckDepotCanvas.destination", depotPanel.destinationText, depotPanel.ChangeDestination);
+                // A town's name is its button's label.
+                for (int i = 0; i < depotPanel.selectCityButtons.Length; i++) depotPanel.selectCitiesNames[i].transform.SetParent(depotPanel.selectCityButtons[i].transform, false);
                 break;
             case CurveData curve:
                 // A curve's samples (samplesCount + 1 entries, getPointInterpolated reads up to samplesCount): their shape isn't in
@@ -202,6 +206,13 @@ public static partial class Host
         GameObject road = Engine.NewPlaceholder(name, false);
         road.transform.SetParent(station, false);
         return road.AddComponent<RoadScript>();
+    }
+
+    // The first placeholders of a filled array, the rest taken away.
+    static T[] Keep<T>(T[] array, int length) where T : Component
+    {
+        foreach (T extra in array.Skip(length)) UnityEngine.Object.DestroyImmediate(extra.gameObject);
+        return array.Take(length).ToArray();
     }
 
     // Puts each column's label and button on a holder of their own, a child of the panel.

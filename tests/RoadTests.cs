@@ -183,6 +183,12 @@ public class RoadTests : HostRun
         Assert.False(depot);
         Assert.True(other.truckDepot == null);
 
+        // A bus stop placed where no town reaches is taken away, unpaid.
+        before = GameManager.money;
+        BusStation far = Place<BusStation>("placeBusStop", gm.basicTownHall, new Vector3(0, 0, gm.stationDistances[gm.basicTownHall.level] + 1));
+        Assert.False(far);
+        Assert.Equal(before, GameManager.money);
+
         // A plain road costs 1; removing it (what a click in remove mode calls on the road it hits) gives nothing back.
         Run("click:GUI_Tycoon.roads", "click:GUI_Tycoon.placeRoads", "mouse:960,700,0", "frames:1", "click:GUI_Tycoon.roadBack");
         RoadScript road = RoadScript.lastPlacedRoad;
