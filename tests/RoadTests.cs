@@ -317,12 +317,14 @@ public class RoadTests : HostRun
         Assert.Empty(Engine.Exceptions);
     }
 
-    // What a save should bring back, by positions and names (the objects themselves are new after a load): each road
-    // with its neighbours, each station with its town, level and refund, each depot, each vehicle with its home and target.
+    // What a save should bring back, by positions and names (the objects themselves are new after a load): each road of
+    // the network with its neighbours, each station with its town, level and refund, each depot, each vehicle with its home and target.
     static string[] World()
     {
         string at(Component c) => c ? c.transform.position.x + "," + c.transform.position.z : "-";
-        return Object.FindObjectsOfType<RoadScript>()
+        // The roads of the player's network: those of a station or depot, or linked to another (a town lays single pieces as
+        // it grows, and a save keeps them as plain roads).
+        return Object.FindObjectsOfType<RoadScript>().Where(r => r.station || r.depot || r.roadA1 || r.roadA2 || r.roadA3 || r.roadB1 || r.roadB2 || r.roadB3)
                 .Select(r => "road " + at(r) + " " + r.transform.eulerAngles.y + " station " + at(r.station) + " depot " + at(r.depot) + " links " +
                     string.Join(" ", new[] { r.roadA1, r.roadA2, r.roadA3, r.roadB1, r.roadB2, r.roadB3 }.Select(at)))
             .Concat(Object.FindObjectsOfType<BusStation>().Where(b => b.city)
