@@ -20,8 +20,10 @@ public abstract class HostRun : IDisposable
     protected void Start(params string[] actions)
     {
         // As a new run of the game starts: a test that ends within two frames of a load leaves the load's flag on
-        // (GameManager.deactivateLoading clears it two frames later), which the next test's game would read.
+        // (GameManager.deactivateLoading clears it two frames later), and the game manager's settings (the home town's
+        // name the menu typed, the seed) stay as the test before left them; the next test's game would read them.
         SaveGame.loading = false;
+        typeof(GameManager).TypeInitializer.Invoke(null, null);
         Host.Start(data);
         Run(actions);
     }
