@@ -20,10 +20,11 @@ public abstract class HostRun : IDisposable
     protected void Start(params string[] actions)
     {
         // As a new run of the game starts: a test that ends within two frames of a load leaves the load's flag on
-        // (GameManager.deactivateLoading clears it two frames later), and the game manager's settings (the home town's
-        // name the menu typed, the seed) stay as the test before left them; the next test's game would read them.
+        // (GameManager.deactivateLoading clears it two frames later), and a home town named in a test's menu stays named
+        // so; the next test's game would read them.
         SaveGame.loading = false;
-        typeof(GameManager).TypeInitializer.Invoke(null, null);
+        GameManager.homeTownname = "Hometown";
+        GameManager.homeTownnameShortcut = "Ho";
         Host.Start(data);
         Run(actions);
     }
