@@ -67,6 +67,7 @@ public class RoadTests : HostRun
         Run("click:BusStationPreview.ChangeDestination[0]");
         Assert.Equal(new[] { other }, homeStop.connectedCities);
         Assert.Contains("BusStationPreview.selectCitiesNames[0]: " + other.name, Run("dump"));
+        // Ten people wait in the home town for the other town's kind of town.
         home.passangers = home.passangersSorted[(int)other.typeOfCity] = 10;
         Run("click:BusStationPreview.selectCityButtons[0]");
         Assert.Same(other, bus.targetCity);
