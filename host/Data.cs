@@ -3,6 +3,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static partial class Host
 {
@@ -113,9 +114,52 @@ public static partial class Host
                 // A building houses people: a city's population is the sum of its buildings'.
                 building.population = 10;
                 break;
-            case RoadScript road:
-                // A road serves a truck depot only once one is built by it (GameManager's depot prefab shares the name).
-                road.depot = null;
+            case BusStation busStop:
+                // The bus stop's prefab holds the road piece it stands on (a child, tied to it) and names itself as the station
+                // whose connected cities its panel lists (BusStationPreview.updateCitiesData); a lane for each of its three levels.
+                busStop.road = StationRoad(busStop.transform, "BusStation.road");
+                busStop.road.station = busStop;
+                busStop.referenceBusStation = busStop;
+                busStop.linesOccupied = new BusScript[3];
+                break;
+            case TruckDepot depot:
+                // The depot's prefab holds the road piece it stands on, a child tied to it.
+                depot.road = StationRoad(depot.transform, "TruckDepot.road");
+                depot.road.depot = depot;
+                break;
+            case BusScript bus:
+                // A bus starts at its prefab's level: BusA 1, BusB 2, BusC 3 (recycleBus refunds by it).
+                bus.level = bus.name.EndsWith("BusC") ? 3 : bus.name.EndsWith("BusB") ? 2 : 1;
+                // Its passengers counted by the seven city types they travel to (the load reads all seven: SaveGame.BusesData.Load).
+                bus.passangersSorted = new int[Enum.GetValues<GameManager.cityType>().Length];
+                break;
+            case TruckScript truck:
+                // A truck starts at its prefab's level: truckA 1, truckB 2, truckC 3 (loads and refunds by it).
+                truck.level = truck.name.EndsWith("truckC") ? 3 : truck.name.EndsWith("truckB") ? 2 : 1;
+                break;
+            case BusStationPreview busPanel:
+                // Five columns of bus slots in each of three rows (slot i, i + 5, i + 10), a lane marker for each of three lanes.
+                Keep(busPanel, 5, "addBus", "addBusSec", "addBusThird", "currentBus", "currentBusSec", "currentBusThird", "ChangeDestination", "destinationText");
+                Keep(busPanel, 3, "blockedPositions");
+                busPanel.activatedLanes = new bool[3];
+                // Each column's destination label and button stand on a holder that shows only while the column has a bus.
+                Holders(busPanel.transform, "BusStationPreview.destination", busPanel.destinationText, busPanel.ChangeDestination);
+                // A town's name is its button's label.
+                for (int i = 0; i < busPanel.selectCityButtons.Length; i++) busPanel.selectCitiesNames[i].transform.SetParent(busPanel.selectCityButtons[i].transform, false);
+                break;
+            case TruckDepotCanvas depotPanel:
+                // Five columns of truck slots in each of two rows (slot i and i + 5).
+                Keep(depotPanel, 5, "addBus", "addBusSec", "currentBus", "currentBusSec", "ChangeDestination", "destinationText");
+                Holders(depotPanel.transform, "TruckDepotCanvas.destination", depotPanel.destinationText, depotPanel.ChangeDestination);
+                // A town's name is its button's label.
+                for (int i = 0; i < depotPanel.selectCityButtons.Length; i++) depotPanel.selectCitiesNames[i].transform.SetParent(depotPanel.selectCityButtons[i].transform, false);
+                break;
+            case CurveData curve:
+                // A curve's samples (samplesCount + 1 entries, getPointInterpolated reads up to samplesCount): their shape isn't in
+                // the code, so the plainest: every sample at the curve's start, heading 0.
+                curve.interpolatedX = new float[curve.samplesCount + 1];
+                curve.interpolatedZ = new float[curve.samplesCount + 1];
+                curve.interpolatedRotation = new float[curve.samplesCount + 1];
                 break;
             case railScript_Tycoon rail:
                 // A rail leads through a tunnel only once the tunnel sets it (TunnelScript).
@@ -135,13 +179,6 @@ public static partial class Host
             case VagoonScript wagon when wagon.name.StartsWith("GameManager.Vagoon"):
                 // A passenger wagon carries passengers (loadTrain, the save counts them so); a goods wagon starts empty.
                 wagon.type = wagon.name.Contains("People") ? GameManager.Resource.passanger : GameManager.Resource.empty;
-                break;
-            case CurveData curve:
-                // A curve's samples: samplesCount + 1 of each (getPointInterpolated reads index samplesCount); the code
-                // gives no shape, so the plainest one: every sample at the curve's start, heading 0.
-                curve.interpolatedX = new float[curve.samplesCount + 1];
-                curve.interpolatedZ = new float[curve.samplesCount + 1];
-                curve.interpolatedRotation = new float[curve.samplesCount + 1];
                 break;
             case RailJunction junction:
                 // A junction's switch is the one createSwitches makes for it (a station's is the station's own).
@@ -229,31 +266,11 @@ public static partial class Host
                 dock.spawnPoints = Enumerable.Range(0, 3).Select(i => (Transform)Blank(typeof(Transform), "AirshipDockyard.spawnPoints[" + i + "]", "spawnPoints")).ToArray();
                 dock.navPoints = Enumerable.Range(0, 3).Select(i => (Transform)Blank(typeof(Transform), "AirshipDockyard.navPoints[" + i + "]", "navPoints")).ToArray();
                 break;
-            case AirFieldCanvas airfield:
-                // Five lanes of a primary and a secondary plane: slot i+5 is the partner of slot i among an airfield's ten.
-                airfield.lanes = Lanes(airfield.lanes);
-                airfield.addPlanes = Lanes(airfield.addPlanes);
-                airfield.addPlanesSecondary = Lanes(airfield.addPlanesSecondary);
-                airfield.existingPlaneParent = Lanes(airfield.existingPlaneParent);
-                airfield.addPlane = Lanes(airfield.addPlane);
-                airfield.addPlaneSec = Lanes(airfield.addPlaneSec);
-                airfield.ChangeDestination = Lanes(airfield.ChangeDestination);
-                airfield.destinationText = Lanes(airfield.destinationText);
-                airfield.actualPlanes = Lanes(airfield.actualPlanes);
-                airfield.actualPlanesSecondary = Lanes(airfield.actualPlanesSecondary);
-                break;
-            case airdocksCanvas docks:
-                // Five lanes of a primary and a secondary airship: slot i+5 is the partner of slot i among a dockyard's ten.
-                docks.lanes = Lanes(docks.lanes);
-                docks.addPlanes = Lanes(docks.addPlanes);
-                docks.addPlanesSecondary = Lanes(docks.addPlanesSecondary);
-                docks.existingPlaneParent = Lanes(docks.existingPlaneParent);
-                docks.addPlane = Lanes(docks.addPlane);
-                docks.addPlaneSec = Lanes(docks.addPlaneSec);
-                docks.ChangeDestination = Lanes(docks.ChangeDestination);
-                docks.destinationText = Lanes(docks.destinationText);
-                docks.actualPlanes = Lanes(docks.actualPlanes);
-                docks.actualPlanesSecondary = Lanes(docks.actualPlanesSecondary);
+            case AirFieldCanvas _:
+            case airdocksCanvas _:
+                // Five lanes of a primary and a secondary vehicle: slot i+5 is the partner of slot i among an airfield's or a dockyard's ten.
+                Keep(script, 5, "lanes", "addPlanes", "addPlanesSecondary", "existingPlaneParent", "addPlane", "addPlaneSec", "ChangeDestination",
+                    "destinationText", "actualPlanes", "actualPlanesSecondary");
                 break;
             case TesterScript quarter:
                 // A quarter has four building lots.
@@ -271,11 +288,39 @@ public static partial class Host
         return town;
     }
 
-    // The first five of a panel's eight placeholders: one for each lane; the others are no part of the panel.
-    static T[] Lanes<T>(T[] slots) where T : UnityEngine.Object
+    // A station's own road piece: a child of the station, holding its RoadScript.
+    static RoadScript StationRoad(Transform station, string name)
     {
-        foreach (T extra in slots.Skip(5)) UnityEngine.Object.DestroyImmediate(extra is Component c ? c.gameObject : extra);
-        return slots.Take(5).ToArray();
+        GameObject road = Engine.NewPlaceholder(name, false);
+        road.transform.SetParent(station, false);
+        return road.AddComponent<RoadScript>();
+    }
+
+    // The first placeholders of each of these filled arrays of the script, the rest taken away.
+    static void Keep(Component script, int length, params string[] arrays)
+    {
+        foreach (string name in arrays)
+        {
+            System.Reflection.FieldInfo field = script.GetType().GetField(name);
+            var array = (Array)field.GetValue(script);
+            foreach (UnityEngine.Object extra in array.Cast<UnityEngine.Object>().Skip(length))
+                UnityEngine.Object.DestroyImmediate(extra is Component c ? c.gameObject : extra);
+            Array kept = Array.CreateInstance(array.GetType().GetElementType(), length);
+            Array.Copy(array, kept, length);
+            field.SetValue(script, kept);
+        }
+    }
+
+    // Puts each column's label and button on a holder of their own, a child of the panel.
+    static void Holders(Transform panel, string name, Text[] labels, Button[] buttons)
+    {
+        for (int i = 0; i < labels.Length; i++)
+        {
+            GameObject holder = Engine.NewPlaceholder(name + "[" + i + "]", false);
+            holder.transform.SetParent(panel, false);
+            labels[i].transform.SetParent(holder.transform, false);
+            buttons[i].transform.SetParent(holder.transform, false);
+        }
     }
 
     static T[] Resize<T>(T[] array, int length, string name) where T : UnityEngine.Object =>

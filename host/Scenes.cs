@@ -46,10 +46,10 @@ public static partial class Host
         "containerFactory weirdFactory particle").Split(' '));
 
     // Fields that share a prefab's name but hold the scene's own objects: a city's airfield, the panels' buttons, a
-    // preview's models.
+    // preview's models, the depot a road serves.
     static readonly HashSet<string> NotPrefabs = new HashSet<string>(("CityScript.airport BusStationPreview.BusA BusStationPreview.BusB " +
         "BusStationPreview.BusC TruckDepotCanvas.BusA TruckDepotCanvas.BusB TruckDepotCanvas.BusC PreviewDiagonalRails.smallCurve " +
-        "PreviewDiagonalRails.straightDiagonal previewStraightRails.straightDiagonal").Split(' '));
+        "PreviewDiagonalRails.straightDiagonal previewStraightRails.straightDiagonal RoadScript.depot").Split(' '));
 
     // The project's scripts that a prefab or a preview holds from the start, read from what the code asks its clones
     // for and from what their own Start or Update must do once they are placed.
@@ -205,7 +205,8 @@ public static partial class Host
         GameObject go = Engine.NewPlaceholder(name, prefab);
         if (!prefab && filling != null) go.transform.SetParent(filling.transform, false);
         depth++;
-        if (Holds.TryGetValue(field, out Type[] holds)) foreach (Type script in holds) go.AddComponent(script);
+        // A field named like a prefab that holds a scene object (NotPrefabs: a panel's BusA button) holds no prefab's scripts.
+        if (Holds.TryGetValue(field, out Type[] holds) && !NotPrefabs.Contains(name.Split('[')[0])) foreach (Type script in holds) go.AddComponent(script);
         UnityEngine.Object made = t == typeof(GameObject) ? go : go.GetComponent(t);
         depth--;
         if (prefab) madePrefabs[key] = made;

@@ -19,8 +19,12 @@ public abstract class HostRun : IDisposable
 
     protected void Start(params string[] actions)
     {
-        // As in a new process: a save picked in an earlier run and never played is no longer loading.
-        SaveGame.loading = false;
+        // As a new run of the game starts: a test that ends within two frames of a load leaves the load's flags on
+        // (GameManager.deactivateLoading clears one two frames later), and a home town named in a test's menu stays named
+        // so; the next test's game would read them.
+        SaveGame.loading = GameManager.loadGame = false;
+        GameManager.homeTownname = "Hometown";
+        GameManager.homeTownnameShortcut = "Ho";
         Host.Start(data);
         Run(actions);
     }
