@@ -170,6 +170,11 @@ public static partial class Host
                 rail.length = rail.isDiagonal ? Mathf.Sqrt(2f) : 1f;
                 rail.otherSide.localPosition = new Vector3(0f, 0f, -rail.length);
                 break;
+            case RoadScript road:
+                // A road piece spans one cell back from its origin, as a rail does: its other end is there (the town's
+                // pieces turned by 180 move onto it, CityScript.buildRoad; hasFreeSpace looks half a cell back).
+                road.OtherPoint.localPosition = new Vector3(0f, 0f, -1f);
+                break;
             case TrainCanvas trainPanel:
                 // A route holds up to nine cities, a slot and a pointer each ("0-8", updateTrackChanges).
                 trainPanel.citiesColors = Resize(trainPanel.citiesColors, 9, "TrainCanvas.citiesColors");

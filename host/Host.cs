@@ -66,25 +66,21 @@ public static partial class Host
                 Frames(1);
                 break;
             case "click":
-                Event(() => ((IPointerClickHandler)Find(target)).OnPointerClick(new PointerEventData()));
-                Frames(1);
+                InFrame(() => ((IPointerClickHandler)Find(target)).OnPointerClick(new PointerEventData()));
                 break;
             case "type":
-                Event(() =>
+                InFrame(() =>
                 {
                     var field = (InputField)Find(target);
                     field.text = value;
                     field.onEndEdit.Invoke(value);
                 });
-                Frames(1);
                 break;
             case "slide":
-                Event(() => ((Slider)Find(target)).value = float.Parse(value, CultureInfo.InvariantCulture));
-                Frames(1);
+                InFrame(() => ((Slider)Find(target)).value = float.Parse(value, CultureInfo.InvariantCulture));
                 break;
             case "toggle":
-                Event(() => ((Toggle)Find(target)).isOn = bool.Parse(value));
-                Frames(1);
+                InFrame(() => ((Toggle)Find(target)).isOn = bool.Parse(value));
                 break;
             case "enter":
                 Event(() => ((IPointerEnterHandler)Find(target)).OnPointerEnter(new PointerEventData()));
@@ -112,6 +108,12 @@ public static partial class Host
     {
         try { handle(); }
         catch (Exception e) { Debug.LogException(e); }
+    }
+
+    // An input event that a frame handles: a click, a typed text, a slider or a toggle.
+    static void InFrame(Action handle)
+    {
+        if (!Engine.QuitRequested) Engine.Frame(() => Event(handle));
     }
 
     public static void Frames(int n)

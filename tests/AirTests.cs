@@ -182,10 +182,13 @@ public class AirTests : HostRun
         Assert.True(((AirFieldCanvas)Host.Script("AirFieldCanvas")).selectMachines.activeSelf);
 
         // An upgrade that the money doesn't cover: the plane stays as it is, and the panel on its upgrade buttons.
+        // The plane stands parked, with no destination: the pointer on it opens its panel all the same.
         GameManager.money = 100000;
-        AirPlane plane = BuyPlane(a);
+        Run("point:GameManager.airport[0],0", "frames:1", "click:AirFieldCanvas.addPlane[0]", "click:AirFieldCanvas.addPlaneA", "point:");
+        AirPlane plane = a.planes[0];
         GameManager.money = gm.priceOfUpgradeToAeroplaneAdvanced - 1;
-        Run("point:GameManager.plane1[0],0", "frames:1", "click:PlaneCanvas.upgrade", "click:PlaneCanvas.upgrade1");
+        Assert.Contains("PlaneCanvas.homeStationText: " + a.city.name, Run("point:GameManager.plane1[0],0", "frames:1", "dump"));
+        Run("click:PlaneCanvas.upgrade", "click:PlaneCanvas.upgrade1");
         Assert.Same(plane, a.planes[0]);
         Assert.Equal(gm.priceOfUpgradeToAeroplaneAdvanced - 1, GameManager.money);
         Assert.True(((PlaneCanvas)Host.Script("PlaneCanvas")).upgradeButtons.activeSelf);

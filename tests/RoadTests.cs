@@ -192,7 +192,7 @@ public class RoadTests : HostRun
 
         // A plain road costs 1; removing it (what a click in remove mode calls on the road it hits) gives nothing back.
         Run("click:GUI_Tycoon.roads", "click:GUI_Tycoon.placeRoads", "mouse:960,700,0", "frames:1", "click:GUI_Tycoon.roadBack");
-        RoadScript road = RoadScript.lastPlacedRoad;
+        RoadScript road = Object.FindObjectsOfType<RoadScript>().Single(r => !r.cityRoad);
         before = GameManager.money;
         road.RemoveRoad();
         Assert.Equal(before, GameManager.money);

@@ -233,7 +233,8 @@ public class ScreenTests : HostRun
         var cities = GameManager.instance.citiesRevealed;
         bar.displayNewCity(cities[1]);
         bar.displayNewCity(cities[0]);
-        foreach (CityScript c in cities) c.passangers = c.passangersapacity + 1;
+        // Both towns crowded well past their capacity, which a house finished meanwhile raises.
+        foreach (CityScript c in cities) c.passangers = 2 * c.passangersapacity;
         Run("frames:1");
         Assert.Equal(new[] { WarningMaker.warnings.factory, WarningMaker.warnings.newCity, WarningMaker.warnings.riot }, bar.remapedIndexes.Take(bar.lastactiveInedex));
         Assert.Contains(cities[0].name, bar.hints[1].showText);

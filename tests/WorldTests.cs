@@ -32,11 +32,14 @@ public class WorldTests : HostRun
         Play();
         int before = GameManager.money;
         Run("click:GUI_Tycoon.roads", "click:GUI_Tycoon.placeRoads", "mouse:960,700,0", "frames:1");
-        RoadScript road = RoadScript.lastPlacedRoad;
+        RoadScript road = Object.FindObjectsOfType<RoadScript>().Single(r => !r.cityRoad);
         Assert.Equal("GameManager.roadPrefab(Clone)", road.name);
         Assert.Equal(before - 1, GameManager.money);
         Physics.Raycast(MyMovementTycoon.builderInstance.cam.ScreenPointToRay(new Vector3(960, 700, 0)), out RaycastHit ground, 100, 1 << 8);
         Assert.Equal(new Vector3(Mathf.Round(ground.point.x), 0f, Mathf.Round(ground.point.z)), road.transform.position);
+        // The button is released after each click: a click on the next cell and one far off each place their piece and pay.
+        Run("mouse:960,660,0", "frames:1", "mouse:500,300,0", "frames:1");
+        Assert.Equal(before - 3, GameManager.money);
         Assert.Empty(Engine.Exceptions);
     }
 }

@@ -88,9 +88,11 @@ namespace UnityEngine
             return pendingOperation = new AsyncOperation();
         }
 
-        public static void Frame()
+        // A frame; the host's input events, if any, are handled at its start, as Unity's event system handles them.
+        public static void Frame(Action input = null)
         {
             Time.Advance();
+            input?.Invoke();
             List<MonoBehaviour> frame = Behaviours();
             for (fixedTime += Time.deltaTime; fixedTime >= Time.fixedDeltaTime && Time.deltaTime > 0f; fixedTime -= Time.fixedDeltaTime)
                 Run(frame, "FixedUpdate");
@@ -140,10 +142,11 @@ namespace UnityEngine
             if (entered != null) SendAll(entered, "OnMouseOver");
         }
 
+        // They reach a disabled script too: its enabled flag stops only its frame messages.
         static void SendAll(GameObject go, string message)
         {
             foreach (MonoBehaviour mb in go.components.OfType<MonoBehaviour>().ToList())
-                if (Object.Alive(mb) && mb.isActiveAndEnabled) Send(mb, message);
+                if (Object.Alive(mb) && go.activeInHierarchy) Send(mb, message);
         }
 
         // The scripts that take part in this frame: those whose class has a frame message, live and active.

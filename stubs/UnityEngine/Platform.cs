@@ -21,7 +21,8 @@ namespace UnityEngine
     public static class Input
     {
         internal static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
-        // Mouse buttons held, pressed and released in this frame, set by the host.
+        // Mouse buttons held, pressed and released in this frame, set by the host; a button held in one frame is
+        // released in the next.
         public static readonly bool[] mouseHeld = new bool[3], mouseDown = new bool[3], mouseUp = new bool[3];
 
         public static Vector3 mousePosition { get; set; }
@@ -37,9 +38,9 @@ namespace UnityEngine
         {
             keys.Clear();
             down.Clear();
+            Array.Copy(mouseHeld, mouseUp, 3);
             Array.Clear(mouseHeld);
             Array.Clear(mouseDown);
-            Array.Clear(mouseUp);
             mouseScrollDelta = Vector2.zero;
         }
     }
