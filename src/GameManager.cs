@@ -1083,6 +1083,8 @@ public class GameManager : MonoBehaviour {
             allInstantiatedPropertyBlocks[i].SetColor("_Color", propertyBlockColors[i]);
         }
         SemaforController.allActiveSemafors.Clear();
+        AirPort.allPorts.Clear();
+        AirshipDockyard.allPorts.Clear();
         Call();
         difficultyInt=(int)difficulty;
 

@@ -7,13 +7,6 @@ using Xunit;
 // Airfields, airship dockyards, planes and airships: build, buy, destination, fly, pay, upgrade, scrap, demolish, save and load.
 public class AirTests : HostRun
 {
-    // The ports' lists are the game's own statics, empty when the program starts, as each test's game does.
-    public AirTests()
-    {
-        AirPort.allPorts.Clear();
-        AirshipDockyard.allPorts.Clear();
-    }
-
     // A new game with the popups off, so that no announcement pauses the flights; the player has saved up for airfields.
     GameManager Play(GameManager.Difficulty difficulty = GameManager.Difficulty.easy)
     {
@@ -348,6 +341,8 @@ public class AirTests : HostRun
         AirshipDockyard d2 = a2.city.airshipDepot, e2 = b2.city.airshipDepot;
         Assert.True(d2 && e2);
         Assert.Equal(sites, new[] { a2, b2, (Component)d2, e2 }.Select(x => x.transform.position));
+        // The destination lists hold only the loaded game's airfields and dockyards.
+        Assert.Equal(new Component[] { a2, b2, d2, e2 }, AirPort.allPorts.Concat<Component>(AirshipDockyard.allPorts));
         airship ship = d2.vessels[0];
         Assert.Same(e2, ship.targetAirport);
         Assert.Equal((false, false), (plane.targetIsHome, ship.targetIsHome));
