@@ -326,6 +326,7 @@ public class AirPort : MonoBehaviour {
 					plane.landingTrace = i == 0 ? landingPoints [1].position : landingPointsB [1].position;
 					plane.landingTrace2 = NavBalls [1].position;
 					planes [position] = plane;
+					plane.indexInAirport = position;
 					linesOccupied [i] = plane;
 					GUI_Tycoon.instance.pay (price);
 					DataStorage.instance.addPayment (DataStorage.kindOfPayment.purchase, price, DataStorage.kindOfSource.other);

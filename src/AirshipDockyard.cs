@@ -126,6 +126,7 @@ public class AirshipDockyard : MonoBehaviour
                 airship airshipScript = _holder.GetComponent<airship>();
                 airshipScript.homeAirport = this;
                 vessels[position] = airshipScript;
+                airshipScript.indexInAirport = position;
                 linesOccupied[i] = airshipScript;
                 waitingList.Add(airshipScript);
 

@@ -2362,6 +2362,7 @@ public class SaveGame
             aPlane.homeAirport.city.planesOverThisCity.Add(aPlane);
 
             SaveGame.airports[homeAirportIndex].planes[inAirportPlanesIndex] = aPlane;
+            aPlane.indexInAirport = inAirportPlanesIndex;
             aPlane.checkPointsPassed = checkPointsPassed;
             aPlane.hasIndirectPassangers = hasIndirectPassangers;
             aPlane.passangersSorted = passangersSorted;

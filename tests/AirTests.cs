@@ -53,11 +53,11 @@ public class AirTests : HostRun
         return home.planes[lane];
     }
 
-    // From the first dockyard's panel: an airship in the first lane, sent to the other dockyard.
-    void BuyAirship()
+    // From the first dockyard's panel: an airship in that lane, sent to the other dockyard.
+    void BuyAirship(int lane = 0)
     {
-        Run("point:GameManager.airshipDocksPrefab[0],0", "frames:1", "click:airdocksCanvas.addPlane[0]", "click:airdocksCanvas.addPlaneA",
-            "click:airdocksCanvas.ChangeDestination[0]", "click:airdocksCanvas.selectCityButtons[0]", "point:");
+        Run("point:GameManager.airshipDocksPrefab[0],0", "frames:1", "click:airdocksCanvas.addPlane[" + lane + "]", "click:airdocksCanvas.addPlaneA",
+            "click:airdocksCanvas.ChangeDestination[" + lane + "]", "click:airdocksCanvas.selectCityButtons[0]", "point:");
     }
 
     // Frames until the condition holds, at most the given game seconds, looked at every step frames.
@@ -267,6 +267,11 @@ public class AirTests : HostRun
         GameManager gm = Play();
         (AirPort a, AirPort b) = Airfields(gm);
         AirPlane plane = BuyPlane(a);
+        // Its lane's second plane, onto the runway that the first has left, scrapped from its panel: the first keeps its slot.
+        Until(() => plane.checkPointsPassed == 1, 60);
+        Run("point:GameManager.airport[0],0", "frames:1", "click:AirFieldCanvas.addPlaneSec[0]", "click:AirFieldCanvas.addPlaneA", "point:",
+            "point:GameManager.plane1[1],0", "frames:1", "click:PlaneCanvas.recycle", "click:PlaneCanvas.recycleConfirm", "point:");
+        Assert.Same(plane, a.planes[0]);
         int before = GameManager.money, capacity = a.city.passangerCapacityBonusFromStations;
         Run("point:GameManager.airport[0],0", "frames:1", "click:AirFieldCanvas.upgrade", "point:");
         Assert.Equal(2, a.level);
@@ -288,6 +293,10 @@ public class AirTests : HostRun
         (AirshipDockyard dock, _) = Dockyards(gm);
         BuyAirship();
         airship ship = dock.vessels[0];
+        // A second airship, on the next free line, scrapped from its panel: the first keeps its slot.
+        BuyAirship(1);
+        Run("point:GameManager.airshipPrefab[1],0", "frames:1", "click:airshipCanvas.recycle", "click:airshipCanvas.recycleConfirm", "point:");
+        Assert.Same(ship, dock.vessels[0]);
         before = GameManager.money;
         Run("point:GameManager.airshipDocksPrefab[0],0", "frames:1", "click:airdocksCanvas.recycle", "click:airdocksCanvas.recycleConfirm", "point:");
         Assert.Equal(before + (int)(gm.airshipDockCost * 0.6f) + (int)(gm.airshipCost * 0.65f), GameManager.money);
@@ -324,7 +333,7 @@ public class AirTests : HostRun
     {
         GameManager gm = Play();
         (AirPort a, AirPort b) = Airfields(gm);
-        BuyPlane(a);
+        BuyPlane(a, 1);
         (AirshipDockyard d, AirshipDockyard e) = Dockyards(gm);
         BuyAirship();
         Run("frames:300");
@@ -336,7 +345,7 @@ public class AirTests : HostRun
         gm = GameManager.instance;
         AirPort a2 = gm.citiesRevealed.First(c => c.name == towns[0]).airport, b2 = gm.citiesRevealed.First(c => c.name == towns[1]).airport;
         Assert.True(a2 && b2);
-        AirPlane plane = a2.planes[0];
+        AirPlane plane = a2.planes[1];
         Assert.Same(b2, plane.targetAirport);
         AirshipDockyard d2 = a2.city.airshipDepot, e2 = b2.city.airshipDepot;
         Assert.True(d2 && e2);
@@ -353,6 +362,9 @@ public class AirTests : HostRun
         Until(() => plane.targetIsHome, 120);
         Until(() => ship.targetIsHome, 300);
         Assert.True(DataStorage.instance.moneyFares.Count(f => f.source == DataStorage.kindOfSource.plane) >= 2);
+        // Scrapped from its panel, the loaded plane leaves its own slot.
+        Run("point:GameManager.plane1[0],0", "frames:1", "click:PlaneCanvas.recycle", "click:PlaneCanvas.recycleConfirm", "point:");
+        Assert.Null(a2.planes[1]);
         Assert.Empty(Engine.Exceptions);
     }
 }
