@@ -79,7 +79,7 @@ public class AirPort : MonoBehaviour {
 		// for 5 it gives runway 1.
 		prelockedRunway = lvl - 4;
 		level = 3;
-		// Loaded ports skip the coroutine, so the bonus added here covers the levels above 1.
+		// Loaded ports skip the coroutine; instantiateStation adds level 1's bonus, this the levels above.
 		city.passangerCapacityBonusFromStations += perLevelPassangerCapacity * 2;
 		city.updateLimits ();
 	}
@@ -92,6 +92,7 @@ public class AirPort : MonoBehaviour {
 		port.city.airport = port;
 		port.loaded = true;
 		port.planes = new AirPlane[10];
+		port.city.passangerCapacityBonusFromStations += perLevelPassangerCapacity;
 
 		if (level != 1) {
 			if (level == 2) {

@@ -64,6 +64,7 @@ public class AirshipDockyard : MonoBehaviour
         // the build price again.
         holderScript.loaded = true;
         holderScript.vessels = new airship[10];
+        holderScript.city.passangerCapacityBonusFromStations += 2000;
         holderScript.lockedQuarters = testers;
 
         for (int i = 0; i < testers.Count; i++)

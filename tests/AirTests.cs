@@ -338,6 +338,7 @@ public class AirTests : HostRun
         BuyAirship();
         Run("frames:300");
         string[] towns = { a.city.name, b.city.name };
+        int[] capacities = { a.city.passangerCapacityBonusFromStations, b.city.passangerCapacityBonusFromStations };
         Vector3[] sites = { a.transform.position, b.transform.position, d.transform.position, e.transform.position };
         Run("click:GUI_Tycoon.menuButton", "click:GUI_Tycoon.Save", "type:GUI_Tycoon.newSaveName=air", "click:GUI_Tycoon.saveGameButton",
             "click:GUI_Tycoon.Continue", "click:GUI_Tycoon.menuButton", "click:GUI_Tycoon.Load", "click:GUI_Tycoon.savePositions[0]",
@@ -345,6 +346,8 @@ public class AirTests : HostRun
         gm = GameManager.instance;
         AirPort a2 = gm.citiesRevealed.First(c => c.name == towns[0]).airport, b2 = gm.citiesRevealed.First(c => c.name == towns[1]).airport;
         Assert.True(a2 && b2);
+        // The towns keep their airfields' and dockyards' capacity.
+        Assert.Equal(capacities, new[] { a2.city.passangerCapacityBonusFromStations, b2.city.passangerCapacityBonusFromStations });
         AirPlane plane = a2.planes[1];
         Assert.Same(b2, plane.targetAirport);
         AirshipDockyard d2 = a2.city.airshipDepot, e2 = b2.city.airshipDepot;
