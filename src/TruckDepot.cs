@@ -125,6 +125,7 @@ public class TruckDepot : MonoBehaviour
         st.city.truckDepot = st;
         st.loaded = true;
         st.trucks = new TruckScript[10];
+        st.returnMoney = Mathf.FloorToInt(GameManager.instance.priceOfTruckDepot * 0.5f);
 
         if (tester)
         {

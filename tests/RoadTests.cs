@@ -356,6 +356,10 @@ public class RoadTests : HostRun
         Run("click:GUI_Tycoon.menuButton", "click:GUI_Tycoon.Load", "click:GUI_Tycoon.savePositions[0]", "click:GUI_Tycoon.LoadSelectedObject", "frames:3");
         Assert.False(bus);
         Assert.Equal(world, World());
+        // Demolishing a loaded depot refunds half its price, as before the save (the other town's depot has no truck).
+        int before = GameManager.money;
+        Run("point:GameManager.depot[1],0", "click:TruckDepotCanvas.recycle", "click:TruckDepotCanvas.recycleConfirm", "point:", "frames:1");
+        Assert.Equal(before + gm.priceOfTruckDepot / 2, GameManager.money);
         Assert.Empty(Engine.Exceptions);
     }
 }
