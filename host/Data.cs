@@ -239,17 +239,19 @@ public static partial class Host
             case AirPort port:
                 // An airfield has two runways, the plane on each (getLandingPermission; runway1 and runway2 of its panel).
                 port.linesOccupied = new AirPlane[2];
-                // A flat layout of its points along x (at one spot, a plane circles the approach point for ever): runway 0 from
-                // landingPoints[0] to [1], the 2.8 of a take-off or landing roll (AirPlane.TraceADistance), runway B beside it;
-                // each end's approach point (_N) and farther nav point (NavBalls) out along the runway's line; parking beside it.
+                // A layout of its points along x (at one spot, a plane circles the approach point for ever): runway 0 from
+                // landingPoints[0] to [1], the 2.8 of a take-off or landing roll (AirPlane.TraceADistance), runway B beside it,
+                // on the ground; each end's approach point (_N) and farther nav point (NavBalls) out along the runway's line, at
+                // a flying height of 4: a plane climbs to them after take-off and descends from the approach point to the runway
+                // (AirPlane.fly), and counts as flying above height 2 (PlaneRow); parking beside it.
                 for (int end = 0; end < 2; end++)
                 {
                     float side = end == 0 ? -1f : 1f;
                     port.landingPoints[end].localPosition = new Vector3(1.4f * side, 0f, 0f);
                     port.landingPointsB[end].localPosition = new Vector3(1.4f * side, 0f, 1f);
-                    port.landingPoints_N[end].localPosition = new Vector3(8f * side, 0f, 0f);
-                    port.landingPointsB_N[end].localPosition = new Vector3(8f * side, 0f, 1f);
-                    port.NavBalls[end].localPosition = new Vector3(30f * side, 0f, 0f);
+                    port.landingPoints_N[end].localPosition = new Vector3(8f * side, 4f, 0f);
+                    port.landingPointsB_N[end].localPosition = new Vector3(8f * side, 4f, 1f);
+                    port.NavBalls[end].localPosition = new Vector3(30f * side, 4f, 0f);
                 }
                 // A plane starts its take-off roll at runway end 0 with its nose (its -x) along the runway.
                 port.landingPoints[0].localEulerAngles = port.landingPointsB[0].localEulerAngles = new Vector3(0f, 180f, 0f);

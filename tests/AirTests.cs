@@ -311,12 +311,15 @@ public class AirTests : HostRun
     {
         GameManager gm = Play();
         (AirPort a, AirPort b) = Airfields(gm);
-        BuyPlane(a);
+        AirPlane plane = BuyPlane(a);
         (AirshipDockyard dock, _) = Dockyards(gm);
         BuyAirship();
+        // The plane has climbed out on its way to the other airfield, and the airship has risen: both rows say running.
+        Until(() => plane.checkPointsPassed == 2, 60);
         string shown = Run("key:Tab", "frames:1", "click:dataDisplay.airBtn", "dump");
         Assert.Contains("dataDisplay.planeRow x2 (2 shown)", shown);
         string[] rows = shown.Split('\n').Where(l => l.StartsWith("PlaneRow.")).ToArray();
+        Assert.Equal(2, rows.Count(r => r == "PlaneRow.statusText: " + TextHolder.instance.running));
         Assert.Equal(2, rows.Count(r => r == "PlaneRow.textFrom: " + a.city.name));
         Assert.Equal(2, rows.Count(r => r == "PlaneRow.textTo: " + b.city.name));
         Assert.Contains("PlaneRow.passengersCap: " + a.planes[0].passangersOnBoard + " / 10", rows);
