@@ -64,6 +64,7 @@ public class AirshipDockyard : MonoBehaviour
         // the build price again.
         holderScript.loaded = true;
         holderScript.vessels = new airship[10];
+        holderScript.city.passangerCapacityBonusFromStations += 2000;
         holderScript.lockedQuarters = testers;
 
         for (int i = 0; i < testers.Count; i++)
@@ -126,6 +127,7 @@ public class AirshipDockyard : MonoBehaviour
                 airship airshipScript = _holder.GetComponent<airship>();
                 airshipScript.homeAirport = this;
                 vessels[position] = airshipScript;
+                airshipScript.indexInAirport = position;
                 linesOccupied[i] = airshipScript;
                 waitingList.Add(airshipScript);
 

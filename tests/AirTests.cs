@@ -7,13 +7,6 @@ using Xunit;
 // Airfields, airship dockyards, planes and airships: build, buy, destination, fly, pay, upgrade, scrap, demolish, save and load.
 public class AirTests : HostRun
 {
-    // The ports' lists are the game's own statics, empty when the program starts, as each test's game does.
-    public AirTests()
-    {
-        AirPort.allPorts.Clear();
-        AirshipDockyard.allPorts.Clear();
-    }
-
     // A new game with the popups off, so that no announcement pauses the flights; the player has saved up for airfields.
     GameManager Play(GameManager.Difficulty difficulty = GameManager.Difficulty.easy)
     {
@@ -60,11 +53,11 @@ public class AirTests : HostRun
         return home.planes[lane];
     }
 
-    // From the first dockyard's panel: an airship in the first lane, sent to the other dockyard.
-    void BuyAirship()
+    // From the first dockyard's panel: an airship in that lane, sent to the other dockyard.
+    void BuyAirship(int lane = 0)
     {
-        Run("point:GameManager.airshipDocksPrefab[0],0", "frames:1", "click:airdocksCanvas.addPlane[0]", "click:airdocksCanvas.addPlaneA",
-            "click:airdocksCanvas.ChangeDestination[0]", "click:airdocksCanvas.selectCityButtons[0]", "point:");
+        Run("point:GameManager.airshipDocksPrefab[0],0", "frames:1", "click:airdocksCanvas.addPlane[" + lane + "]", "click:airdocksCanvas.addPlaneA",
+            "click:airdocksCanvas.ChangeDestination[" + lane + "]", "click:airdocksCanvas.selectCityButtons[0]", "point:");
     }
 
     // Frames until the condition holds, at most the given game seconds, looked at every step frames.
@@ -277,6 +270,11 @@ public class AirTests : HostRun
         GameManager gm = Play();
         (AirPort a, AirPort b) = Airfields(gm);
         AirPlane plane = BuyPlane(a);
+        // Its lane's second plane, onto the runway that the first has left, scrapped from its panel: the first keeps its slot.
+        Until(() => plane.checkPointsPassed == 1, 60);
+        Run("point:GameManager.airport[0],0", "frames:1", "click:AirFieldCanvas.addPlaneSec[0]", "click:AirFieldCanvas.addPlaneA", "point:",
+            "point:GameManager.plane1[1],0", "frames:1", "click:PlaneCanvas.recycle", "click:PlaneCanvas.recycleConfirm", "point:");
+        Assert.Same(plane, a.planes[0]);
         int before = GameManager.money, capacity = a.city.passangerCapacityBonusFromStations;
         Run("point:GameManager.airport[0],0", "frames:1", "click:AirFieldCanvas.upgrade", "point:");
         Assert.Equal(2, a.level);
@@ -298,6 +296,10 @@ public class AirTests : HostRun
         (AirshipDockyard dock, _) = Dockyards(gm);
         BuyAirship();
         airship ship = dock.vessels[0];
+        // A second airship, on the next free line, scrapped from its panel: the first keeps its slot.
+        BuyAirship(1);
+        Run("point:GameManager.airshipPrefab[1],0", "frames:1", "click:airshipCanvas.recycle", "click:airshipCanvas.recycleConfirm", "point:");
+        Assert.Same(ship, dock.vessels[0]);
         before = GameManager.money;
         Run("point:GameManager.airshipDocksPrefab[0],0", "frames:1", "click:airdocksCanvas.recycle", "click:airdocksCanvas.recycleConfirm", "point:");
         Assert.Equal(before + (int)(gm.airshipDockCost * 0.6f) + (int)(gm.airshipCost * 0.65f), GameManager.money);
@@ -312,12 +314,15 @@ public class AirTests : HostRun
     {
         GameManager gm = Play();
         (AirPort a, AirPort b) = Airfields(gm);
-        BuyPlane(a);
+        AirPlane plane = BuyPlane(a);
         (AirshipDockyard dock, _) = Dockyards(gm);
         BuyAirship();
+        // The plane has climbed out on its way to the other airfield, and the airship has risen: both rows say running.
+        Until(() => plane.checkPointsPassed == 2, 60);
         string shown = Run("key:Tab", "frames:1", "click:dataDisplay.airBtn", "dump");
         Assert.Contains("dataDisplay.planeRow x2 (2 shown)", shown);
         string[] rows = shown.Split('\n').Where(l => l.StartsWith("PlaneRow.")).ToArray();
+        Assert.Equal(2, rows.Count(r => r == "PlaneRow.statusText: " + TextHolder.instance.running));
         Assert.Equal(2, rows.Count(r => r == "PlaneRow.textFrom: " + a.city.name));
         Assert.Equal(2, rows.Count(r => r == "PlaneRow.textTo: " + b.city.name));
         Assert.Contains("PlaneRow.passengersCap: " + a.planes[0].passangersOnBoard + " / 10", rows);
@@ -334,11 +339,12 @@ public class AirTests : HostRun
     {
         GameManager gm = Play();
         (AirPort a, AirPort b) = Airfields(gm);
-        BuyPlane(a);
+        BuyPlane(a, 1);
         (AirshipDockyard d, AirshipDockyard e) = Dockyards(gm);
         BuyAirship();
         Run("frames:300");
         string[] towns = { a.city.name, b.city.name };
+        int[] capacities = { a.city.passangerCapacityBonusFromStations, b.city.passangerCapacityBonusFromStations };
         Vector3[] sites = { a.transform.position, b.transform.position, d.transform.position, e.transform.position };
         Run("click:GUI_Tycoon.menuButton", "click:GUI_Tycoon.Save", "type:GUI_Tycoon.newSaveName=air", "click:GUI_Tycoon.saveGameButton",
             "click:GUI_Tycoon.Continue", "click:GUI_Tycoon.menuButton", "click:GUI_Tycoon.Load", "click:GUI_Tycoon.savePositions[0]",
@@ -346,11 +352,15 @@ public class AirTests : HostRun
         gm = GameManager.instance;
         AirPort a2 = gm.citiesRevealed.First(c => c.name == towns[0]).airport, b2 = gm.citiesRevealed.First(c => c.name == towns[1]).airport;
         Assert.True(a2 && b2);
-        AirPlane plane = a2.planes[0];
+        // The towns keep their airfields' and dockyards' capacity.
+        Assert.Equal(capacities, new[] { a2.city.passangerCapacityBonusFromStations, b2.city.passangerCapacityBonusFromStations });
+        AirPlane plane = a2.planes[1];
         Assert.Same(b2, plane.targetAirport);
         AirshipDockyard d2 = a2.city.airshipDepot, e2 = b2.city.airshipDepot;
         Assert.True(d2 && e2);
         Assert.Equal(sites, new[] { a2, b2, (Component)d2, e2 }.Select(x => x.transform.position));
+        // The destination lists hold only the loaded game's airfields and dockyards.
+        Assert.Equal(new Component[] { a2, b2, d2, e2 }, AirPort.allPorts.Concat<Component>(AirshipDockyard.allPorts));
         airship ship = d2.vessels[0];
         Assert.Same(e2, ship.targetAirport);
         Assert.Equal((false, false), (plane.targetIsHome, ship.targetIsHome));
@@ -361,6 +371,9 @@ public class AirTests : HostRun
         Until(() => plane.targetIsHome, 120);
         Until(() => ship.targetIsHome, 300);
         Assert.True(DataStorage.instance.moneyFares.Count(f => f.source == DataStorage.kindOfSource.plane) >= 2);
+        // Scrapped from its panel, the loaded plane leaves its own slot.
+        Run("point:GameManager.plane1[0],0", "frames:1", "click:PlaneCanvas.recycle", "click:PlaneCanvas.recycleConfirm", "point:");
+        Assert.Null(a2.planes[1]);
         Assert.Empty(Engine.Exceptions);
     }
 }
