@@ -124,9 +124,9 @@ public class PlaneCanvas : MonoBehaviour {
             selectCityButtons[i].onClick.AddListener(() => {
                 AirPort ap = citiesDisplayed[index];
                 // Slots below 5 are taken as the primary plane of a pair; for any other slot the
-                // one 5 further on is used. The partner at indexInAirport + 5 is updated further
+                // primary 5 below is used. The partner at indexInAirport + 5 is updated further
                 // down.
-                AirPlane plane = activePlane.indexInAirport < 5 ? activePlane : activePlane.homeAirport.planes[activePlane.indexInAirport + 5];
+                AirPlane plane = activePlane.indexInAirport < 5 ? activePlane : activePlane.homeAirport.planes[activePlane.indexInAirport - 5];
                 // First destination: the plane is registered over both its home and target cities,
                 // and each city records the other's type as an intermediate city.
                 if (plane.targetAirport == null) {

@@ -175,9 +175,10 @@ public class AirTests : HostRun
         Assert.True(((AirFieldCanvas)Host.Script("AirFieldCanvas")).selectMachines.activeSelf);
 
         // An upgrade that the money doesn't cover: the plane stays as it is, and the panel on its upgrade buttons.
-        // The plane stands parked, with no destination: the pointer on it opens its panel all the same.
+        // The plane and its lane's second stand parked, with no destination: the pointer on one opens its panel all the same.
         GameManager.money = 100000;
-        Run("point:GameManager.airport[0],0", "frames:1", "click:AirFieldCanvas.addPlane[0]", "click:AirFieldCanvas.addPlaneA", "point:");
+        Run("point:GameManager.airport[0],0", "frames:1", "click:AirFieldCanvas.addPlane[0]", "click:AirFieldCanvas.addPlaneA",
+            "click:AirFieldCanvas.addPlaneSec[0]", "click:AirFieldCanvas.addPlaneA", "point:");
         AirPlane plane = a.planes[0];
         GameManager.money = gm.priceOfUpgradeToAeroplaneAdvanced - 1;
         Assert.Contains("PlaneCanvas.homeStationText: " + a.city.name, Run("point:GameManager.plane1[0],0", "frames:1", "dump"));
@@ -185,6 +186,9 @@ public class AirTests : HostRun
         Assert.Same(plane, a.planes[0]);
         Assert.Equal(gm.priceOfUpgradeToAeroplaneAdvanced - 1, GameManager.money);
         Assert.True(((PlaneCanvas)Host.Script("PlaneCanvas")).upgradeButtons.activeSelf);
+        // The second plane's own panel sends the lane: its first plane and it fly to the other airfield.
+        Run("point:GameManager.plane1[1],0", "frames:1", "click:PlaneCanvas.targetCity", "click:PlaneCanvas.selectCityButtons[0]");
+        Assert.Equal(new[] { b, b }, new[] { plane.targetAirport, a.planes[5].targetAirport });
 
         // An airfield that the money doesn't cover, where the other town's stood: the click places nothing.
         Run("point:");
