@@ -36,6 +36,7 @@ public static partial class Host
         Application.dataPath = System.IO.Path.GetFullPath(dataPath);
         Engine.SceneBuilder = Build;
         Engine.Filler = Fill;
+        Engine.Runtime = Runtime;
         // The pointer rests mid-screen until an action moves it.
         Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
         Engine.LoadScene(0);

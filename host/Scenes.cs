@@ -165,7 +165,8 @@ public static partial class Host
     }
 
     // The objects that the game makes and picks as it runs: a field of their type is the scene's own
-    // object, or else empty until the game sets it.
+    // object, or else empty until the game sets it; an object of the scene holds none of them until the
+    // game adds it (Engine.Runtime).
     static readonly Type[] Runtime =
     {
         typeof(CityScript), typeof(VehicleScript), typeof(AirPlane), typeof(airship), typeof(TrainScript), typeof(BusScript), typeof(TruckScript),

@@ -393,8 +393,19 @@ public class RailTests : HostRun
         RailJunction.pathSegment second = RailStar.FindNextJunction(fork, other, other, 0, stream);
         Assert.Contains(second.wayToGo, new[] { piece.FirstEnd, branch });
         Assert.NotSame(first.wayToGo, second.wayToGo);
+
+        // Saved and loaded through the pause menu, the fork is a junction again, with its switch and its three ways.
+        (string, string) saved = (fork.attachedSwitch.name, Ways(fork));
+        Run("click:GUI_Tycoon.menuButton", "click:GUI_Tycoon.Save", "type:GUI_Tycoon.newSaveName=fork", "click:GUI_Tycoon.saveGameButton",
+            "click:GUI_Tycoon.menuButton", "click:GUI_Tycoon.Load", "click:GUI_Tycoon.savePositions[0]", "click:GUI_Tycoon.LoadSelectedObject", "frames:2");
+        fork = Object.FindObjectsOfType<RailJunction>().Single(j => j.transform.position == at && !j.isStation);
+        Assert.Equal(saved, (fork.attachedSwitch?.name, Ways(fork)));
         Assert.Empty(Engine.Exceptions);
     }
+
+    // A junction's ways, open or blocked: the junction each leads to, and its length.
+    static string Ways(RailJunction junction) => string.Join(", ", junction.connections.Concat(junction.connectionsBlocked)
+        .Select(way => $"{way.connectedJunction?.transform.position} {way.length}").OrderBy(way => way));
 
     [Fact]
     public void TheStatisticsTrainsTabListsEachTrainWithItsStateWagonsAndLoad()

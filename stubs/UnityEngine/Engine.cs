@@ -30,6 +30,8 @@ namespace UnityEngine
         public static Action<int> SceneBuilder;
         // The host fills the fields of a script that a placeholder made, as the missing prefab would have.
         public static Action<Component> Filler;
+        // The host names the game's scripts that its objects get only as it runs (a rail's RailJunction).
+        public static Type[] Runtime = Type.EmptyTypes;
         public static int ActiveScene { get; private set; } = -1;
         public static bool QuitRequested { get; internal set; }
         public static readonly List<Exception> Exceptions = new List<Exception>();

@@ -14,7 +14,8 @@ namespace UnityEngine
         internal bool keep;
         internal bool asset;
         // A placeholder stands for missing scene or prefab content: asked for a component it doesn't
-        // hold, it answers with a blank one that it then keeps.
+        // hold, it answers with a blank one that it then keeps; in the scene, none of the scripts that
+        // the game adds as it runs (Engine.Runtime), which no prefab holds, until the game adds it.
         internal bool placeholder;
         Transform m_Transform;
 
@@ -83,7 +84,8 @@ namespace UnityEngine
         {
             foreach (Component c in components)
                 if (type.IsInstanceOfType(c) && Alive(c)) return c;
-            if (placeholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract) return AddComponent(type);
+            if (placeholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract
+                && (Engine.IsAsset(this) || !Engine.Runtime.Any(r => r.IsAssignableFrom(type)))) return AddComponent(type);
             return null;
         }
 
