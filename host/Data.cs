@@ -187,10 +187,29 @@ public static partial class Host
             case railSwitch sw:
                 // A switch's signals and way detectors are its own parts, and know it (SemaforController.hardLock,
                 // junctionWayDetector.evaluateChange); a blank switch that a part's own fill nests holds none.
+                // A signal is a block signal until it is told to chain (setChain: the saved chain flags, the player's detector click).
                 foreach (SemaforController signal in new[] { sw.semaforA1, sw.semaforA2, sw.semaforA3, sw.semaforB1, sw.semaforB2, sw.semaforB3, sw.semaforA_Single, sw.semaforB_Single })
-                    if (signal) signal.rSwitch = sw;
+                    if (signal) { signal.rSwitch = sw; signal.chainSignal.SetActive(false); }
                 foreach (junctionWayDetector detector in new[] { sw.detectorA1, sw.detectorA2, sw.detectorA3, sw.detectorB1, sw.detectorB2, sw.detectorB3, sw.detectorA_Single, sw.detectorB_Single })
                     if (detector) detector.parent = sw;
+                if (!sw.detectorA1) break;
+                // The A side's detectors are on the junction rail's FirstEnd side, whose clicks go to changeFirstPart.
+                sw.detectorA1.firstEnd = sw.detectorA2.firstEnd = sw.detectorA3.firstEnd = sw.detectorA_Single.firstEnd = true;
+                // A detector's anchor (referencePoint) is where its way's rail has an end (activateFirstPart, activateSemaforFirstPart:
+                // either end, the first match wins): A3 at the junction rail's origin, B3 at its otherSide, one cell back (a diagonal
+                // the cell's diagonal, a station's platform three). A branch meets the junction at those points too, so the branch
+                // anchors A1/A2 and B1/B2 stand at the far end of a straight branch at right angles (the straight switch's T), left and right.
+                float back = sw.name == "StationScript.localSwitch" ? 3f : sw.name.EndsWith("Casual") ? 1f : Mathf.Sqrt(2f);
+                sw.detectorA1.referencePoint.localPosition = new Vector3(-1f, 0f, 0f);
+                sw.detectorA2.referencePoint.localPosition = new Vector3(1f, 0f, 0f);
+                sw.detectorB1.referencePoint.localPosition = new Vector3(-1f, 0f, -back);
+                sw.detectorB2.referencePoint.localPosition = new Vector3(1f, 0f, -back);
+                sw.detectorB3.referencePoint.localPosition = new Vector3(0f, 0f, -back);
+                break;
+            case junctionWayDetector detector:
+                // A detector holds the detectors merged into it only once the switch mode merges them (activateAllSwitches).
+                foreach (junctionWayDetector blank in detector.mergedDetectors) if (blank) UnityEngine.Object.DestroyImmediate(blank.gameObject);
+                detector.mergedDetectors.Clear();
                 break;
             case StationScript station:
                 // The station holds its platform rail, three cells long as the minimap paints it, which is a junction

@@ -357,7 +357,7 @@ public class RailTests : HostRun
     }
 
     [Fact]
-    public void ATJunctionGetsItsSwitchAndABlockedWayMakesRailStarTakeTheOther()
+    public void ATJunctionGetsItsSwitchAndSignalsAWayBlockedAtItsDetectorSendsTheTrainTheOtherWayAndTheForkIsSavedAndLoaded()
     {
         Network();
         // A branch leaves the last piece before station B sideways, where B's platform meets it, to a station C of the
@@ -385,14 +385,29 @@ public class RailTests : HostRun
         Assert.Equal(new[] { stationA.rail.junction, stationB.rail.junction, stationC.rail.junction }.OrderBy(j => j.GetHashCode()),
             fork.connections.Select(c => c.connectedJunction).OrderBy(j => j.GetHashCode()));
 
-        // From the fork to the other town: the nearer of its two stations, then, with that way blocked, the other one.
+        // From the fork to the other town: the nearer of its two stations, then, with that way blocked, the other one. The
+        // player blocks it in switch mode: a click on its way detector makes its signal a chain signal, a second blocks it.
         var stream = new List<RailJunction.pathSegment>();
         RailJunction.pathSegment first = RailStar.FindNextJunction(fork, other, other, 0, stream);
         Assert.Contains(first.wayToGo, new[] { piece.FirstEnd, branch });
-        fork.blockWay(first.wayToGo);
+        Run("click:GUI_Tycoon.rails", "click:GUI_Tycoon.switches");
+        junctionWayDetector detector = junctionWayDetector.allActiveDetectors.Single(d => d.parent == fork.attachedSwitch && d.referenceRail == first.wayToGo);
+        Click(detector);
+        Click(detector);
+        Run("click:GUI_Tycoon.switches");
         RailJunction.pathSegment second = RailStar.FindNextJunction(fork, other, other, 0, stream);
         Assert.Contains(second.wayToGo, new[] { piece.FirstEnd, branch });
         Assert.NotSame(first.wayToGo, second.wayToGo);
+
+        // A train from A to the other town: while it heads for the fork, the fork's signal on A's way is red, the blocked way's
+        // shows it locked, and the signals of A, B and the open way are green. It takes the open way.
+        TrainScript train = BuyTrain();
+        RouteAndStart();
+        Go(300);
+        Assert.Equal("green green red locked green", string.Join(" ", Signal(stationA.rail.junction, line[0]), Signal(stationB.rail.junction, piece),
+            Signal(fork, piece.SecondEnd), Signal(fork, first.wayToGo), Signal(fork, second.wayToGo)));
+        Until(() => train.passangersUnsorted == 0);
+        Assert.Same(second.wayToGo == branch ? stationC.rail : stationB.rail, train.onThisRail);
 
         // Saved and loaded through the pause menu, the fork is a junction again, with its switch and its three ways.
         (string, string) saved = (fork.attachedSwitch.name, Ways(fork));
@@ -402,6 +417,10 @@ public class RailTests : HostRun
         Assert.Equal(saved, (fork.attachedSwitch?.name, Ways(fork)));
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The state of the signal that a junction shows on one of its ways.
+    static SemaforController.semaforStatus Signal(RailJunction at, railScript_Tycoon way) =>
+        at.attachedSwitch.GetComponentsInChildren<SemaforController>().Single(s => s.referenceRail == way).semaforState;
 
     // A junction's ways, open or blocked: the junction each leads to, and its length.
     static string Ways(RailJunction junction) => string.Join(", ", junction.connections.Concat(junction.connectionsBlocked)
@@ -474,6 +493,14 @@ public class RailTests : HostRun
         Run("click:TrainCanvas.close", "click:StationCanvasManager.close", "point:");
         MyMovementTycoon.builderInstance.transform.position = c.transform.position + new Vector3(0f, 10f, -10f);
         Run("frames:1", "point:" + Name(c) + ",0");
+    }
+
+    // Clicks a part of a clone, which point: can't name (a switch's way detector): the pointer on it, button 0 held for a frame.
+    void Click(Component c)
+    {
+        Engine.Point(c.gameObject);
+        Input.mouseHeld[0] = Input.mouseDown[0] = true;
+        Run("frames:1", "point:");
     }
 
     // Runs frames until the condition holds, for at most a minute of game time.
