@@ -170,6 +170,30 @@ public static partial class Host
                 rail.length = rail.isDiagonal ? Mathf.Sqrt(2f) : 1f;
                 rail.otherSide.localPosition = new Vector3(0f, 0f, -rail.length);
                 break;
+            case BridgeScript bridge:
+                // A bridge holds the rail or road it carries on a child (BridgeScript's loads and RoadScript.instantiateRoad fetch it
+                // with GetComponentInChildren), where its load puts it back: half a cell ahead of the bridge's origin, a ramp's a
+                // cell, a road's half a cell aside too. A rail is of its bridge's kind: a train runs it in the air or up the ramp, and
+                // the save names it so (usedType). A road knows its bridge and saves as its steel or stone piece (bodyResult 100, 101;
+                // a ramp's picks its own, updateBody).
+                bool ramp = bridge.name.EndsWith("RampPrefab"), steel = bridge.name.Contains("Steel");
+                GameObject held = Engine.NewPlaceholder(bridge.name.Contains(".rail") ? "BridgeScript.rail" : "BridgeScript.road", false);
+                held.transform.SetParent(bridge.transform, false);
+                if (held.name == "BridgeScript.rail")
+                {
+                    held.transform.localPosition = new Vector3(0f, 0f, ramp ? 1f : 0.5f);
+                    var carried = held.AddComponent<railScript_Tycoon>();
+                    carried.type = ramp ? railScript_Tycoon.animationType.ramp : steel ? railScript_Tycoon.animationType.bridgeSteel : railScript_Tycoon.animationType.bridgeStone;
+                    carried.usedType = ramp ? railScript_Tycoon.diagonalType.ramp : steel ? railScript_Tycoon.diagonalType.SteelBridge : railScript_Tycoon.diagonalType.stoneBridge;
+                }
+                else
+                {
+                    held.transform.localPosition = new Vector3(0.5f, 0f, ramp ? 1.5f : 1f);
+                    var road = held.AddComponent<RoadScript>();
+                    road.attachedBridge = bridge;
+                    road.bodyResult = ramp ? 0 : steel ? 100 : 101;
+                }
+                break;
             case TrainCanvas trainPanel:
                 // A route holds up to nine cities, a slot and a pointer each ("0-8", updateTrackChanges).
                 trainPanel.citiesColors = Resize(trainPanel.citiesColors, 9, "TrainCanvas.citiesColors");

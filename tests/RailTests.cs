@@ -151,7 +151,7 @@ public class RailTests : HostRun
     }
 
     [Fact]
-    public void WithNoMountainHitATunnelRemovesItselfUnpaidABridgeIsPaidAndATunnelledRailRefundsHalfItsTunnel()
+    public void WithNoMountainHitATunnelRemovesItselfUnpaidABridgeIsPaidAndCarriesATrainAndATunnelledRailRefundsHalfItsTunnel()
     {
         Network();
         int before = GameManager.money;
@@ -162,12 +162,22 @@ public class RailTests : HostRun
         Assert.False(tunnel);
         Assert.Equal(before, GameManager.money);
 
-        // A bridge's pylons find no rail under them: it stays, for its flat price.
-        Run("click:GUI_Tycoon.BridgeTrain", "click:GUI_Tycoon.BridgeTrainSteel");
-        var bridge = Object.Instantiate(gm.selectedPrefab, new Vector3(40, 0, 40), Quaternion.identity).GetComponent<BridgeScript>();
+        // A bridge placed in the line in place of a piece: its pylons find no rail under them, and it stays, for its flat price and
+        // the builder's 25 for the rail it carries on a child. That rail linked into the line as the load links it, a train crosses it.
+        Vector3 gap = line[10].transform.position;
+        line[10].RemoveRail();
+        Run("frames:1", "click:GUI_Tycoon.BridgeTrain", "click:GUI_Tycoon.BridgeTrainSteel");
+        before = GameManager.money;
+        var bridge = Object.Instantiate(gm.selectedPrefab, gap, Quaternion.Euler(0, yaw, 0)).GetComponent<BridgeScript>();
+        railScript_Tycoon carried = bridge.GetComponentInChildren<railScript_Tycoon>();
+        (carried.SecondEnd, carried.FirstEnd, line[9].FirstEnd, line[11].SecondEnd) = (line[9], line[11], carried, carried);
         Run("frames:1");
         Assert.True(bridge);
-        Assert.Equal(before - 25, GameManager.money);
+        Assert.Equal(before - 25 - 25, GameManager.money);
+        TrainScript train = BuyTrain();
+        RouteAndStart();
+        Until(() => train.passangersUnsorted == 0);
+        Assert.Same(stationB.rail, train.onThisRail);
 
         // A rail that a four-cell tunnel stretched, as the tunnel sets it, refunds 1 and half the tunnel's 4 x 50.
         railScript_Tycoon piece = line[3];
