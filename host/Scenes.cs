@@ -52,7 +52,7 @@ public static partial class Host
         "PreviewDiagonalRails.straightDiagonal previewStraightRails.straightDiagonal RoadScript.depot").Split(' '));
 
     // The project's scripts that a prefab or a preview holds from the start, read from what the code asks its clones
-    // for and from what their own Start or Update must do once they are placed.
+    // for and from what their own Start or Update must do once they are placed (a bridge's rail or road, on a child: Data).
     static readonly Dictionary<string, Type[]> Holds = new (string fields, Type script)[]
     {
         ("SingleRail SingleRailDiagonal", typeof(railScript_Tycoon)), ("railTunelPrefab roadTunelPrefab", typeof(TunnelScript)),
