@@ -1300,9 +1300,9 @@ public class SaveGame
 
                 if (fromThisJunction.connectionsBlocked[i].connectedJunction != null) {
                     conectionsBlockedJunctionsIndexes.Add(indexOfRail(fromThisJunction.connectionsBlocked[i].connectedJunction.thisRail, allrails));
-                    conectionsJunctionsIndexesBlockedToEnd.Add(indexOfRail(fromThisJunction.connectionsBlocked[i].wayToGo, allrails));
+                    conectionsJunctionsIndexesBlockedToEnd.Add(indexOfRail(fromThisJunction.connectionsBlocked[i].endRail, allrails));
                     connectionsJunctionDistancesBlocked.Add(fromThisJunction.connectionsBlocked[i].length);
-                    conectionsBlockedJunctionsIndexesWayToGo.Add(indexOfRail(fromThisJunction.connectionsBlocked[i].endRail, allrails));
+                    conectionsBlockedJunctionsIndexesWayToGo.Add(indexOfRail(fromThisJunction.connectionsBlocked[i].wayToGo, allrails));
                     connectionsBlockedIncomings.Add(fromThisJunction.connectionsBlocked[i].incomingTrains);
                 }
 

@@ -432,9 +432,9 @@ public class RailTests : HostRun
     static SemaforController.semaforStatus Signal(RailJunction at, railScript_Tycoon way) =>
         at.attachedSwitch.GetComponentsInChildren<SemaforController>().Single(s => s.referenceRail == way).semaforState;
 
-    // A junction's ways, open or blocked: the junction each leads to, and its length.
-    static string Ways(RailJunction junction) => string.Join(", ", junction.connections.Concat(junction.connectionsBlocked)
-        .Select(way => $"{way.connectedJunction?.transform.position} {way.length}").OrderBy(way => way));
+    // A junction's ways, open or blocked: the junction each leads to, the rail it leaves by, and its length.
+    static string Ways(RailJunction junction) => string.Join(", ", junction.connections.Select(way => (way, "open")).Concat(junction.connectionsBlocked.Select(way => (way, "blocked")))
+        .Select(w => $"{w.Item2} {w.way.connectedJunction?.transform.position} {w.way.wayToGo.transform.position} {w.way.length}").OrderBy(way => way));
 
     [Fact]
     public void TheStatisticsTrainsTabListsEachTrainWithItsStateWagonsAndLoad()
