@@ -181,10 +181,10 @@ public static partial class Host
                 // cell, a road's half a cell aside too. A rail is of its bridge's kind: a train runs it in the air or up the ramp, and
                 // the save names it so (usedType). A road knows its bridge and saves as its steel or stone piece (bodyResult 100, 101;
                 // a ramp's picks its own, updateBody).
-                bool ramp = bridge.name.EndsWith("RampPrefab"), steel = bridge.name.Contains("Steel");
-                GameObject held = Engine.NewPlaceholder(bridge.name.Contains(".rail") ? "BridgeScript.rail" : "BridgeScript.road", false);
+                bool ramp = bridge.name.EndsWith("RampPrefab"), steel = bridge.name.Contains("Steel"), carriesRail = bridge.name.Contains(".rail");
+                GameObject held = Engine.NewPlaceholder(carriesRail ? "BridgeScript.rail" : "BridgeScript.road", false);
                 held.transform.SetParent(bridge.transform, false);
-                if (held.name == "BridgeScript.rail")
+                if (carriesRail)
                 {
                     held.transform.localPosition = new Vector3(0f, 0f, ramp ? 1f : 0.5f);
                     var carried = held.AddComponent<railScript_Tycoon>();

@@ -207,10 +207,7 @@ public class AirTests : HostRun
     {
         GameManager gm = Play();
         (AirPort a, AirPort b) = Airfields(gm);
-        AirPlane first = BuyPlane(a);
-        Run("point:GameManager.airport[0],0", "frames:1", "click:AirFieldCanvas.addPlane[1]", "click:AirFieldCanvas.addPlaneA",
-            "click:AirFieldCanvas.ChangeDestination[1]", "click:AirFieldCanvas.selectCityButtons[0]", "point:");
-        AirPlane second = a.planes[1];
+        AirPlane first = BuyPlane(a), second = BuyPlane(a, 1);
         Assert.Same(b, second.targetAirport);
         // A level-1 airfield has one runway, and the first plane holds it.
         Assert.Same(first, a.linesOccupied[0]);
