@@ -536,17 +536,17 @@ private void Update () {
 				rotateRotors();
 			}
 						
-			if(landDownTime <= 0) {
-				if(targetAirport == null) {
-					deactivatePlane();
-				} else {
-					callStart();
-				}
-			}
 		} else if(switchLanes) {
 			// When lanes are switched, the last three seconds count down twice per frame. The
 			// earlier branch then ends landDownTime in about 1.5 seconds.
 			landDownTime -= Time.deltaTime;
+		}
+		if(landDownTime <= 0) {
+			if(targetAirport == null) {
+				deactivatePlane();
+			} else {
+				callStart();
+			}
 		}
 	} else if(takeOfftimeRemains > 0) { //plane take off
 		takeOfftimeRemains -= Time.deltaTime;
