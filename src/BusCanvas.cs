@@ -330,14 +330,20 @@ public class BusCanvas : MonoBehaviour
         // precedence over the current target.
         CityScript noCity = activeBus.newTarget ? activeBus.newTarget : activeBus.targetCity;
 
-        // The loop fills buttons in order, skipping the excluded city, so one page can read one
-        // city past its nominal range.
-        for(int i = startSelectionIndex;i < activeBus.homeStation.connectedCities.Count;i++)
+        // The loop fills buttons in order, skipping the excluded city and the cities of the pages
+        // before, so each page starts where the last one ended.
+        int skipped = 0;
+        for(int i = 0;i < activeBus.homeStation.connectedCities.Count;i++)
         {
             CityScript target = activeBus.homeStation.connectedCities[i];
             
             if(noCity != target)
             {
+                if (skipped < startSelectionIndex)
+                {
+                    skipped++;
+                    continue;
+                }
                 selectCityButtons[selectionIndex].image.color = GameManager.instance.ColorsOfCities[(int)target.typeOfCity];
                 selectCityButtons[selectionIndex].gameObject.SetActive(true);
                 selectCitiesNames[selectionIndex].text = target.name;
@@ -507,6 +513,8 @@ public class BusCanvas : MonoBehaviour
 
             targetCity.image.color = Color.white;
             targetCityText.text = "Add destination";
+            lastHomeTarget = activeBus.targetIsHome;
+            targetCityCache = null;
 
             if (terrainColorisator.useGreenTerrain >= 2)
             {
