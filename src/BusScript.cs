@@ -990,6 +990,7 @@ public class BusScript : CarScript
         newBus.hasIndirectPassangers = hasIndirectPassangers;
         newBus.speed = speed;
         newBus.started = started;
+        newBus.waitTime = waitTime;
         newBus.rotation = rotation;
         newBus.startPosition = startPosition;
         newBus.typeMultiplier = typeMultiplier;
@@ -1026,6 +1027,11 @@ public class BusScript : CarScript
         {
             homeStation.city.busesOverThisCity.Remove(this);
             homeStation.city.busesOverThisCity.Add(newBus);
+            if (targetCity)
+            {
+                targetCity.busesOverThisCity.Remove(this);
+                targetCity.busesOverThisCity.Add(newBus);
+            }
         }
 
         GUI_Tycoon.instance.busCanvas.activeBus = newBus;
