@@ -309,7 +309,7 @@ public class CarScript : MonoBehaviour
         {
             startPosition = onThisRoad.testB1.position;
             animType = wayType.right;
-            rotation = (int) onThisRoad.transform.eulerAngles.y;
+            rotation = Mathf.RoundToInt(onThisRoad.transform.eulerAngles.y) % 360;
             evaluationTime = 0.733333f; //right
         }
         else if (NextRoad == onThisRoad.roadA2)
@@ -317,7 +317,7 @@ public class CarScript : MonoBehaviour
             startPosition = onThisRoad.testB1.position;
             evaluationTime = 0.733333f; //left
             animType = wayType.left;
-            rotation = (int) onThisRoad.transform.eulerAngles.y;
+            rotation = Mathf.RoundToInt(onThisRoad.transform.eulerAngles.y) % 360;
         }
     }
 
