@@ -234,6 +234,7 @@ public class CityScript : MonoBehaviour
         }
         for (int ii = 0; ii < planesOverThisCity.Count; ii++) 
         {
+            if(planesOverThisCity[ii].targetAirport == null) continue;
             if(planesOverThisCity[ii].targetAirport != airport && planesOverThisCity[ii].targetAirport.city.intermediaryCities.Contains(desiredCityType))
             {
                 return true;
@@ -992,11 +993,11 @@ public class CityScript : MonoBehaviour
                         }
                     }
                 }
-                // When no quarter qualifies, construction stops for good by pushing nextBuildTime
-                // to float.MaxValue. Restoring closed buildings and riots still run.
+                // When no quarter qualifies, construction waits one build pause and tries again.
+                // Restoring closed buildings and riots still run.
                 if(!hasCopy)
                 {
-                    nextBuildTime = float.MaxValue;
+                    nextBuildTime = Time.time + 2/(float)level;
                     return;
                 }
             }
