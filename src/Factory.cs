@@ -71,6 +71,15 @@ public class Factory : MonoBehaviour
                 buildings[2].transform.position = new Vector3(buildings[2].transform.position.x, 0, buildings[2].transform.position.z);
                 buildings[2].SetActive(true);
                 break;
+            case 3:
+                buildings[0].transform.position = new Vector3(buildings[0].transform.position.x, 0, buildings[0].transform.position.z);
+                buildings[1].transform.position = new Vector3(buildings[1].transform.position.x, 0, buildings[1].transform.position.z);
+                buildings[1].SetActive(true);
+                buildings[2].transform.position = new Vector3(buildings[2].transform.position.x, 0, buildings[2].transform.position.z);
+                buildings[2].SetActive(true);
+                buildings[3].transform.position = new Vector3(buildings[3].transform.position.x, 0, buildings[3].transform.position.z);
+                buildings[3].SetActive(true);
+                break;
         }
         CurrentProduction = GameManager.FacProduction[lvl];
         nextLvlUpXP = GameManager.instance.Fac1LvlUP[lvl];
