@@ -86,9 +86,9 @@ public class Forrest : MonoBehaviour {
     }
 
     public static void plantTree(Vector3 position) {
-        // Money must exceed the cost here even while loading. Only the payment itself is skipped
-        // during a load.
-        if(GameManager.money > GameManager.instance.plantForestCost) {
+        // While a save is loading, planting skips both the money check and the payment. Otherwise
+        // money must exceed the cost.
+        if(SaveGame.loading || GameManager.money > GameManager.instance.plantForestCost) {
             for(int i = 0; i < GameManager.instance.allRemovedForrests.Count; i++) {
                 // Unity's Vector3 == treats positions within about 1e-5 of each other as equal.
                 if(GameManager.instance.allRemovedForrests[i].transform.position == position) {
