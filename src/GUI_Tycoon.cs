@@ -270,6 +270,7 @@ public class GUI_Tycoon : MonoBehaviour
             default:
                 pauseButton.image.sprite = pauseDeactive;
                 play2Button.image.sprite = play2Active;
+                playFastTime();
                 break;
         }
         background.SetActive(false);
@@ -297,7 +298,7 @@ public class GUI_Tycoon : MonoBehaviour
         // The mixer pitch is 3 only at fast speed. Resuming from 3x through this method drops the
         // pitch back to normal. The play button calls it before setting timeScale to 1 for this
         // reason.
-        if (Time.timeScale == 3)
+        if (Time.timeScale == 3 || Time.timeScale == 0)
         {
             mixer.SetFloat("Pitch", 1);
         }
@@ -998,6 +999,7 @@ public class GUI_Tycoon : MonoBehaviour
             default:
                 pauseButton.image.sprite = pauseDeactive;
                 play2Button.image.sprite = play2Active;
+                playFastTime();
                 break;
         }
 
@@ -1536,6 +1538,7 @@ public class GUI_Tycoon : MonoBehaviour
             return;
         stationCanvas.gameObject.SetActive(true);
         trainCanvas.gameObject.SetActive(false);
+        busCanvas.gameObject.SetActive(false);
         airfieldCanvas.gameObject.SetActive(false);
         busStationCanvas.gameObject.SetActive(false);
         warehouseCanvas.gameObject.SetActive(false);
@@ -1883,7 +1886,7 @@ public class GUI_Tycoon : MonoBehaviour
             // The data display is closed on every Escape, whatever else was closed.
             dataDisplay.SetActive(false);
         }
-        if (Input.GetKeyDown(KeyCode.Space))
+        if (Input.GetKeyDown(KeyCode.Space) && !activeMenu && !activeAnouncement)
         {
             // On hard difficulty Space can only resume, never pause, matching the pause button
             // that is hidden there.
