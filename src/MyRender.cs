@@ -26,6 +26,7 @@ public class MyRender : MonoBehaviour
             text.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
             text.Apply();
             byte[] bytes = text.EncodeToPNG();
+            Destroy(text);
             // Files are numbered downward from frames to 1.
             File.WriteAllBytes("D:/Output/pic" + (frames-i) + ".png", bytes);
 
