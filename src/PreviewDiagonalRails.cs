@@ -109,11 +109,11 @@ public class PreviewDiagonalRails : MonoBehaviour {
         // Rotations 4..7 fold onto 0..3 with the rotated flag, so 0..3 is the range compared
         // against neighbour rotations below.
         int actualRotation = (int)(this.transform.eulerAngles.y / 45);
+        rotated = false;
         if (actualRotation > 3)
         {
             actualRotation -= 4;
-            // rotated is never cleared in this method, so after one reading of 4 or more it stays
-            // true on later calls.
+            // rotated is recomputed on every call, so it only reflects the current reading.
             rotated = true;
         }
         // Cache check. Both values are stored before any early return, so a blocked placement is
@@ -125,6 +125,7 @@ public class PreviewDiagonalRails : MonoBehaviour {
         lastRotation = actualRotation;
         lastPosition = transform.position;
         invert = false;
+        secPass = false;
         railScript_Tycoon last = null;
         railScript_Tycoon secondpart = null;
 
@@ -704,9 +705,8 @@ public class PreviewDiagonalRails : MonoBehaviour {
             for (int i = 3; i < secondPartCount; i++)
             {
                 railScript_Tycoon test = secondPart[i];
-                // The second distance mixes transform.position.x with otherSide.position.z; it is
-                // used as written.
-                bool smaller = Vector2.SqrMagnitude(new Vector2(test.transform.position.x - otherSide.position.x, test.transform.position.z - otherSide.position.z)) < Vector2.SqrMagnitude(new Vector2(test.otherSide.position.x - transform.position.x, test.otherSide.position.z - otherSide.position.z));
+                // Both distances are measured to otherSide, the end this pass examines.
+                bool smaller = Vector2.SqrMagnitude(new Vector2(test.transform.position.x - otherSide.position.x, test.transform.position.z - otherSide.position.z)) < Vector2.SqrMagnitude(new Vector2(test.otherSide.position.x - otherSide.position.x, test.otherSide.position.z - otherSide.position.z));
                 if (secondPart[i].isDiagonal)
                 {
                     if (smaller ? test.FirstEnd != null : test.SecondEnd != null)
@@ -778,7 +778,7 @@ public class PreviewDiagonalRails : MonoBehaviour {
             {
                 secondpart = mainOtherSidePart;
                 // secPass tells curveItOut() that the joining neighbour is at the other end; it is
-                // not reset within calc().
+                // reset at the start of each rebuild in calc().
                 secPass = true;
                 if (!mainOtherSidePart.isDiagonal)
                 {
