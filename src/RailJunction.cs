@@ -210,7 +210,7 @@ public class RailJunction : MonoBehaviour
     }
     /// <summary>
     /// Removes the station at index from the lists; its city stays when another member's station is
-    /// in the same city. The loop reads StopStation.city on every member, stations or not.
+    /// in the same city. The loop reads StopStation.city only on station members.
     /// </summary>
     public void removeAt(int index)
     {
@@ -222,9 +222,9 @@ public class RailJunction : MonoBehaviour
                 bool remove = false;
                 for (int i = 0; i < networkList.Count; i++)
                 {
-                    if (i != index)
+                    if (i != index && networkList[i].isStation)
                     {
-                        if (ConnectedCities.Contains(networkList[i].thisRail.StopStation.city))
+                        if (networkList[i].thisRail.StopStation.city == networkList[index].thisRail.StopStation.city)
                         {
                             remove = true;
                             break;
@@ -644,9 +644,16 @@ public class RailJunction : MonoBehaviour
         isNew = true;
         for (int i = 0; i < other.connections.Count; i++)
         {
-            // Only other's open list is searched, so a blocked segment already on dirOther on that
-            // side gets a second copy.
+            // Both of other's lists are searched, so a segment already on dirOther on that side is
+            // not added again.
             if (other.connections[i].wayToGo == dirOther)
+            {
+                isNew = false;
+            }
+        }
+        for (int i = 0; i < other.connectionsBlocked.Count; i++)
+        {
+            if (other.connectionsBlocked[i].wayToGo == dirOther)
             {
                 isNew = false;
             }
@@ -791,11 +798,19 @@ public class RailJunction : MonoBehaviour
                 // Remove from other junctions
                 for(int j = 0; j < connections[i].connectedJunction.connections.Count; j++)
                 {
-                    // The far junction's segment back toward here ends on removedRail; only its
-                    // open list is searched.
+                    // The far junction's segment back toward here ends on removedRail; its open
+                    // and blocked lists are both searched.
                     if(connections[i].connectedJunction.connections[j].endRail == removedRail)
                     {
                         connections[i].connectedJunction.connections.RemoveAt(j);
+                        break;
+                    }
+                }
+                for(int j = 0; j < connections[i].connectedJunction.connectionsBlocked.Count; j++)
+                {
+                    if(connections[i].connectedJunction.connectionsBlocked[j].endRail == removedRail)
+                    {
+                        connections[i].connectedJunction.connectionsBlocked.RemoveAt(j);
                         break;
                     }
                 }
@@ -913,6 +928,7 @@ public class RailJunction : MonoBehaviour
             // The distance is added after stepping, so it counts the rail stepped onto: 1.5 for a
             // diagonal rail, 1 otherwise. A walk over two straight rails and one diagonal gives
             // 3.5.
+            if (!nextRail) break;
             distance += nextRail.isDiagonal ? 1.5f : 1f;
             // Arriving at this junction's rail again means the track is a loop without another
             // junction.
@@ -1348,9 +1364,9 @@ public class RailJunction : MonoBehaviour
                             {
                                 for (int i = 0; i < connections[1].connectedJunction.connectionsBlocked.Count; i++)
                                 {
-                                    // This branch raises incomingTrains on the first blocked
-                                    // segment of the neighbour and stops, without matching the
-                                    // segment by end rail as the first half does.
+                                    // This branch raises incomingTrains on the neighbour's blocked
+                                    // segment matched by end rail, as the first half does, and stops.
+                                    if (connections[1].connectedJunction.connectionsBlocked[i].endRail != lastDraw) continue;
                                     connections[1].connectedJunction.connectionsBlocked[i].incomingTrains++;
                                     drawn.hasTrain.lastPassedJunction = connections[0].connectedJunction;
                                     if (indexA == -1)
@@ -1845,22 +1861,28 @@ public class RailJunction : MonoBehaviour
                         nextPath.debugcalcSeedFirst = calcSeed;
                     }
                 }
-                // Runs inside the per-item loop, so after the first item the whole frontier moves
-                // to evaluated and toEvaluate becomes the next level; the loop index then
-                // continues on that new list.
-                evaluated.AddRange(toEvaluate);
-                toEvaluate.Clear();
-                toEvaluate.AddRange(toEvaluateNext);
-                toEvaluateNext.Clear();
             }
+            // Runs after the per-item loop, so the whole frontier moves to evaluated and
+            // toEvaluate becomes the next level.
+            evaluated.AddRange(toEvaluate);
+            toEvaluate.Clear();
+            toEvaluate.AddRange(toEvaluateNext);
+            toEvaluateNext.Clear();
         }
         // The caller must have cleared cachedNetwork beforehand, since results are appended, not
         // replaced.
         cachedNetwork.AddRange(evaluated);
         evaluated.Clear();
         cachedPairs.Clear();
-        // Cities are derived from ConnectedStationsReCalc, which the caller seeds with the
-        // starting station only; stations elsewhere in the walked network are not added here.
+        // Stations of the walked network are added to ConnectedStationsReCalc, which the caller
+        // seeds with the starting station; cities are derived from it.
+        for (int i = 0; i < cachedNetwork.Count; i++)
+        {
+            if (cachedNetwork[i].isStation && !ConnectedStationsReCalc.Contains(cachedNetwork[i].thisRail.StopStation))
+            {
+                ConnectedStationsReCalc.Add(cachedNetwork[i].thisRail.StopStation);
+            }
+        }
         for (int i = 0; i < ConnectedStationsReCalc.Count; i++)
         {
             if (!ConnectedCitiesReCalc.Contains(ConnectedStationsReCalc[i].city))
