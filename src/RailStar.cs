@@ -564,6 +564,12 @@ public static class RailStar {
                             break;
                         case 1://can enter first side
                             foreach (RailJunction.pathSegment segment in qd.lastWay.connectedJunction.connections) {
+                                if (segment.connectedJunction == null) {
+                                    RailStar.fixJunction(segment, qd.lastWay.connectedJunction);
+                                }
+                                if (segment.connectedJunction == null) {
+                                    continue;
+                                }
                                 if (segment.wayToGo == qd.lastWay.connectedJunction.thisRail.FirstEnd || segment.wayToGo == qd.lastWay.connectedJunction.FE_vyhybka1 || segment.wayToGo == qd.lastWay.connectedJunction.FE_vyhybka2) {
                                     if (verifySideIndex(segment, RailStar.getIndexComplete(segment.endRail, segment.connectedJunction), seedSearched)) {
                                         float junctionDistance = segment.length + qd.totalDistance + (segment.connectedJunction.isStation ? RailStar.distancePenaltyForStations : 0f);
@@ -576,6 +582,12 @@ public static class RailStar {
                             break;
                         case 2://can enter second side
                             foreach (RailJunction.pathSegment segment in qd.lastWay.connectedJunction.connections) {
+                                if (segment.connectedJunction == null) {
+                                    RailStar.fixJunction(segment, qd.lastWay.connectedJunction);
+                                }
+                                if (segment.connectedJunction == null) {
+                                    continue;
+                                }
                                 if (segment.wayToGo == qd.lastWay.connectedJunction.thisRail.SecondEnd || segment.wayToGo == qd.lastWay.connectedJunction.SE_vyhybka1 || segment.wayToGo == qd.lastWay.connectedJunction.SE_vyhybka2) {
                                     if (verifySideIndex(segment, RailStar.getIndexComplete(segment.endRail, segment.connectedJunction), seedSearched)) {
                                         float junctionDistance = segment.length + qd.totalDistance + (segment.connectedJunction.isStation ? RailStar.distancePenaltyForStations : 0f);
@@ -612,7 +624,6 @@ public static class RailStar {
                 if (infinityProtect == 0) {
                     Debug.LogError("F");
                     output = null;
-                    output.endRail = null;
                     break;
                 }
                 infinityProtect--;
@@ -743,6 +754,7 @@ public static class RailStar {
             // Checked before the visited test, because the first-hop sides were already marked and
             // would otherwise be rejected.
             if (qd.lastWay.connectedJunction.isStation && qd.lastWay.connectedJunction.thisRail.StopStation.city == firstCity) {
+                queueData.Clear();
                 return qd.totalDistance;
             }
             int endIndex = RailStar.getIndexComplete(qd.lastWay.endRail, qd.lastWay.connectedJunction);
