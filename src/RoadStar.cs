@@ -622,6 +622,10 @@ public static class RoadStar
 
         for (int a = 0; a < calcQueue.Count; a++)
         {
+            lastLayer.Clear();
+            prevLayer.Clear();
+            nextLayer.Clear();
+            lastLayer.Add(calcQueue[a]);
             for (int layer = 1; layer < maxDistanceWideSearch; layer++)
             {
                 for (int b = 0; b < lastLayer.Count; b++)
@@ -635,7 +639,7 @@ public static class RoadStar
                             // With layer running from 1 to 6, this is true only on layer 6.
                             if (layer == maxDistanceWideSearch - 1)
                             {
-                                float tmp = calculateDistance(r.roadB1.midPoint.position);
+                                float tmp = calculateDistance(r.roadA1.midPoint.position);
                                 if (tmp < queueDistances[a])
                                 {
                                     queueDistances[a] = tmp;
