@@ -65,11 +65,12 @@ public class RowTrain : MonoBehaviour
             }
         }
 
-        // A capacity change rebuilds wagon icons and the passenger text; otherwise only the
-        // passenger count is refreshed.
-        if (train.passangersCapacity != lastPasVagons)
+        // A capacity or wagon count change rebuilds wagon icons and the passenger text; otherwise
+        // only the passenger count is refreshed.
+        if (train.passangersCapacity != lastPasVagons || train.vagons.Count != lastResVagons)
         {
             lastPasVagons = train.passangersCapacity;
+            lastResVagons = train.vagons.Count;
 
             if (lastPasVagons == 0) { passengersCap.text = "-"; }
             else { passengersCap.text = train.passangersUnsorted + " / " + lastPasVagons; }
