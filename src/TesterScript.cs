@@ -241,7 +241,7 @@ public class TesterScript : MonoBehaviour
 		int num = 9;
 		for (int i = 0; i < this.PosCol.Length; i++)
 		{
-			if (this.blocked[i] < num && this.blocked[i] < this.city.level - this.Zones[i])
+			if (this.PosCol[i] != null && this.blocked[i] < num && this.blocked[i] < this.city.level - this.Zones[i])
 			{
 				num = this.blocked[i];
 			}
