@@ -541,7 +541,7 @@ public class TrainCanvas : MonoBehaviour {
         }
         // Keeps routeIndex pointing at the same next city after everything behind the removed slot
         // shifts down by one.
-        if(activeTrain.routeIndex>=lastShownID)
+        if(activeTrain.routeIndex>lastShownID)
         {
             activeTrain.routeIndex -= 1;
         }
