@@ -837,12 +837,12 @@ public class TrainScript : MonoBehaviour
         }
         if (previousRail && previousRail.hasTrain == this)
         {
-            onThisRail.hasTrain = train;
+            previousRail.hasTrain = train;
         }
 
         if (prepreviousRail && prepreviousRail.hasTrain == this)
         {
-            onThisRail.hasTrain = train;
+            prepreviousRail.hasTrain = train;
             if(prepreviousRail.FirstEnd == previousRail)
             {
                 if(prepreviousRail.SecondEnd && prepreviousRail.SecondEnd.hasTrain)
@@ -1347,7 +1347,7 @@ public class TrainScript : MonoBehaviour
       
         VagoonScript newVagon = newOne.GetComponent<VagoonScript>();
         newVagon.locomotive = trainOfCast;
-        newVagon.vagoonInFront = vagons[index - 1];
+        newVagon.vagoonInFront = trainOfCast.vagons[index - 1];
         newVagon.timeBehindLocomotive = oldVagon.timeBehindLocomotive;
 
         newVagon.Differential = oldVagon.Differential;
@@ -1799,9 +1799,8 @@ public class TrainScript : MonoBehaviour
         {
             stationRailCache2 = stationRail.StopStation;
 
-            // The lane is requested from stationRailCache (the current station), not
-            // stationRailCache2.
-            nextStationRail = stationRailCache.getFreeLane(out targetStopTime, this);
+            // The lane is requested from stationRailCache2 (the next station).
+            nextStationRail = stationRailCache2.getFreeLane(out targetStopTime, this);
 
             if (nextStationRail == -1)
             {
@@ -4364,7 +4363,7 @@ public class TrainScript : MonoBehaviour
     private void followTrain()
     {
         if (trainSpeed > 0.35f &&
-            (dirRail.FirstEnd == onThisRail ? dirRail.SecondEnd || dirRail.SecondEnd.isJunction : dirRail.FirstEnd || dirRail.FirstEnd.isJunction) && getTrainSegments())
+            (dirRail.FirstEnd == onThisRail ? dirRail.SecondEnd && dirRail.SecondEnd.isJunction : dirRail.FirstEnd && dirRail.FirstEnd.isJunction) && getTrainSegments())
         {
             trainSpeed -= Time.deltaTime * Mathf.Max(BreakMultiply * (float)trainSpeed, 0.01f);
         }
