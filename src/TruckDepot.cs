@@ -73,7 +73,7 @@ public class TruckDepot : MonoBehaviour
                 
 
         //find a road beneath the station and counter misalignment
-        Collider[] roads = Physics.OverlapSphere(road.midPoint.position, 0.1f, 4609);
+        Collider[] roads = Physics.OverlapSphere(road.midPoint.position, 0.1f, roadMask);
 
         // If an existing road from another object lies under the midpoint, the dock's own road
         // piece is dropped and the existing one adopted, so the dock joins the network instead of
