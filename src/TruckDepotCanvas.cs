@@ -430,10 +430,10 @@ public class TruckDepotCanvas : MonoBehaviour {
         }
 
         showPreviousCities.gameObject.SetActive(startSelectionIndex != 0);
-        // One fewer city to page through when a destination exists, since that one is skipped: 12
-        // connected, start 0, a target set and 5 buttons leaves 11, so Next shows.
+        // One fewer city to page through when the destination lies at or after the page start, since
+        // that one is skipped: 12 connected, start 0, a target set and 5 buttons leaves 11, so Next shows.
         int remainingCities = activeDepot.connectedCities.Count - startSelectionIndex;
-        if (activeDepot.trucks[position].targetStation != null) remainingCities--;
+        if (purposedDepot != null && activeDepot.connectedCities.IndexOf(purposedDepot) >= startSelectionIndex) remainingCities--;
         showNextCities.gameObject.SetActive((remainingCities > selectCityButtons.Length));
     }
 }
