@@ -653,6 +653,7 @@ public class TruckScript : CarScript
         }
         copy.speed = speed;
         copy.started = started;
+        copy.waitTime = waitTime;
         copy.rotation = rotation;
         copy.startPosition = startPosition;
         copy.typeMultiplier = typeMultiplier;
