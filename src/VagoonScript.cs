@@ -187,6 +187,7 @@ public class VagoonScript : MonoBehaviour {
 						case 1: typ = TrainScript.type.vyhybadlo; break;
 						case 2: typ = TrainScript.type.nastupiste3; break;
 						case 3: typ = TrainScript.type.nastupiste4; break;
+						case -1: typ = TrainScript.type.straight; break;
 						}
 					} else {
 						switch (onThisRail.type){
