@@ -310,7 +310,7 @@ public class WarningMaker : MonoBehaviour
     }
     /// <summary>
     /// Removes the slot of this kind and shifts later slots down one place so the bar stays packed.
-    /// The count labels in texts are not shifted along with them.
+    /// The count labels in texts are shifted along with them.
     /// </summary>
     public void unlogEvent(warnings whatReturn)
     {
@@ -324,6 +324,8 @@ public class WarningMaker : MonoBehaviour
                 remapedIndexes[i - 1] = remapedIndexes[i];
                 images[i - 1].sprite = images[i].sprite;
                 hints[i - 1].showText = hints[i].showText;
+                texts[i - 1].text = texts[i].text;
+                texts[i - 1].gameObject.SetActive(texts[i].gameObject.activeSelf);
             }
             if (remapedIndexes[i] == whatReturn)
             {
