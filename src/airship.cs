@@ -161,12 +161,13 @@ public class airship : MonoBehaviour
             GameManager.instance.transportedPassangers = 0;
         }
         passangersOnBoard = 0;
-        // A pending retarget takes effect only on landing. Distance is then recomputed for the new
-        // pair of docks, and targetIsHome is left unchanged.
-        if (newTarget != null)
+        // A pending retarget takes effect only on landing at the home dock. Distance is then
+        // recomputed for the new pair of docks, and the next leg flies out to the new target.
+        if (newTarget != null && targetIsHome)
         {
             targetAirport = newTarget;
             newTarget = null;
+            targetIsHome = false;
             Distance = Vector3.Distance(targetAirport.transform.position, homeAirport.transform.position) * priceMultiplier;
             print(Vector3.Distance(targetAirport.transform.position, homeAirport.transform.position)+"  "+ targetAirport.name+"  "+ homeAirport.name);
         }
@@ -690,9 +691,9 @@ public class airship : MonoBehaviour
                             allowedCity.Add(homeAirport.city.intermediaryCities[i]);
                         }
                     }
-                    // This call passes homeAirport.city.intermediaryCities, whereas the mirrored
-                    // outbound branch passes the filtered allowedCity list.
-                    passangersSorted = targetAirport.city.removePassangersDirect(homeAirport.city.intermediaryCities, passangerCapacity - passangersOnBoard, out int indPass);
+                    // This call passes the filtered allowedCity list, as the mirrored outbound
+                    // branch does.
+                    passangersSorted = targetAirport.city.removePassangersDirect(allowedCity, passangerCapacity - passangersOnBoard, out int indPass);
                     hasIndirectPassangers = true;
                     int sum = passangersOnBoard + indPass;
                     if (sum < passangerCapacity && targetAirport.city.passangers >= 1)
