@@ -144,6 +144,14 @@ public class airshipCanvas : MonoBehaviour
                     selectedAirport.city.addIntermediateCity(lastPlaneHolder.homeAirport.city.typeOfCity);
                     selectedAirport.city.recalculateIntermediateCities();
                 }
+                else if (lastPlaneHolder.newTarget)
+                {
+                    lastPlaneHolder.newTarget.city.airshipsOverThisCity.Remove(lastPlaneHolder);
+                    lastPlaneHolder.newTarget.city.recalculateIntermediateCities();
+                    lastPlaneHolder.newTarget = null;
+                    lastPlaneHolder.targetAirport.city.airshipsOverThisCity.Add(lastPlaneHolder);
+                    lastPlaneHolder.targetAirport.city.addIntermediateCity(lastPlaneHolder.homeAirport.city.typeOfCity);
+                }
                 // Once a route is set, every free parking line gets a chance to pull a parked ship
                 // off the waiting list.
                 if(lastPlaneHolder.homeAirport.waitingList.Count > 0)
@@ -363,6 +371,7 @@ public class airshipCanvas : MonoBehaviour
         homeStationText.text = activePlane.homeAirport.city.name;
         if (activePlane.targetAirport == null)
         {
+            targetCityCache = null;
             direction.gameObject.SetActive(false);
 
             targetCity.image.color = Color.white;
