@@ -151,6 +151,10 @@ public class cityRow : MonoBehaviour
 			i1++;
 
 		}
+		else
+		{
+			hasBusStation = -1;
+		}
 
 		if (city.truckDepot != null)
 		{
@@ -162,6 +166,10 @@ public class cityRow : MonoBehaviour
 			}
 
 			i1++;
+		}
+		else
+		{
+			hasDepot = -1;
 		}
 
 		if (city.allTrainStations.Count > 0)
@@ -175,6 +183,10 @@ public class cityRow : MonoBehaviour
 
 			i1++;
 		}
+		else
+		{
+			hasTrainStation = -1;
+		}
 
 		if (city.airport != null)
 		{
@@ -187,6 +199,10 @@ public class cityRow : MonoBehaviour
 
 			i1++;
 		}
+		else
+		{
+			hasAirfield = -1;
+		}
 
 		if (city.airshipDepot != null)
 		{
@@ -198,6 +214,10 @@ public class cityRow : MonoBehaviour
 			}
 
 			i1++;
+		}
+		else
+		{
+			hasAirshipDocks = -1;
 		}
 
 		for (; i1 < 5; i1++)
