@@ -218,6 +218,7 @@ public class dataDisplay : MonoBehaviour
         if (count <= perPageObjects)
         {
             scrollBar.size = 1;
+            moverPreview.localPosition = Vector3.zero;
             return;
         }
         scrollBar.size = Mathf.Max(perPageObjects / count, 0.05f);
@@ -684,7 +685,7 @@ public class dataDisplay : MonoBehaviour
                                 buses.RemoveAt(j);
                                 for (int u = j; u < buses.Count; u++)
                                 {
-                                    buses[u].transform.position += mover.localPosition;
+                                    buses[u].transform.localPosition -= mover.localPosition;
                                 }
                                 j--;
                             }
@@ -729,7 +730,7 @@ public class dataDisplay : MonoBehaviour
                                 buses.RemoveAt(j);
                                 for (int u = j; u < buses.Count; u++)
                                 {
-                                    buses[u].transform.position += mover.localPosition;
+                                    buses[u].transform.localPosition -= mover.localPosition;
                                 }
                                 j--;
                             }
@@ -802,13 +803,13 @@ public class dataDisplay : MonoBehaviour
                         bool isnew = true;
                         for (int j = 0; j < planes.Count; j++)
                         {
-                            if (planes[j].plane == null)
+                            if (planes[j].plane == null && planes[j].airship == null)
                             {
                                 Destroy(planes[j].gameObject);
                                 planes.RemoveAt(j);
                                 for (int u = j; u < planes.Count; u++)
                                 {
-                                    planes[u].transform.position += mover.localPosition;
+                                    planes[u].transform.localPosition -= mover.localPosition;
                                 }
                                 j--;
                             }
@@ -852,7 +853,7 @@ public class dataDisplay : MonoBehaviour
                                 planes.RemoveAt(j);
                                 for (int u = j; u < planes.Count; u++)
                                 {
-                                    planes[u].transform.position += mover.localPosition;
+                                    planes[u].transform.localPosition -= mover.localPosition;
                                 }
                                 j--;
                             }
@@ -896,7 +897,7 @@ public class dataDisplay : MonoBehaviour
                                 trains.RemoveAt(j);
                                 for (int u = j; u < trains.Count; u++)
                                 {
-                                    trains[u].transform.position += mover.localPosition;
+                                    trains[u].transform.localPosition -= mover.localPosition;
                                 }
                                 j--;
                             }
