@@ -627,11 +627,18 @@ public class minimapScript : MonoBehaviour
                 }
             }
         }
-        // This call skips the active check, unlike the other paint methods.
-        if (!recalcSet)
+        // This call uses the same active check as the other paint methods.
+        if (isActiveAndEnabled)
         {
-            recalcSet = true;
-            StartCoroutine(flush());
+            if (!recalcSet)
+            {
+                recalcSet = true;
+                StartCoroutine(flush());
+            }
+        }
+        else
+        {
+            delayFlush = true;
         }
     }
 
