@@ -612,7 +612,7 @@ public class npcCar : CarScript {
 			}
 			startPosition = onThisRoad.animPointA.position - transform.right * 0.033f;
 
-			if (NextRoad.bodyResult > 90) {
+			if (NextRoad != null && NextRoad.bodyResult > 90) {
 				animType = wayType.bridgeRampUp;
 			} else {
 				animType = wayType.bridgeRampDown;
