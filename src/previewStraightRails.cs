@@ -873,7 +873,7 @@ public class previewStraightRails : MonoBehaviour
 
     private void curveItInverse(railScript_Tycoon referenceRailScript, railScript_Tycoon other)
     {
-        if (referenceRailScript.type == railScript_Tycoon.animationType.SmallCurve)
+        if (referenceRailScript.type == railScript_Tycoon.animationType.SmallCurve && other != null)
         {
             // Offset to the other rail in this piece's local axes. The int cast truncates toward
             // zero, so -1.4, 1.8 reads as -1, 1. These two offsets flip which curve each sign of x
@@ -904,9 +904,9 @@ public class previewStraightRails : MonoBehaviour
         }
         else
         {
-            // Outside small curves, correctCrossroad decides whether the reference rail's or the
-            // other rail's invert flag sets the orientation.
-            if (referenceRailScript.correctCrossroad)
+            // Otherwise correctCrossroad decides whether the reference rail's or the other rail's
+            // invert flag sets the orientation; without an other rail the reference rail's is used.
+            if (referenceRailScript.correctCrossroad || other == null)
             {
                 if (referenceRailScript.invert)
                 {
