@@ -1213,6 +1213,7 @@ public class railSwitch : MonoBehaviour {
 
 		if (!res) {
 			semafor.gameObject.SetActive (false);
+			semafor.semaforState = SemaforController.semaforStatus.hidden;
 		} 
 		return res;
 	}
@@ -1243,7 +1244,7 @@ public class railSwitch : MonoBehaviour {
 			semafor.fastSelector = 6;
 		}
 
-		// Unlike the first-part version, this also sets the state to hidden when nothing matches.
+		// Like the first-part version, this also sets the state to hidden when nothing matches.
 		if (!res) {
 			semafor.gameObject.SetActive (false);
 			semafor.semaforState = SemaforController.semaforStatus.hidden;
