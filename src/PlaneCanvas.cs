@@ -323,6 +323,8 @@ public class PlaneCanvas : MonoBehaviour {
             direction.gameObject.SetActive(false);
             targetCity.image.color = Color.white;
             targetCityText.text = "Add destination";
+            lastHomeTarget = activePlane.targetIsHome;
+            targetCityCache = null;
             if (terrainColorisator.useGreenTerrain >= 2) targetCity.image.material = GUI_Tycoon.instance.backgroundBlindPass[0];
         } else {
             direction.gameObject.SetActive(true);
@@ -332,8 +334,6 @@ public class PlaneCanvas : MonoBehaviour {
             targetCity.image.color = GameManager.instance.ColorsOfCities[(int)activePlane.targetAirport.city.typeOfCity];
             targetCityText.text = activePlane.targetAirport.city.name;
             // Seeding these caches lets checkUpdate skip redraws until the plane's state changes.
-            // They are only seeded when a target exists, so the first checkUpdate after a null
-            // target may redraw the same placeholder.
             lastHomeTarget = activePlane.targetIsHome;
             targetCityCache = activePlane.targetAirport;
             if (terrainColorisator.useGreenTerrain >= 2) targetCity.image.material = GUI_Tycoon.instance.backgroundBlindPass[(int)activePlane.targetAirport.city.typeOfCity];

@@ -420,6 +420,8 @@ public class TruckCanvas : MonoBehaviour
 
             targetCity.image.color = Color.white;
             targetCityText.text = "Add destination";
+            lastHomeTarget = activeTruck.targetIsHome;
+            targetCityCache = null;
             if (terrainColorisator.useGreenTerrain >= 2)
             {
                 targetCity.image.material = GUI_Tycoon.instance.backgroundBlindPass[0];
