@@ -87,7 +87,7 @@ public class BusStation : Station {
 			}
 			// If another object's road lies at this road's midpoint, the station's own road is
 			// replaced by that one, so the two share one road piece.
-			Collider[] cols = Physics.OverlapSphere(road.midPoint.position, 0.1f, mask);
+			Collider[] cols = Physics.OverlapSphere(road.midPoint.position, 0.1f, 1 << 12);
 			for (int i = 0; i < cols.Length; i++){
 				if (cols[i].transform.root != transform.root){
 					DestroyImmediate(road.gameObject);
