@@ -650,11 +650,13 @@ public class AirFieldCanvas : MonoBehaviour
         }
 
 
-        // Count of ports from the page start, less this airport and, when a target exists, the
-        // excluded one. For example, with 12 ports, start 0 and a target set, ali is 12-0-1-1 =
-        // 10, so Next shows if there are fewer than 10 buttons.
-        int ali = AirPort.allPorts.Count - startSelectionIndex - 1;
-        if (airPort.planes[position].targetAirport != null)
+        // Count of ports from the page start, less this airport and the excluded one where each
+        // lies at or after the start. For example, with 12 ports, start 0 and a target set, ali is
+        // 12-0-1-1 = 10, so Next shows if there are fewer than 10 buttons.
+        int ali = AirPort.allPorts.Count - startSelectionIndex;
+        if (AirPort.allPorts.IndexOf(airPort) >= startSelectionIndex)
+            ali--;
+        if (AirPort.allPorts.IndexOf(forbiddenAirport) >= startSelectionIndex)
             ali--;
 
 

@@ -528,10 +528,11 @@ public class BusStationPreview : MonoBehaviour {
 		}
 
 		showPreviousCities.gameObject.SetActive ((startSelectionIndex != 0));
-		// Counts the remaining cities minus one when a target exists, since that city is skipped.
-		// With 10 remaining, a target set and 8 buttons, total is 9 and the next button shows.
+		// Counts the remaining cities minus one when the target lies among them, since that city is
+		// skipped. With 10 remaining, the target among them and 8 buttons, total is 9 and the next
+		// button shows.
 		int total = busStation.referenceBusStation.connectedCities.Count - startSelectionIndex;
-		if (referenceBus.targetCity != null) {
+		if (busStation.referenceBusStation.connectedCities.IndexOf(target) >= startSelectionIndex) {
 			total--;
 		}
 		showNextCities.gameObject.SetActive ((total > selectCityButtons.Length));

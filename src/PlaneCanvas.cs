@@ -208,11 +208,11 @@ public class PlaneCanvas : MonoBehaviour {
     /// the plane's home airport and its current or pending target.
     /// </summary>
     public void updateCitiesData() {
-        // Count of ports from the current page start, less one when a target exists, used only to
-        // decide whether a next page exists. The home airport is not subtracted, so next may show
-        // over a page that turns out empty; the "no more cities" text then appears.
+        // Count of ports from the current page start, less one when the target lies among them,
+        // used only to decide whether a next page exists. The home airport is not subtracted, so
+        // next may show over a page that turns out empty; the "no more cities" text then appears.
         int end = AirPort.allPorts.Count - startSelectionIndex;
-        if (activePlane.targetAirport != null) end--;
+        if (AirPort.allPorts.IndexOf(activePlane.newTarget ? activePlane.newTarget : activePlane.targetAirport) >= startSelectionIndex) end--;
         int index = 0;
         AirPort targetAP = activePlane.newTarget ? activePlane.newTarget : activePlane.targetAirport;
         for (int i = startSelectionIndex; i < AirPort.allPorts.Count; i++) {

@@ -278,10 +278,10 @@ public class TruckCanvas : MonoBehaviour
 
     public void updateCitiesData()
     {
-        // Cities left from this page on, minus one for the current target, which is never listed.
-        // Example: 12 connected, start 6, with a target gives 5.
+        // Cities left from this page on, minus one for the target, which is never listed, when it
+        // lies at or after the page start. Example: 12 connected, start 6, with a target there gives 5.
         int realCount = activeTruck.homeStation.connectedCities.Count - startSelectionIndex;
-        if (activeTruck.targetStation != null)
+        if (activeTruck.homeStation.connectedCities.IndexOf(activeTruck.newTarget ? activeTruck.newTarget : activeTruck.targetStation) >= startSelectionIndex)
         {
             realCount -= 1;
         }

@@ -509,11 +509,15 @@ public class airdocksCanvas : MonoBehaviour
         {
             selectCityButtons[i].gameObject.SetActive(false);
         }
-        // Ports after the page start, minus this dock and minus one when a target exists. Example:
-        // 10 ports, start 0, with target: 10-0-1-1 = 8, so with 6 buttons Next shows. This assumes
-        // both excluded ports lie past the start index.
-        int citiesLeft = AirshipDockyard.allPorts.Count - startSelectionIndex - 1;
-        if (airPort.vessels[position].targetAirport != null)
+        // Ports after the page start, minus this dock and the target where each lies at or after
+        // the start. Example: 10 ports, start 0, with target: 10-0-1-1 = 8, so with 6 buttons Next
+        // shows.
+        int citiesLeft = AirshipDockyard.allPorts.Count - startSelectionIndex;
+        if (AirshipDockyard.allPorts.IndexOf(airPort) >= startSelectionIndex)
+        {
+            citiesLeft--;
+        }
+        if (AirshipDockyard.allPorts.IndexOf(targetAirPort) >= startSelectionIndex)
         {
             citiesLeft--;
         }

@@ -210,10 +210,11 @@ public class airshipCanvas : MonoBehaviour
     /// </summary>
     public void updateCitiesData()
     {
-        // still estimates how many ports remain from this page on, less one for the target. The
-        // home port is not subtracted, so Next can show on a page that then holds fewer buttons.
+        // still estimates how many ports remain from this page on, less one for the target when it
+        // lies among them. The home port is not subtracted, so Next can show on a page that then
+        // holds fewer buttons.
         int still = AirshipDockyard.allPorts.Count - startSelectionIndex;
-        if (activePlane.targetAirport != null)
+        if (AirshipDockyard.allPorts.IndexOf(activePlane.newTarget ? activePlane.newTarget : activePlane.targetAirport) >= startSelectionIndex)
             still -= 1;
 
         int displayedAmount = 0;
