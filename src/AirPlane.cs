@@ -416,11 +416,12 @@ public void onLanded() {
 	}
 	
 
-	// A pending retarget takes effect only on landing. The plane keeps targetIsHome and flies to
-	// the new airport, and the fare distance is recomputed.
-	if(newTarget != null) {
+	// A pending retarget takes effect only on landing at home. The plane then flies out to the new
+	// airport, and the fare distance is recomputed.
+	if(newTarget != null && targetIsHome) {
 		targetAirport = newTarget;
 		newTarget = null;
+		targetIsHome = false;
 		Distance = Vector3.Distance(targetAirport.transform.position, homeAirport.transform.position) * priceMultiplier;
 	} else {
 		targetIsHome = !targetIsHome;
