@@ -121,6 +121,16 @@ public class AirTests : HostRun
         Assert.Same(a, plane.port);
         Run("frames:600");
         Assert.True(Vector3.Distance(plane.transform.position, b.transform.position) > 2);
+
+        // On its way home it is sent to a third town's airfield: back home, it flies out there.
+        gm.revealCity();
+        Run("frames:2");
+        Build("airfields", gm.citiesRevealed[2]);
+        AirPort c = gm.citiesRevealed[2].airport;
+        Run("point:GameManager.plane1[0],0", "frames:1", "click:PlaneCanvas.targetCity", "click:PlaneCanvas.selectCityButtons[0]", "point:");
+        Assert.Same(c, plane.newTarget);
+        Until(() => plane.targetAirport == c, 120);
+        Assert.False(plane.targetIsHome);
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -256,6 +266,16 @@ public class AirTests : HostRun
         int delivered = DataStorage.instance.resources.Last().value;
         Assert.Equal(b.city.cityWareHouse && b.city.production != home.production ? airship.goodsCapacity : 0, delivered);
         Assert.Equal(airship.goodsCapacity - delivered, ship.primaryResAmount);
+
+        // On its way home it is sent to a third town's dockyard: back home, it flies out there.
+        gm.revealCity();
+        Run("frames:2");
+        Build("airships", gm.citiesRevealed[2]);
+        AirshipDockyard c = gm.citiesRevealed[2].airshipDepot;
+        Run("point:GameManager.airshipPrefab[0],0", "frames:1", "click:airshipCanvas.targetCity", "click:airshipCanvas.selectCityButtons[0]", "point:");
+        Assert.Same(c, ship.newTarget);
+        Until(() => ship.targetAirport == c, 300);
+        Assert.False(ship.targetIsHome);
 
         before = GameManager.money;
         Run("point:GameManager.airshipPrefab[0],0", "frames:1", "click:airshipCanvas.recycle", "click:airshipCanvas.recycleConfirm", "point:");

@@ -74,6 +74,9 @@ public class NewGameTests : HostRun
         Assert.Equal(0f, Time.timeScale);
         Run("key:Space");
         Assert.Equal(1f, Time.timeScale);
+        // Resumed from a pause at fast speed, the sound runs at normal pitch again.
+        GUI_Tycoon.instance.mixer.GetFloat("Pitch", out float pitch);
+        Assert.Equal(1f, pitch);
 
         NewGameOn(GameManager.Difficulty.hard);
         Assert.False(((UnityEngine.UI.Button)Host.Find("GUI_Tycoon.pauseButton")).gameObject.activeSelf);
@@ -86,7 +89,7 @@ public class NewGameTests : HostRun
     {
         NewGameOn(GameManager.Difficulty.easy);
         Assert.Contains("GUI_Tycoon.menuParents", Run("key:Escape", "dump"));
-        Run("click:GUI_Tycoon.play2Button");
+        Run("click:GUI_Tycoon.play2Button", "key:Space");
         Assert.Equal(0f, GameTimeOver(30));
         Run("click:GUI_Tycoon.Continue");
         Assert.Equal(1f, Time.timeScale);

@@ -363,6 +363,16 @@ public class RailTests : HostRun
         Assert.False(upgraded);
         Assert.All(wagons, w => Assert.False(w));
         Assert.True(stationB.hasFreeSpaceForVehicle(upgraded.stationRailNumber));
+
+        // The second train, given a passenger wagon and upgraded to kind C, gets the large wagon, coupled behind its new tender.
+        GUI_Tycoon.instance.earnMoney(5000);
+        Open(stationA);
+        Run("click:StationCanvasManager.addVagoonPeople_2");
+        Open(second);
+        Run("click:TrainCanvas.upgrade", "click:TrainCanvas.upgrade2", "frames:1");
+        TrainScript big = GUI_Tycoon.instance.trainCanvas.activeTrain;
+        Assert.Equal(3, big.level);
+        Assert.Same(big.vagons[0], big.vagons[1].vagoonInFront);
         Assert.Empty(Engine.Exceptions);
     }
 

@@ -121,6 +121,8 @@ public class RoadTests : HostRun
         Assert.Equal((2, other.city, on, 0), (upgraded.level, upgraded.targetCity, upgraded.onThisRoad, upgraded.indexInStation));
         Assert.Equal(before - gm.upgradeBusB, GameManager.money);
         Assert.Same(upgraded, GUI_Tycoon.instance.busCanvas.activeBus);
+        Assert.Contains(upgraded, other.city.busesOverThisCity);
+        Assert.DoesNotContain(bus, other.city.busesOverThisCity);
 
         before = GameManager.money;
         Run("click:BusCanvas.recycle", "click:BusCanvas.recycleConfirm", "frames:1");
@@ -236,6 +238,13 @@ public class RoadTests : HostRun
         Forrest.plantTree(wild.transform.position);
         Assert.True(wild.gameObject.activeSelf);
         Assert.Equal(before - gm.plantForestCost, GameManager.money);
+
+        // A planted forest comes back with its save, even where the money saved wouldn't pay for planting it.
+        Forrest.plantTree(spot);
+        GameManager.money = gm.plantForestCost;
+        Run("click:GUI_Tycoon.menuButton", "click:GUI_Tycoon.Save", "type:GUI_Tycoon.newSaveName=trees", "click:GUI_Tycoon.saveGameButton",
+            "click:GUI_Tycoon.menuButton", "click:GUI_Tycoon.Load", "click:GUI_Tycoon.savePositions[0]", "click:GUI_Tycoon.LoadSelectedObject", "frames:2");
+        Assert.Contains(Object.FindObjectsOfType<Forrest>(), f => f.transform.position == spot);
         Assert.Empty(Engine.Exceptions);
     }
 
