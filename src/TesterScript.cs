@@ -30,7 +30,7 @@ public class TesterScript : MonoBehaviour
 			// On custom maps (not while a save is loading), a lot whose collider sits at the exact
 			// same position as another quarter's collider on layer 512 is treated as a duplicate
 			// and removed as zone 4.
-			Collider[] array = Physics.OverlapSphere(base.transform.position, 0.4f, 512);
+			Collider[] array = Physics.OverlapSphere(base.transform.position, 0.4f, quartersLayer);
 			// The quarter's own four lot colliders always fall inside the sphere, so duplicates
 			// are only possible when more than four are found.
 			if (array.Length > 4)
