@@ -416,11 +416,12 @@ public void onLanded() {
 	}
 	
 
-	// A pending retarget takes effect only on landing. The plane keeps targetIsHome and flies to
-	// the new airport, and the fare distance is recomputed.
-	if(newTarget != null) {
+	// A pending retarget takes effect only on landing at home. The plane then flies out to the new
+	// airport, and the fare distance is recomputed.
+	if(newTarget != null && targetIsHome) {
 		targetAirport = newTarget;
 		newTarget = null;
+		targetIsHome = false;
 		Distance = Vector3.Distance(targetAirport.transform.position, homeAirport.transform.position) * priceMultiplier;
 	} else {
 		targetIsHome = !targetIsHome;
@@ -536,17 +537,17 @@ private void Update () {
 				rotateRotors();
 			}
 						
-			if(landDownTime <= 0) {
-				if(targetAirport == null) {
-					deactivatePlane();
-				} else {
-					callStart();
-				}
-			}
 		} else if(switchLanes) {
 			// When lanes are switched, the last three seconds count down twice per frame. The
 			// earlier branch then ends landDownTime in about 1.5 seconds.
 			landDownTime -= Time.deltaTime;
+		}
+		if(landDownTime <= 0) {
+			if(targetAirport == null) {
+				deactivatePlane();
+			} else {
+				callStart();
+			}
 		}
 	} else if(takeOfftimeRemains > 0) { //plane take off
 		takeOfftimeRemains -= Time.deltaTime;

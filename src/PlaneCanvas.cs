@@ -208,11 +208,11 @@ public class PlaneCanvas : MonoBehaviour {
     /// the plane's home airport and its current or pending target.
     /// </summary>
     public void updateCitiesData() {
-        // Count of ports from the current page start, less one when a target exists, used only to
-        // decide whether a next page exists. The home airport is not subtracted, so next may show
-        // over a page that turns out empty; the "no more cities" text then appears.
+        // Count of ports from the current page start, less one when the target lies among them,
+        // used only to decide whether a next page exists. The home airport is not subtracted, so
+        // next may show over a page that turns out empty; the "no more cities" text then appears.
         int end = AirPort.allPorts.Count - startSelectionIndex;
-        if (activePlane.targetAirport != null) end--;
+        if (AirPort.allPorts.IndexOf(activePlane.newTarget ? activePlane.newTarget : activePlane.targetAirport) >= startSelectionIndex) end--;
         int index = 0;
         AirPort targetAP = activePlane.newTarget ? activePlane.newTarget : activePlane.targetAirport;
         for (int i = startSelectionIndex; i < AirPort.allPorts.Count; i++) {
@@ -323,6 +323,8 @@ public class PlaneCanvas : MonoBehaviour {
             direction.gameObject.SetActive(false);
             targetCity.image.color = Color.white;
             targetCityText.text = "Add destination";
+            lastHomeTarget = activePlane.targetIsHome;
+            targetCityCache = null;
             if (terrainColorisator.useGreenTerrain >= 2) targetCity.image.material = GUI_Tycoon.instance.backgroundBlindPass[0];
         } else {
             direction.gameObject.SetActive(true);
@@ -332,8 +334,6 @@ public class PlaneCanvas : MonoBehaviour {
             targetCity.image.color = GameManager.instance.ColorsOfCities[(int)activePlane.targetAirport.city.typeOfCity];
             targetCityText.text = activePlane.targetAirport.city.name;
             // Seeding these caches lets checkUpdate skip redraws until the plane's state changes.
-            // They are only seeded when a target exists, so the first checkUpdate after a null
-            // target may redraw the same placeholder.
             lastHomeTarget = activePlane.targetIsHome;
             targetCityCache = activePlane.targetAirport;
             if (terrainColorisator.useGreenTerrain >= 2) targetCity.image.material = GUI_Tycoon.instance.backgroundBlindPass[(int)activePlane.targetAirport.city.typeOfCity];

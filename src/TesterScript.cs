@@ -30,7 +30,7 @@ public class TesterScript : MonoBehaviour
 			// On custom maps (not while a save is loading), a lot whose collider sits at the exact
 			// same position as another quarter's collider on layer 512 is treated as a duplicate
 			// and removed as zone 4.
-			Collider[] array = Physics.OverlapSphere(base.transform.position, 0.4f, 512);
+			Collider[] array = Physics.OverlapSphere(base.transform.position, 0.4f, quartersLayer);
 			// The quarter's own four lot colliders always fall inside the sphere, so duplicates
 			// are only possible when more than four are found.
 			if (array.Length > 4)
@@ -241,7 +241,7 @@ public class TesterScript : MonoBehaviour
 		int num = 9;
 		for (int i = 0; i < this.PosCol.Length; i++)
 		{
-			if (this.blocked[i] < num && this.blocked[i] < this.city.level - this.Zones[i])
+			if (this.PosCol[i] != null && this.blocked[i] < num && this.blocked[i] < this.city.level - this.Zones[i])
 			{
 				num = this.blocked[i];
 			}

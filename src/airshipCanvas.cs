@@ -144,6 +144,14 @@ public class airshipCanvas : MonoBehaviour
                     selectedAirport.city.addIntermediateCity(lastPlaneHolder.homeAirport.city.typeOfCity);
                     selectedAirport.city.recalculateIntermediateCities();
                 }
+                else if (lastPlaneHolder.newTarget)
+                {
+                    lastPlaneHolder.newTarget.city.airshipsOverThisCity.Remove(lastPlaneHolder);
+                    lastPlaneHolder.newTarget.city.recalculateIntermediateCities();
+                    lastPlaneHolder.newTarget = null;
+                    lastPlaneHolder.targetAirport.city.airshipsOverThisCity.Add(lastPlaneHolder);
+                    lastPlaneHolder.targetAirport.city.addIntermediateCity(lastPlaneHolder.homeAirport.city.typeOfCity);
+                }
                 // Once a route is set, every free parking line gets a chance to pull a parked ship
                 // off the waiting list.
                 if(lastPlaneHolder.homeAirport.waitingList.Count > 0)
@@ -202,10 +210,11 @@ public class airshipCanvas : MonoBehaviour
     /// </summary>
     public void updateCitiesData()
     {
-        // still estimates how many ports remain from this page on, less one for the target. The
-        // home port is not subtracted, so Next can show on a page that then holds fewer buttons.
+        // still estimates how many ports remain from this page on, less one for the target when it
+        // lies among them. The home port is not subtracted, so Next can show on a page that then
+        // holds fewer buttons.
         int still = AirshipDockyard.allPorts.Count - startSelectionIndex;
-        if (activePlane.targetAirport != null)
+        if (AirshipDockyard.allPorts.IndexOf(activePlane.newTarget ? activePlane.newTarget : activePlane.targetAirport) >= startSelectionIndex)
             still -= 1;
 
         int displayedAmount = 0;
@@ -363,6 +372,7 @@ public class airshipCanvas : MonoBehaviour
         homeStationText.text = activePlane.homeAirport.city.name;
         if (activePlane.targetAirport == null)
         {
+            targetCityCache = null;
             direction.gameObject.SetActive(false);
 
             targetCity.image.color = Color.white;
