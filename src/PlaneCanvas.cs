@@ -212,9 +212,9 @@ public class PlaneCanvas : MonoBehaviour {
         // used only to decide whether a next page exists. The home airport is not subtracted, so
         // next may show over a page that turns out empty; the "no more cities" text then appears.
         int end = AirPort.allPorts.Count - startSelectionIndex;
-        if (AirPort.allPorts.IndexOf(activePlane.newTarget ? activePlane.newTarget : activePlane.targetAirport) >= startSelectionIndex) end--;
-        int index = 0;
         AirPort targetAP = activePlane.newTarget ? activePlane.newTarget : activePlane.targetAirport;
+        if (AirPort.allPorts.IndexOf(targetAP) >= startSelectionIndex) end--;
+        int index = 0;
         for (int i = startSelectionIndex; i < AirPort.allPorts.Count; i++) {
             if (AirPort.allPorts[i] != activePlane.homeAirport && AirPort.allPorts[i] != targetAP) {
                 CityScript targetCity = AirPort.allPorts[i].city;

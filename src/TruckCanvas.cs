@@ -281,7 +281,10 @@ public class TruckCanvas : MonoBehaviour
         // Cities left from this page on, minus one for the target, which is never listed, when it
         // lies at or after the page start. Example: 12 connected, start 6, with a target there gives 5.
         int realCount = activeTruck.homeStation.connectedCities.Count - startSelectionIndex;
-        if (activeTruck.homeStation.connectedCities.IndexOf(activeTruck.newTarget ? activeTruck.newTarget : activeTruck.targetStation) >= startSelectionIndex)
+        // A queued target is hidden in place of the current one, so the list never offers the
+        // destination already set.
+        TruckDepot targetStation = activeTruck.newTarget ? activeTruck.newTarget : activeTruck.targetStation;
+        if (activeTruck.homeStation.connectedCities.IndexOf(targetStation) >= startSelectionIndex)
         {
             realCount -= 1;
         }
@@ -289,9 +292,6 @@ public class TruckCanvas : MonoBehaviour
 
         int helper = 0;
 
-        // A queued target is hidden in place of the current one, so the list never offers the
-        // destination already set.
-        TruckDepot targetStation = activeTruck.newTarget ? activeTruck.newTarget : activeTruck.targetStation;
 
         for (int i = startSelectionIndex; i < activeTruck.homeStation.connectedCities.Count; i++)
         {

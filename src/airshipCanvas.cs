@@ -214,13 +214,13 @@ public class airshipCanvas : MonoBehaviour
         // lies among them. The home port is not subtracted, so Next can show on a page that then
         // holds fewer buttons.
         int still = AirshipDockyard.allPorts.Count - startSelectionIndex;
-        if (AirshipDockyard.allPorts.IndexOf(activePlane.newTarget ? activePlane.newTarget : activePlane.targetAirport) >= startSelectionIndex)
-            still -= 1;
-
-        int displayedAmount = 0;
         // The pending newTarget takes priority over targetAirport, so whichever destination is
         // actually in effect is the one hidden.
         AirshipDockyard holderTarget = activePlane.newTarget ? activePlane.newTarget : activePlane.targetAirport;
+        if (AirshipDockyard.allPorts.IndexOf(holderTarget) >= startSelectionIndex)
+            still -= 1;
+
+        int displayedAmount = 0;
         for (int i = startSelectionIndex; i < AirshipDockyard.allPorts.Count; i++)
         {
             if (AirshipDockyard.allPorts[i] == activePlane.homeAirport || AirshipDockyard.allPorts[i] == holderTarget)
