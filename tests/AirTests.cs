@@ -60,6 +60,16 @@ public class AirTests : HostRun
             "click:airdocksCanvas.ChangeDestination[" + lane + "]", "click:airdocksCanvas.selectCityButtons[0]", "point:");
     }
 
+    // On its way home, a vehicle is sent from its panel to a third town, which gets its own airfield or dockyard first.
+    CityScript SendToAThirdTown(GameManager gm, string build, string vehicle, string panel)
+    {
+        gm.revealCity();
+        Run("frames:2");
+        Build(build, gm.citiesRevealed[2]);
+        Run("point:GameManager." + vehicle + "[0],0", "frames:1", "click:" + panel + ".targetCity", "click:" + panel + ".selectCityButtons[0]", "point:");
+        return gm.citiesRevealed[2];
+    }
+
     // Frames until the condition holds, at most the given game seconds, looked at every step frames.
     void Until(Func<bool> done, int seconds, int step = 30)
     {
@@ -123,11 +133,7 @@ public class AirTests : HostRun
         Assert.True(Vector3.Distance(plane.transform.position, b.transform.position) > 2);
 
         // On its way home it is sent to a third town's airfield: back home, it flies out there.
-        gm.revealCity();
-        Run("frames:2");
-        Build("airfields", gm.citiesRevealed[2]);
-        AirPort c = gm.citiesRevealed[2].airport;
-        Run("point:GameManager.plane1[0],0", "frames:1", "click:PlaneCanvas.targetCity", "click:PlaneCanvas.selectCityButtons[0]", "point:");
+        AirPort c = SendToAThirdTown(gm, "airfields", "plane1", "PlaneCanvas").airport;
         Assert.Same(c, plane.newTarget);
         Until(() => plane.targetAirport == c, 120);
         Assert.False(plane.targetIsHome);
@@ -268,13 +274,9 @@ public class AirTests : HostRun
         Assert.Equal(airship.goodsCapacity - delivered, ship.primaryResAmount);
 
         // On its way home it is sent to a third town's dockyard: back home, it flies out there.
-        gm.revealCity();
-        Run("frames:2");
-        Build("airships", gm.citiesRevealed[2]);
-        AirshipDockyard c = gm.citiesRevealed[2].airshipDepot;
-        Run("point:GameManager.airshipPrefab[0],0", "frames:1", "click:airshipCanvas.targetCity", "click:airshipCanvas.selectCityButtons[0]", "point:");
+        AirshipDockyard c = SendToAThirdTown(gm, "airships", "airshipPrefab", "airshipCanvas").airshipDepot;
         Assert.Same(c, ship.newTarget);
-        Until(() => ship.targetAirport == c, 300);
+        Until(() => ship.targetAirport == c, 300, 1);
         Assert.False(ship.targetIsHome);
 
         before = GameManager.money;
