@@ -135,15 +135,14 @@ public class BusRow : MonoBehaviour
             }
             #endregion
 
-            // The icon and the load text are refreshed only when the truck's resource changes, so
-            // a change in loadedCapacity alone does not update the text until the resource
-            // changes.
+            // The icon is refreshed only when the truck's resource changes; the load text each
+            // update.
             if (truck.resource != resource)
             {
                 resource = truck.resource;
                 resourceIcon.sprite = GameManager.instance.getProduction(resource);
-                passengersCap.text = truck.loadedCapacity + " / " + truck.level;
             }
+            passengersCap.text = truck.loadedCapacity + " / " + truck.level;
 
             // With no target the row shows the home city and a "no destination" label on a white
             // icon; blind-pass slot 0 is used for the empty end.

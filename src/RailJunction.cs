@@ -370,13 +370,12 @@ public class RailJunction : MonoBehaviour
                 float distanceToG = railScript_Tycoon.getDistance(thisRail, dir, other.thisRail);
                 connections[i].length = distanceToG;
                 refSeg2 = new pathSegment(distanceToG, this, dirOther, dir, other);
-                other.connections.Add(refSeg2);
+                (other.checkIfEnabledWay(dirOther) ? other.connections : other.connectionsBlocked).Add(refSeg2);
                 tagnew = false;
                 break;
             }
         }
-        // A blocked segment on dir is redirected in the same way, but the reverse segment is added
-        // to other's open list.
+        // A blocked segment on dir is redirected in the same way.
         if (tagnew)
         {
             for (int i = 0; i < connectionsBlocked.Count; i++)
@@ -388,7 +387,7 @@ public class RailJunction : MonoBehaviour
                     float distanceToG = railScript_Tycoon.getDistance(thisRail, dir, other.thisRail);
                     connectionsBlocked[i].length = distanceToG;
                     pathSegment blockedSeg = new pathSegment(distanceToG, this, dirOther, dir, other);
-                    other.connections.Add(blockedSeg);
+                    (other.checkIfEnabledWay(dirOther) ? other.connections : other.connectionsBlocked).Add(blockedSeg);
                     tagnew = false;
                     break;
                 }
@@ -433,8 +432,8 @@ public class RailJunction : MonoBehaviour
             {
                 connectionsBlocked.Add(new pathSegment(distanceToS, other, dir, dirOther, this));
             }
-            // The reverse segment on other is always open, whatever the state of dirOther.
-            other.connections.Add(new pathSegment(distanceToS, this, dirOther, dir, other));
+            // The reverse segment on other is open or blocked by the state of dirOther.
+            (other.checkIfEnabledWay(dirOther) ? other.connections : other.connectionsBlocked).Add(new pathSegment(distanceToS, this, dirOther, dir, other));
             #endregion
         }
         if (attachedSwitch)

@@ -58,6 +58,7 @@ public class SaveGame
     public static bool getMapIndex(string name) {
         FileStream file;
         BinaryFormatter formatter = new BinaryFormatter();
+        formatter.Binder = new SaveBinder();
         if (File.Exists(Application.dataPath + "/Saves/" + name + ".gd")) {
             file = File.Open(Application.dataPath + "/Saves/" + name + ".gd", FileMode.Open);
             try {
@@ -109,6 +110,35 @@ public class SaveGame
         depots = null;
         airdocks = null;
         tunnels = null;
+    }
+
+    /// <summary>
+    /// Lets a save name only the types that a save holds: its own classes, enums, primitives,
+    /// strings, and arrays and lists of those. Any other type fails the load.
+    /// </summary>
+    class SaveBinder : System.Runtime.Serialization.SerializationBinder {
+        public override Type BindToType(string assemblyName, string typeName) {
+            Type type = Type.GetType(typeName + ", " + assemblyName);
+            if (type == null || !allowed(type)) {
+                throw new System.Runtime.Serialization.SerializationException("Not a save type: " + typeName);
+            }
+            return type;
+        }
+
+        static bool allowed(Type type) {
+            if (type.IsArray) {
+                return allowed(type.GetElementType());
+            }
+            if (type.IsGenericType) {
+                return type.GetGenericTypeDefinition() == typeof(List<>) && allowed(type.GetGenericArguments()[0]);
+            }
+            for (Type outer = type; outer != null; outer = outer.DeclaringType) {
+                if (outer == typeof(SaveGame)) {
+                    return true;
+                }
+            }
+            return type.IsPrimitive || type.IsEnum || type == typeof(string);
+        }
     }
 
     static void removeCriticalPartsFromTrains() {

@@ -949,12 +949,14 @@ public class TrainCanvas : MonoBehaviour {
             {
                 passangers[i].gameObject.SetActive(true);
                 passangers[i].color = list[i].color;
-                // The colour-blind sprite set here is replaced at once by the next line.
-                if(terrainColorisator.useGreenTerrain >= 2)
+                if(terrainColorisator.useGreenTerrain >= 2 && list[i].resources == GameManager.Resource.passanger)
                 {
                     passangers[i].sprite = GUI_Tycoon.instance.colorBlindPass[list[i].index];
                 }
-                passangers[i].sprite = GameManager.instance.getProduction(list[i].resources);
+                else
+                {
+                    passangers[i].sprite = GameManager.instance.getProduction(list[i].resources);
+                }
                 passangerTexts[i].text = list[i].value.ToString();
             }
             else

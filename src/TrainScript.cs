@@ -4917,9 +4917,7 @@ public class TrainScript : MonoBehaviour
         bool temp = getTrainSegments();
         if (startSegment == null || temp)
         {
-            // targetStation is compared with a bool here, so this branch depends on the implicit
-            // conversion.
-            if (onThisRail.stationRail && trainSpeed > 0 && previousRail != null && (targetStation == onThisRail.stationRail))
+            if (onThisRail.stationRail && trainSpeed > 0 && previousRail != null && (targetStation == onThisRail.StopStation))
             {
                 for (int i = 0; i < onThisRail.junction.connections.Count; i++)
                 {

@@ -121,9 +121,9 @@ public class TunnelPreview : MonoBehaviour
 					Collider[] urceny = Physics.OverlapSphere (ends[1].position, 0.25f, checkMask);
 					// At most one layer 17 collider is allowed at the far end.
 					if (urceny.Length <= 1){
-						// Price is length times the rail tunnel price, even for the road preview;
-						// e.g. 11 * 100 = 1100.
-						GameManager.instance.currentPrice = max * GameManager.instance.priceOfRailTunnel;
+						// Price is length times the rail tunnel price, or the road tunnel price for the
+						// road preview (no rail display); e.g. 11 * 100 = 1100.
+						GameManager.instance.currentPrice = max * (railRoadDisplay ? GameManager.instance.priceOfRailTunnel : GameManager.instance.priceOfRoadTunnel);
 						if (GameManager.instance.currentPrice > GameManager.money){// Pokud nejsou na tunel penize, zbarvi se na cervena
 							makeItRed();
 						} else {// Pokud jsou tak je sede

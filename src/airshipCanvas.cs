@@ -323,13 +323,14 @@ public class airshipCanvas : MonoBehaviour
             {
                 passangers[i].gameObject.SetActive(true);
                 passangers[i].color = holdThem[i].color;
-                if(terrainColorisator.useGreenTerrain >= 2)
+                if(terrainColorisator.useGreenTerrain >= 2 && holdThem[i].resources == GameManager.Resource.passanger)
                 {
-                    // Line 281 always sets the sprite right afterwards, so the color-blind sprite
-                    // assigned here does not remain.
                     passangers[i].sprite = GUI_Tycoon.instance.colorBlindPass[holdThem[i].index];
                 }
-                passangers[i].sprite = GameManager.instance.getProduction(holdThem[i].resources);
+                else
+                {
+                    passangers[i].sprite = GameManager.instance.getProduction(holdThem[i].resources);
+                }
                 passangerTexts[i].text = holdThem[i].value.ToString();
             }
             else

@@ -80,13 +80,13 @@ public class MinimapIconHolder : MonoBehaviour
 
     public static void RevealHidden()
     {
-        // Deactivates each listed icon. A removed entry is followed by i-- so the element that
+        // Activates each listed icon. A removed entry is followed by i-- so the element that
         // shifted into its slot is not skipped.
         for(int i=0; i< hiddenIcons.Count; i++)
         {
             if (hiddenIcons[i] != null)
             {
-                hiddenIcons[i].newIcon.SetActive(false);
+                hiddenIcons[i].newIcon.SetActive(true);
 
             }
             else
@@ -100,12 +100,12 @@ public class MinimapIconHolder : MonoBehaviour
 
     public static void Hide()
     {
-        // Activates each listed icon, pruning destroyed holders the same way.
+        // Deactivates each listed icon, pruning destroyed holders the same way.
         for (int i = 0; i < hiddenIcons.Count; i++)
         {
             if (hiddenIcons[i] != null)
             {
-                hiddenIcons[i].newIcon.SetActive(true);
+                hiddenIcons[i].newIcon.SetActive(false);
 
             }
             else

@@ -249,9 +249,11 @@ public class AirTests : HostRun
         Assert.Equal(before - 2 * gm.airshipDockCost, GameManager.money);
         Assert.Equal(new[] { a, b }, AirshipDockyard.allPorts);
 
-        // The home town's factory has a load of its product waiting.
+        // The home town's factory has a load of its product waiting, and the town ten passengers for the other.
         CityScript home = a.city;
         home.resources = airship.goodsCapacity;
+        home.passangersSorted[(int)b.city.typeOfCity] += 10;
+        home.passangers += 10;
         before = GameManager.money;
         BuyAirship();
         airship ship = a.vessels[0];
@@ -260,6 +262,14 @@ public class AirTests : HostRun
         Assert.Equal(before - gm.airshipCost - airship.flightCost, GameManager.money);
         Assert.Contains(b.city.typeOfCity, a.city.intermediaryCities);
         Assert.Equal((home.production, airship.goodsCapacity), (ship.resourcePrimary, ship.primaryResAmount));
+
+        // In colour-blind mode its panel marks the passengers with their town's own icon and the load with its product's.
+        terrainColorisator.useGreenTerrain = 2;
+        Run("point:GameManager.airshipPrefab[0],0", "frames:1");
+        var icons = ((airshipCanvas)Host.Script("airshipCanvas")).passangers.Select(p => p.sprite).ToList();
+        Assert.Contains(GUI_Tycoon.instance.colorBlindPass[(int)b.city.typeOfCity], icons);
+        Assert.Contains(GameManager.instance.getProduction(home.production), icons);
+        Run("click:airshipCanvas.close", "point:");
 
         Until(() => ship.targetIsHome, 300, 1);
         DataStorage.timedIntPassengers fare = DataStorage.instance.moneyFares.Last();

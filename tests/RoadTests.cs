@@ -249,11 +249,17 @@ public class RoadTests : HostRun
     }
 
     // A warehouse's stock of one product.
-    static int Stock(WareHouse w, GameManager.Resource product) => product switch
+    static ref int Stock(WareHouse w, GameManager.Resource product)
     {
-        GameManager.Resource.bricks => w.bricks, GameManager.Resource.wood => w.wood, GameManager.Resource.oil => w.oil,
-        GameManager.Resource.containers => w.boxes, _ => w.coal
-    };
+        switch (product)
+        {
+            case GameManager.Resource.bricks: return ref w.bricks;
+            case GameManager.Resource.wood: return ref w.wood;
+            case GameManager.Resource.oil: return ref w.oil;
+            case GameManager.Resource.containers: return ref w.boxes;
+            default: return ref w.coal;
+        }
+    }
 
     [Fact]
     public void ATruckCarriesItsTownsProductToTheOtherTownsWarehouseWhoseConsumptionThenPays()
@@ -301,6 +307,18 @@ public class RoadTests : HostRun
         warehouse.consume();
         Assert.Equal(stock, Stock(warehouse, home.production));
         Assert.True(GameManager.money > before);
+
+        // A level-2 truck whose two units the warehouse has room for one of keeps the other, and its row in the cars tab
+        // shows the one it still carries.
+        Run("point:GameManager.depot,0", "click:TruckDepotCanvas.addBus[1]", "click:TruckDepotCanvas.BusB", "click:TruckDepotCanvas.ChangeDestination[1]",
+            "click:TruckDepotCanvas.selectCityButtons[0]", "click:TruckDepotCanvas.close", "point:");
+        TruckScript big = homeDepot.trucks[1];
+        home.resources = 2;
+        Stock(warehouse, home.production) = WareHouse.resourceLimit - 1;
+        Run("key:Tab", "frames:1", "click:dataDisplay.busesBtn");
+        for (int i = 0; i < 3000 && Stock(warehouse, home.production) < WareHouse.resourceLimit; i++) Run("frames:10");
+        Run("frames:60");
+        Assert.Equal((1, "1 / 2"), (big.loadedCapacity, dataDisplay.instance.buses.Single(r => r.car == big).passengersCap.text));
         Assert.Empty(Engine.Exceptions);
     }
 
