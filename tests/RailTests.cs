@@ -268,6 +268,11 @@ public class RailTests : HostRun
         int aboard = train.passangersUnsorted;
         Assert.InRange(aboard, 1, 12);
         Assert.Same(stationB, train.targetStation);
+        // In colour-blind mode its panel marks the passengers with their town's own icon.
+        terrainColorisator.useGreenTerrain = 2;
+        Open(stationA);
+        Run("click:StationCanvasManager.displayTrains_Loco[0]");
+        Assert.Contains(GUI_Tycoon.instance.colorBlindPass[(int)other.typeOfCity], ((TrainCanvas)Host.Script("TrainCanvas")).passangers.Select(p => p.sprite));
 
         // It runs the line piece by piece, by its own movement.
         Go(600);
