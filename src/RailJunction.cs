@@ -359,6 +359,8 @@ public class RailJunction : MonoBehaviour
         /* TREAT JUNCTION ALREADY CONNECTED TO THIS WITHOUT BEING AFFECTED BY THE CHANGES BEING MADE */
         pathSegment refSeg2 = null;
         bool tagnew = true;
+        // A reverse segment on other goes to its open or blocked list by the state of dirOther.
+        List<pathSegment> otherSide = other.checkIfEnabledWay(dirOther) ? other.connections : other.connectionsBlocked;
         for (int i = 0; i < connections.Count; i++)
         {
             // An existing open segment on dir is redirected to other, and a matching reverse
@@ -370,7 +372,7 @@ public class RailJunction : MonoBehaviour
                 float distanceToG = railScript_Tycoon.getDistance(thisRail, dir, other.thisRail);
                 connections[i].length = distanceToG;
                 refSeg2 = new pathSegment(distanceToG, this, dirOther, dir, other);
-                (other.checkIfEnabledWay(dirOther) ? other.connections : other.connectionsBlocked).Add(refSeg2);
+                otherSide.Add(refSeg2);
                 tagnew = false;
                 break;
             }
@@ -387,7 +389,7 @@ public class RailJunction : MonoBehaviour
                     float distanceToG = railScript_Tycoon.getDistance(thisRail, dir, other.thisRail);
                     connectionsBlocked[i].length = distanceToG;
                     pathSegment blockedSeg = new pathSegment(distanceToG, this, dirOther, dir, other);
-                    (other.checkIfEnabledWay(dirOther) ? other.connections : other.connectionsBlocked).Add(blockedSeg);
+                    otherSide.Add(blockedSeg);
                     tagnew = false;
                     break;
                 }
@@ -432,8 +434,7 @@ public class RailJunction : MonoBehaviour
             {
                 connectionsBlocked.Add(new pathSegment(distanceToS, other, dir, dirOther, this));
             }
-            // The reverse segment on other is open or blocked by the state of dirOther.
-            (other.checkIfEnabledWay(dirOther) ? other.connections : other.connectionsBlocked).Add(new pathSegment(distanceToS, this, dirOther, dir, other));
+            otherSide.Add(new pathSegment(distanceToS, this, dirOther, dir, other));
             #endregion
         }
         if (attachedSwitch)
